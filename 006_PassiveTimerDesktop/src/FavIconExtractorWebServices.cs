@@ -1,0 +1,49 @@
+using System;
+using System.IO;
+using System.Net;
+using Image = System.Drawing.Image;
+
+namespace PassiveTimer.Desktop
+{
+  public class FavIconExtractorWebServices : IFavIconExtractorWebServices
+  {
+    /// <summary>
+    /// Errors from the request or image decoding reach the caller. Null is returned only when the
+    /// response has no stream.
+    /// </summary>
+    public Image DownloadIcon(Uri url)
+    {
+      var request = (HttpWebRequest)WebRequest.Create(url);
+      request.Timeout = 5000; //milliseconds
+      using (var response = (HttpWebResponse) request.GetResponse())
+      using (var stream = response.GetResponseStream())
+      {
+        if(stream != null)
+          return Image.FromStream(stream);
+      }
+
+      return null;
+    }
+
+    /// <summary>
+    /// Returns the whole body as text, with the same 5 second limit on getting the response as
+    /// DownloadIcon.
+    /// </summary>
+    public string DownloadPage(Uri url)
+    {
+      var request = (HttpWebRequest) WebRequest.Create(url);
+      request.Timeout = 5000; //milliseconds
+      using (var response = (HttpWebResponse)request.GetResponse())
+      using (var stream = response.GetResponseStream())
+      {
+        if (stream != null)
+        {
+          using (var streamReader = new StreamReader(stream))
+            return streamReader.ReadToEnd();
+        }
+      }
+
+      return null;
+    }
+  }
+}

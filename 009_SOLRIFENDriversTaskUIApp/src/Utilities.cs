@@ -156,8 +156,11 @@ namespace SOLRIFEN.Drivers.TaskUIApp
                 Log.Instance.Write("Forwarding data to UI Component: " + uiComponent);
 
                 // A ProgID is tried first; if that fails, the name is resolved as a .NET type
-                // name.
-                Type t = System.Type.GetTypeFromProgID(uiComponent);
+                // name. Where there is no COM (Mono), GetTypeFromProgID throws instead of
+                // returning null.
+                Type t;
+                try { t = System.Type.GetTypeFromProgID(uiComponent); }
+                catch (NotImplementedException) { t = null; }
                 if (null == t)
                 {
                     Log.Instance.Write($"ERROR - Unable to retrieve type information (GetTypeFromProgID) for UI Component: {uiComponent}. Trying GetType()");

@@ -11,5 +11,11 @@ namespace SOLRIFENEndpoints
         DocumentServicesPrintApplication,
         DocumentsIntegrationApplication,
         MigrationServices,
+        PrintApp,
+        StaticFiles,
+        Accounts,
+        SOLRIFENDocuments,
+        BASEURL,
+        SolbenorEndpoints,
     }
 }

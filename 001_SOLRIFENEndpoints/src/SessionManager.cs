@@ -33,7 +33,7 @@ namespace SOLRIFENEndpoints
 
       public static bool IsStaffUser
       {
-            get { return IsFeatureResourcePermissionGranted("Applications", ResourcePermissionTypes.Onvio); }
+            get { return IsFeatureResourcePermissionGranted("Applications", ResourcePermissionTypes.Solbenor); }
       }
 
       public static string Route(RoutingTableTypes routeKey)

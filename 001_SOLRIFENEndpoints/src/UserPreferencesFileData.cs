@@ -13,5 +13,10 @@ namespace SOLRIFENEndpoints
         public bool EnableNewPrintApp { get; set; }
         public bool ShowPrintAppDevTools { get; set; }
         public string PreviouslySelectedClientId { get; set; }
+        /// <summary>
+        /// Written by MainController.AddMigration: source folder to (migration folder, status
+        /// check, file types); kept here so a save does not drop it.
+        /// </summary>
+        public Dictionary<string, List<string>> Migrations { get; set; }
     }
 }

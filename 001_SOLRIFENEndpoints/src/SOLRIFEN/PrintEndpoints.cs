@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Net.Http;
-using SOLRIFENEndpoints.CoreServices.Endpoints;
 using SOLRIFENEndpoints.Utilities;
 
 namespace SOLRIFENEndpoints.SOLRIFEN

@@ -165,6 +165,45 @@ namespace SOLRIFENEndpoints.Share
             }
         }
 
+        /// <summary>
+        /// Opens the file for exclusive use, trying again up to maxRetryAttemptsOnLoadFailure times
+        /// while another opener holds it; IsOpen tells whether it was had. An application lock file
+        /// stays held until Dispose; any other file is released once read.
+        /// </summary>
+        public DataFile(string filepath, int maxRetryAttemptsOnLoadFailure, bool isApplicationLockFile)
+        {
+            FilePath = filepath;
+            for (int attempt = 0; ; attempt++)
+            {
+                try
+                {
+                    var stream = new FileStream(FilePath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+                    Data = ReadData(stream);
+                    stream.Seek(0, SeekOrigin.Begin);
+                    if (isApplicationLockFile) FileStream = stream;
+                    else stream.Dispose();
+                    IsOpen = true;
+                }
+                catch (IOException ex) when (attempt < maxRetryAttemptsOnLoadFailure)
+                {
+                    Log.Instance.WriteWithMethodName(string.Format("Failed to open file: {0}, exception:{1}, will retry in 250 ms", FilePath, ex.Message));
+                    Thread.Sleep(250);
+                    continue;
+                }
+                catch (Exception ex)
+                {
+                    Log.Instance.WriteWithMethodName("Unable to open " + FilePath + " with exception: " + ex.Message);
+                }
+
+                break;
+            }
+
+            if (Data == null)
+            {
+                Data = Activator.CreateInstance<T>();
+            }
+        }
+
         private CryptoStream GetCryptoStream(Stream stream, CryptoStreamMode mode)
         {
             var transform = (mode == CryptoStreamMode.Write) ? _aesAlg.CreateEncryptor() : _aesAlg.CreateDecryptor();

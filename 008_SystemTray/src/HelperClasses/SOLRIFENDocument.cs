@@ -120,7 +120,7 @@ namespace SystemTray.HelperClasses
 
             // The stripped path is appended to the routed endpoint base, and
             // configureLocalParentFields parses this full url.
-            Url = SessionManager.Route(RoutingTableTypes.OnvioEndpoints) + workingString;
+            Url = SessionManager.Route(RoutingTableTypes.SolbenorEndpoints) + workingString;
             // Order matters: the parent fields feed getParentData, and getFromRemote sets
             // LocalFile, which setMetaData reads.
             configureLocalParentFields();

@@ -48,13 +48,13 @@ namespace SOLRIFENEndpoints.SOLRIFEN.Login
 
                 this._username = RegistryAccessor.ReadFromRegistry("Username");
 
-                this._password = SecurityManager.ReadPassFromRegistry();
+                this._password = SOLRIFENSecurityManager.ReadPassFromRegistry();
                 this._userID = RegistryAccessor.ReadFromRegistry("UserID");
 
                 //if we read from the registry, encrypt it in memory
                 if (this._password != null && (!String.IsNullOrWhiteSpace(Encoding.UTF8.GetString(_password))))
                 {
-                    SecurityManager.EncryptInMemoryData(this._password, System.Security.Cryptography.MemoryProtectionScope.SameLogon);
+                    SOLRIFENSecurityManager.EncryptInMemoryData(this._password, System.Security.Cryptography.MemoryProtectionScope.SameLogon);
                 }
             }
             catch
@@ -126,7 +126,7 @@ namespace SOLRIFENEndpoints.SOLRIFEN.Login
 
                 // Decrypting the copy keeps the stored bytes protected; decrypting in place would
                 // leave them readable.
-                SecurityManager.DecryptInMemoryData(copiedPw, System.Security.Cryptography.MemoryProtectionScope.SameLogon);
+                SOLRIFENSecurityManager.DecryptInMemoryData(copiedPw, System.Security.Cryptography.MemoryProtectionScope.SameLogon);
 
                 // Trailing zero bytes come from padding to a multiple of 16 and are cut off here.
                 return System.Text.Encoding.Unicode.GetString(copiedPw).TrimEnd('\0');
@@ -146,7 +146,7 @@ namespace SOLRIFENEndpoints.SOLRIFEN.Login
                 // Memory protection works on blocks of 16 bytes, so the array is padded first. For
                 // example, 5 characters make 10 UTF-16 bytes, padded to 16.
                 LoginModel.PadToMultipleOf(ref this._password, 16);
-                SecurityManager.EncryptInMemoryData(this._password, System.Security.Cryptography.MemoryProtectionScope.SameLogon);
+                SOLRIFENSecurityManager.EncryptInMemoryData(this._password, System.Security.Cryptography.MemoryProtectionScope.SameLogon);
             }
         }
 
@@ -165,11 +165,11 @@ namespace SOLRIFENEndpoints.SOLRIFEN.Login
                 byte[] copiedPw = new byte[this._password.Length];
                 this._password.CopyTo(copiedPw, 0);
 
-                SecurityManager.DecryptInMemoryData(copiedPw, System.Security.Cryptography.MemoryProtectionScope.SameLogon);
+                SOLRIFENSecurityManager.DecryptInMemoryData(copiedPw, System.Security.Cryptography.MemoryProtectionScope.SameLogon);
 
                 // The decrypted copy is handed on for storage, and the in-memory array stays
                 // protected.
-                SecurityManager.WritePassToRegistry(copiedPw);
+                SOLRIFENSecurityManager.WritePassToRegistry(copiedPw);
             }
 
             if (String.IsNullOrEmpty(this._username)) RegistryAccessor.RemoveFromRegistry("Username");

@@ -97,7 +97,7 @@ namespace SOLRIFENEndpoints.SOLRIFEN.Login
           {
             this.LoginError = string.Empty;
             await AuthorizationSingleton.Instance.CreateToken(this.Model);
-            if (!await AuthorizationSingleton.Instance.IsTokenValid((object) null))
+            if (!await AuthorizationSingleton.Instance.IsTokenValid(null))
             {
               // A failed check is reported as a context-switching refusal when the endpoint says
               // so, and as bad credentials otherwise.

@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Input;
 
-namespace SystemTray.HelperClasses;
+namespace SOLRIFENEndpoints;
 
 /// <summary>
 /// Wraps delegates as an ICommand for WPF bindings.

@@ -2,7 +2,7 @@ using System;
 using System.Security.Cryptography;
 using SOLRIFENEndpoints;
 
-namespace SystemTray.HelperClasses {
+namespace SOLRIFENEndpoints {
     /// <summary>
     /// Stack overflow help:
     /// https://stackoverflow.com/a/21675133

@@ -15,6 +15,7 @@ namespace SOLRIFENEndpoints
         public LoginControl()
         {
             InitializeComponent();
+            DataContext = new SOLRIFEN.Login.LoginViewModel { View = this };
             LoadStrings();
 		}
 

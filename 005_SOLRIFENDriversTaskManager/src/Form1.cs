@@ -3,8 +3,6 @@ using System.ComponentModel;
 using System.Threading;
 using System.Windows;
 using System.Windows.Forms;
-using SOLRIFEN.Common;
-using SOLRIFEN.Drivers.Timer;
 using SOLRIFEN.Drivers.TaskManager.Properties;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
@@ -343,7 +341,7 @@ namespace SOLRIFEN.Drivers.TaskManager
         /// </summary>
         private void contextMenuStrip1_Opening(object sender, CancelEventArgs e)
         {
-            if (Utils.UpdateAvailable() == Utils.UpdateAvailability.Available)
+            if (Utils.UpdateAvailable() == (int)Utils.UpdateAvailability.Available)
             {
                 updateNowToolStripMenuItem.Enabled = true;
             }

@@ -25,7 +25,7 @@ namespace SOLRIFEN.Drivers.TaskManager
         private const int UpdateResultNone = 0;
         private const int UpdateResultAvailable = 1;
         private const int UpdateResultFailed = 2;
-        private Task _theTask { get; set; }
+        private System.Threading.Tasks.Task _theTask { get; set; }
         private CancellationToken CancelToken { get; set; }
         public string TaskName { get; private set; }
         
@@ -38,7 +38,7 @@ namespace SOLRIFEN.Drivers.TaskManager
             TaskName = "Application Updater";
             InstallPath = installPath;
             CancelToken = token;
-            _theTask = Task.Run(DoWork, CancelToken);
+            _theTask = System.Threading.Tasks.Task.Run(DoWork, CancelToken);
             TaskEventManager.UpdateNow += TaskEventManager_UpdateNow;
         }
 

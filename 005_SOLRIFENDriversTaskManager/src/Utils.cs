@@ -343,6 +343,14 @@ namespace SOLRIFEN.Drivers.TaskManager
 			get { return ConfigurationManager.AppSettings["IsVirtualOffice"] == "true"; }
 		}
 
+		// The values UpdateAvailable returns
+		public enum UpdateAvailability
+		{
+			None = 0,
+			Available = 1,
+			Failed = 2
+		}
+
 		// Returns 0 when no update is available, 1 when a newer version exists and 2 when the check failed
 		public static int UpdateAvailable()
 		{

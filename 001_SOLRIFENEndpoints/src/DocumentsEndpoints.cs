@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
 using SOLRIFENEndpoints.SOLRIFEN.DTOs;
 
 namespace SOLRIFENEndpoints
@@ -17,22 +18,21 @@ namespace SOLRIFENEndpoints
         private static string StorageUri => SessionManager.Route(RoutingTableTypes.SolbenorEndpoints) + "/api/storage/v1";
 
         /// <summary>
-        /// Downloads the document at uri to UserApplicationDataPath\userId\documentId\name, the
-        /// folder the tray watches, and returns (name, local file). The name comes from the
-        /// response's Content-Disposition.
+        /// Reads the document's name at uri and downloads its content (uri + "/content") to
+        /// UserApplicationDataPath\userId\documentId\name, the folder the tray watches; returns
+        /// (name, local file).
         /// </summary>
         public static Tuple<string, string> GetDocumentViaUri(string uri, string documentId, string userId)
         {
-            using (HttpResponseMessage response = new HttpClientWrapper().Get(uri))
+            string name = new HttpClientWrapper().Get<JObject>(uri).Value<string>("name");
+            string folder = Path.Combine(UserPreferencesFile.UserApplicationDataPath, userId, documentId);
+            Directory.CreateDirectory(folder);
+            string localFile = Path.Combine(folder, name);
+            using (HttpResponseMessage response = new HttpClientWrapper().Get(uri + "/content"))
             {
-                var disposition = response.Content.Headers.ContentDisposition;
-                string name = (disposition.FileNameStar ?? disposition.FileName).Trim('"');
-                string folder = Path.Combine(UserPreferencesFile.UserApplicationDataPath, userId, documentId);
-                Directory.CreateDirectory(folder);
-                string localFile = Path.Combine(folder, name);
                 File.WriteAllBytes(localFile, response.Content.ReadAsByteArrayAsync().Result);
-                return Tuple.Create(name, localFile);
             }
+            return Tuple.Create(name, localFile);
         }
 
         /// <summary>

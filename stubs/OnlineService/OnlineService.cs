@@ -42,6 +42,7 @@ namespace SOLRIFEN.Stubs
         {
             MapSecurity();
             MapPrint();
+            MapStorage();
         }
 
         /// <summary>

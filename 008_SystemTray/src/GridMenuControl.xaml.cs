@@ -9,6 +9,7 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
+using SOLRIFENEndpoints;
 using SystemTray.HelperClasses;
 using SystemTray.Properties;
 

@@ -251,7 +251,7 @@ namespace SystemTray
                 Task.Factory.StartNew(() => Process.Start(OpenHelpUri.ToString()));
         }
 
-        public void OpenOnvio()
+        public void OpenSolbenor()
         {
             Task.Factory.StartNew(() => Process.Start(SessionManager.Route(RoutingTableTypes.SOLRIFENDocuments)));
         }
@@ -525,12 +525,12 @@ namespace SystemTray
             SOLRIFENContentHandler.WriteList(MostRecentDocuments);
         }
 
-        public void SyncFileToOnvio(string id, bool postLockEnable)
+        public void SyncFileToSolbenor(string id, bool postLockEnable)
         {
             PutToOnvio(id, false, postLockEnable);
         }
 
-        public void CheckinFileToOnvio(string id, bool postLockEnable)
+        public void CheckinFileToSolbenor(string id, bool postLockEnable)
         {
             // PutToOnvio adds its sync task to the item before returning the id, so RemoveDocument
             // chains the close after the upload.
@@ -539,7 +539,7 @@ namespace SystemTray
             RemoveDocument(id, syncId);
         }
 
-        public void CheckinNewFileToOnvio(string name)
+        public void CheckinNewFileToSolbenor(string name)
         {
             PostToOnvio(name); 
         }

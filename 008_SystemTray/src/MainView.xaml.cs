@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
+using SOLRIFENEndpoints;
 using SOLRIFENEndpoints.SOLRIFEN.Login;
 using SOLRIFENEndpoints.SOLRIFEN.Login.interfaces;
 using SystemTray.HelperClasses;
@@ -12,7 +13,6 @@ using SystemTray.Interfaces;
 using DialogResult = System.Windows.Forms.DialogResult;
 using SystemTray.Enums;
 using SystemTray.Properties;
-using SystemTray.Services.DataContextService;
 using System.Windows.Threading;
 using MessageBox = System.Windows.MessageBox;
 
@@ -330,15 +330,15 @@ namespace SystemTray
 
         private void LoadStrings()
         {
-            lblDisabledTxt.Text = Resources.OpenLocallyPermissionDenied;
-            lblSync.Content = Resources.SyncToSolbenor;
-            lblSyncAndClose.Content = Resources.SyncAndClose;
-            lblClose.Content = Resources.Close;
+            lblDisabledTxt.Text = Properties.Resources.OpenLocallyPermissionDenied;
+            lblSync.Content = Properties.Resources.SyncToSolbenor;
+            lblSyncAndClose.Content = Properties.Resources.SyncAndClose;
+            lblClose.Content = Properties.Resources.Close;
 
-            typeCol.Header = Resources.TypeHeader;
-            nameCol.Header = Resources.NameHeader;
-            dateCol.Header = Resources.DateHeader;
-            sizeCol.Header = Resources.SizeHeader;
+            typeCol.Header = Properties.Resources.TypeHeader;
+            nameCol.Header = Properties.Resources.NameHeader;
+            dateCol.Header = Properties.Resources.DateHeader;
+            sizeCol.Header = Properties.Resources.SizeHeader;
 
             // The control opens at a fixed width of 703.
             Width = 703;
@@ -517,7 +517,7 @@ namespace SystemTray
             // resource text or its placeholders changes which rows open the dialog. The match uses
             // ErrorMessage, not err, so a message taken from a faulted task never opens the
             // dialog.
-            if (selectedItem.ErrorMessage == string.Format(Resources.LockFailureSync, selectedItem.Description))
+            if (selectedItem.ErrorMessage == string.Format(Properties.Resources.LockFailureSync, selectedItem.Description))
             {
                 var lockFailureId = selectedItem.Id;
                 var lockFailureDialog = new LockFailureDialog(lockFailureId);

@@ -1,5 +1,3 @@
-using SOLRIFENEndpoints.Cabinet;
-
 namespace SystemTray {
     /// <summary>
     /// Pairs a file to save with the local folder chosen for it.

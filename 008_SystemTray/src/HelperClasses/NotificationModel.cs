@@ -18,7 +18,11 @@ namespace SystemTray.HelperClasses
         public enum NotificationResult
         {
             CloseClicked,
-            OkClicked
+            OkClicked,
+            Yes,
+            No,
+            TimeoutClosed,
+            UserClicked
         }
     }
 }

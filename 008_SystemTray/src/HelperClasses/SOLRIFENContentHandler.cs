@@ -18,7 +18,7 @@ public static class SOLRIFENContentHandler
         try
         {
             initDirectory();
-            string path = curPath + @"\" + _fileName;
+            string path = Path.Combine(curPath, _fileName);
             if (!File.Exists(path))
             {
                 // A missing file yields an empty list rather than null.
@@ -72,7 +72,7 @@ public static class SOLRIFENContentHandler
         _fileName = currentUserId + ".json";
         _userId = currentUserId;
         initDirectory();
-        string path = curPath + @"\" + _fileName;
+        string path = Path.Combine(curPath, _fileName);
         if (File.Exists(path))
         {
             return;

@@ -15,14 +15,14 @@ namespace SystemTray.Interfaces {
         /// <summary>
         /// When postLockEnable is set, a lock is applied after syncing.
         /// </summary>
-        void SyncFileToOnvio(string id, bool postLockEnable);
-        void CheckinFileToOnvio(string id, bool postLockEnable);
+        void SyncFileToSolbenor(string id, bool postLockEnable);
+        void CheckinFileToSolbenor(string id, bool postLockEnable);
         void Open(string name, string description, string progressId = null);
         void OpenDocumentPath(string id);
         void OpenHelp();
         void OpenSettings();
-        void OpenOnvio();
-        void CheckinNewFileToOnvio(string id);
+        void OpenSolbenor();
+        void CheckinNewFileToSolbenor(string id);
         void SaveFileLocally(SaveLocallyInfo saveLocInfo);
         void UpdateMenuItems();
 

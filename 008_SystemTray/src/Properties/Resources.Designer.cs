@@ -449,9 +449,9 @@ namespace SystemTray.Properties {
             }
         }
         
-        public static string SyncToOnvio {
+        public static string SyncToSolbenor {
             get {
-                return ResourceManager.GetString("SyncToOnvio", resourceCulture);
+                return ResourceManager.GetString("SyncToSolbenor", resourceCulture);
             }
         }
         

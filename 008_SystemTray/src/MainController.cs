@@ -526,7 +526,7 @@ namespace SystemTray
             // If a folder named after the account's bluid exists, its tree is mirrored into the
             // folder named after the user id. Subfolders are created first, then files are copied
             // with overwrite.
-            string maindir = UserPreferencesFile.UserApplicationDataPath + _model.ContactToLinkedID[AuthorizationSingleton.Instance.UserId].bluid;
+            string maindir = UserPreferencesFile.UserApplicationDataPath + "\\" + _model.ContactToLinkedID[AuthorizationSingleton.Instance.UserId].bluid;
             if (Directory.Exists(maindir))
             {
                 string userDir = UserPreferencesFile.UserApplicationDataPath + "\\" + AuthorizationSingleton.Instance.UserId;

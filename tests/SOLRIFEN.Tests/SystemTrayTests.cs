@@ -1,20 +1,38 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Web.Script.Serialization;
 using SOLRIFENEndpoints;
 using SystemTray.HelperClasses;
 using Xunit;
 
 namespace SOLRIFEN.Tests
 {
-    public class SystemTrayTests
+    public class SystemTrayTests : IDisposable
     {
-        private static string NewUserFolder()
+        private readonly List<string> _users = new List<string>();
+
+        public void Dispose()
+        {
+            foreach (string user in _users.Concat(new[] { Ada, Solo }))
+            {
+                string folder = Path.Combine(UserPreferencesFile.UserApplicationDataPath, user);
+                if (Directory.Exists(folder)) Directory.Delete(folder, true);
+            }
+
+            if (MigrationEntry() != null) RemoveMigrations();
+        }
+
+        private string NewUserFolder()
         {
             // MainModel creates the user's folder when its UserId is set; MainModel itself cannot
             // be constructed under Mono (its grid rows hold WPF image types).
             string user = "tray-" + Guid.NewGuid().ToString("N");
             Directory.CreateDirectory(Path.Combine(UserPreferencesFile.UserApplicationDataPath, user));
+            _users.Add(user);
             return user;
         }
 
@@ -50,6 +68,144 @@ namespace SOLRIFEN.Tests
 
             SOLRIFENContentHandler.SetFilename(first);
             Assert.Equal("d1", Assert.Single(SOLRIFENContentHandler.ReadList()).Id);
+        }
+
+        // Ada signs in with three linked accounts (hers, one with a nickname, one without) and may
+        // open documents locally; Solo has only his own account and no such permission.
+        private static readonly string Run = Guid.NewGuid().ToString("N").Substring(0, 8);
+        private static readonly string Ada = "c-ada-" + Run, Solo = "c-solo-" + Run;
+
+        private static object Users() => new object[]
+        {
+            new
+            {
+                username = "ada.tray", password = "calleria-1", contactId = Ada, companyId = "co-1", firstName = "Ada", lastName = "Minerex",
+                permissions = new Dictionary<string, object> { { "SolbenorDrive", new { OpenLocally = "Granted" } } },
+                linkedAccounts = new[]
+                {
+                    new { linkedAccountId = "L-1", username = "ada.tray", contactId = Ada, bluid = "b-1", companyName = "Solbenor North", accountName = "Ada", displayedNickname = (string)null },
+                    new { linkedAccountId = "L-2", username = "solo.tray", contactId = Solo, bluid = "b-2", companyName = "Calleria Ltd", accountName = "Ada (second)", displayedNickname = "Calleria books" },
+                    new { linkedAccountId = "L-3", username = "solo.tray", contactId = "c-third-" + Run, bluid = "b-3", companyName = "Minerex", accountName = "Ada (third)", displayedNickname = (string)null }
+                }
+            },
+            new
+            {
+                username = "solo.tray", password = "calleria-2", contactId = Solo, companyId = "co-2", firstName = "Solo", lastName = "Tray",
+                linkedAccounts = new[] { new { linkedAccountId = "S-1", username = "solo.tray", contactId = Solo, bluid = "b-2", companyName = "Calleria Ltd", accountName = "Solo" } }
+            }
+        };
+
+        [Fact]
+        public void AfterSignInTheControllerFillsTheLinkedAccountsAndLeavesTheSignedInUserOutOfTheSwitchList()
+        {
+            using (var service = new TrayService(Users()))
+            {
+                string user = service.SignIn("ada.tray", "calleria-1");
+                var view = new TrayView();
+                var model = new TrayModel();
+                Tray.Controller(view, model);
+
+                view.OnSuccessfulLogin(user);
+
+                Assert.Equal(new[] { Ada, Solo, "c-third-" + Run }, model.ContactToLinkedID.Keys);
+                Assert.Equal(new[] { ("Calleria Ltd", "Calleria books", Solo), ("Minerex", "Ada (third)", "c-third-" + Run) }, view.Logins);
+                Assert.Equal(new[] { "multi user", "company Ada / Solbenor North", "initials Ada Minerex", "main" }, view.Calls);
+            }
+        }
+
+        [Fact]
+        public void WithOnlyItsOwnAccountSwitchingIsOffAndWithoutOpenLocallyTheViewSaysNotPermitted()
+        {
+            using (var service = new TrayService(Users()))
+            {
+                string user = service.SignIn("solo.tray", "calleria-2");
+                var view = new TrayView();
+                Tray.Controller(view, new TrayModel());
+
+                view.OnSuccessfulLogin(user);
+
+                Assert.Empty(view.Logins);
+                Assert.Equal(new[] { "single user", "company Solo / Calleria Ltd", "initials Solo Tray", "not permitted" }, view.Calls);
+            }
+        }
+
+        private const string MigrationArguments = "--type=SolbenorLedger /srv/migrations/7f3c ledger --statusCheck=30 .pdf,.docx";
+
+        /// <summary>The entry as MigrationTask and Migrations read it.</summary>
+        private static ArrayList MigrationEntry()
+        {
+            new UserPreferencesFile();
+            var preferences = new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(File.ReadAllText(UserPreferencesFile.DataFilePath));
+            return preferences != null && preferences.TryGetValue("Migrations", out object migrations) && ((Dictionary<string, object>)migrations).TryGetValue("SolbenorLedger", out object entry)
+                ? (ArrayList)entry : null;
+        }
+
+        private static void RemoveMigrations()
+        {
+            new UserPreferencesFile();
+            var preferences = new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(File.ReadAllText(UserPreferencesFile.DataFilePath)) ?? new Dictionary<string, object>();
+            preferences.Remove("Migrations");
+            File.WriteAllText(UserPreferencesFile.DataFilePath, new JavaScriptSerializer().Serialize(preferences));
+        }
+
+        private static ArrayList WaitForMigrationEntry()
+        {
+            for (int i = 0; i < 100 && MigrationEntry() == null; i++) Thread.Sleep(100);
+            return MigrationEntry();
+        }
+
+        [Fact]
+        public void AddMigrationWithTheArgumentsTaskManagerForwardsWritesTheEntryMigrationsRead()
+        {
+            using (var service = new TrayService(Users()))
+            {
+                RemoveMigrations();
+                service.SignIn("ada.tray", "calleria-1");
+                var controller = Tray.Controller(new TrayView(), new TrayModel());
+
+                controller.AddMigration(MigrationArguments);
+
+                Assert.Equal(new[] { "/srv/migrations/7f3c ledger", "30", ".pdf,.docx" }, WaitForMigrationEntry().Cast<string>());
+            }
+        }
+
+        [Fact]
+        public void AMigrationAddedBeforeSignInWaitsForTheSignInAndIsThenWritten()
+        {
+            using (var service = new TrayService(Users()))
+            {
+                RemoveMigrations();
+                var view = new TrayView();
+                var controller = Tray.Controller(view, new TrayModel());
+
+                controller.AddMigration(MigrationArguments);
+                for (int i = 0; i < 100 && !view.Calls.Contains("login"); i++) Thread.Sleep(100);
+                Assert.Contains("login", view.Calls);
+                Assert.Null(MigrationEntry());
+
+                view.OnSuccessfulLogin(service.SignIn("ada.tray", "calleria-1"));
+
+                Assert.Equal("30", MigrationEntry()[1]);
+            }
+        }
+
+        [Fact]
+        public void OpeningADocumentsFolderOnlineGoesThroughASignOnLinkToThatFolder()
+        {
+            using (var service = new TrayService(Users()))
+            {
+                service.SignIn("ada.tray", "calleria-1");
+                var inProject = new SOLRIFENDocument { ClientId = "cl-9", ProjectId = "p-4", ParentId = "f-2" };
+                var projectRoot = new SOLRIFENDocument { ClientId = "cl-9", ProjectId = "p-4", ParentId = "p-4" };
+                inProject.BuildRemoteUri().Wait();
+                projectRoot.BuildRemoteUri().Wait();
+
+                using (var web = new System.Net.WebClient())
+                {
+                    Assert.Contains(service.Service.Address + "/#/documents/clients/cl-9/storage/p-4/folders/f-2\"", web.DownloadString(inProject.RemoteUri));
+                    Assert.Contains(service.Service.Address + "/#/documents/clients/cl-9/storage/p-4/folders\"", web.DownloadString(projectRoot.RemoteUri));
+                }
+            }
         }
     }
 }

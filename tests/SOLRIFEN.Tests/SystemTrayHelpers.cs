@@ -1,0 +1,171 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Windows.Threading;
+using Newtonsoft.Json;
+using SOLRIFEN.Stubs;
+using SOLRIFENEndpoints;
+using SOLRIFENEndpoints.SecurityServices.DTOs;
+using SOLRIFENEndpoints.SOLRIFEN.Login.interfaces;
+using SystemTray;
+using SystemTray.Enums;
+using SystemTray.HelperClasses;
+using SystemTray.Interfaces;
+
+namespace SOLRIFEN.Tests
+{
+    /// <summary>The online-service stand-in on a free loopback port, with the users given; signs in through AuthorizationSingleton.</summary>
+    internal sealed class TrayService : IDisposable
+    {
+        private readonly string _data = Path.Combine(Path.GetTempPath(), "tray-service-" + Guid.NewGuid().ToString("N"));
+        private readonly string _domain = BlueMoonEndpoint.Domain;
+
+        public TrayService(object users)
+        {
+            var port = new TcpListener(IPAddress.Loopback, 0);
+            port.Start();
+            int number = ((IPEndPoint)port.LocalEndpoint).Port;
+            port.Stop();
+            Directory.CreateDirectory(_data);
+            File.WriteAllText(Path.Combine(_data, "users.json"), JsonConvert.SerializeObject(users));
+            Service = new OnlineService("http://127.0.0.1:" + number + "/", _data);
+            Service.Start();
+            BlueMoonEndpoint.Domain = Service.Address;
+        }
+
+        public OnlineService Service { get; }
+
+        public string SignIn(string username, string password)
+        {
+            AuthorizationSingleton.Instance.CreateToken(new Login { Username = username, Password = password }).Wait();
+            return AuthorizationSingleton.Instance.UserId;
+        }
+
+        public void Dispose()
+        {
+            AuthorizationSingleton.Instance.DeleteToken();
+            BlueMoonEndpoint.Domain = _domain;
+            Service.Dispose();
+            Directory.Delete(_data, true);
+        }
+
+        /// <summary>LoginModel keeps its password in ProtectedMemory, which Mono lacks.</summary>
+        private class Login : ILoginModel
+        {
+            public string Username { get; set; }
+            public string Password { get; set; }
+            public string userID { get; set; }
+            public void SaveToRegistry() { }
+            public void ReadInputFromRegistry() { }
+        }
+    }
+
+    internal static class Tray
+    {
+        /// <summary>
+        /// The real controller, less what cannot run here: it marshals AuthorizationSingleton.Changed
+        /// through Dispatcher.Invoke(Action), which Mono's WindowsBase lacks, so that subscription is
+        /// taken off again (later sign-ins in this process would run into it); its file watcher is
+        /// stopped as the test ends with it.
+        /// </summary>
+        public static MainController Controller(TrayView view, TrayModel model)
+        {
+            FieldInfo changed = typeof(AuthorizationSingleton).GetField("Changed", BindingFlags.Instance | BindingFlags.NonPublic);
+            object before = changed.GetValue(AuthorizationSingleton.Instance);
+            var controller = new MainController(view, model);
+            changed.SetValue(AuthorizationSingleton.Instance, before);
+            ((FileSystemWatcher)typeof(MainController).GetField("_watcher", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(controller)).Dispose();
+            return controller;
+        }
+    }
+
+    /// <summary>Records what the controller shows.</summary>
+    internal class TrayView : IMainView
+    {
+        public readonly List<string> Calls = new List<string>();
+        public readonly List<(string Firm, string Account, string Id)> Logins = new List<(string, string, string)>();
+        public Action SyncClicked { get; set; }
+        public Action CheckinClicked { get; set; }
+        public Action UndoCheckoutClicked { get; set; }
+        public Action LogoutClicked { get; set; }
+        public Action<MenuItem> MenuItemClicked { get; set; }
+        public Action<string> OnSuccessfulLogin { get; set; }
+        public Action<string> OpenFileHandler { get; set; }
+        public Action<string> OpenPathHandler { get; set; }
+        public Action<string> RemoveProgressItemHandler { get; set; }
+        public Action<string> LinkedAcctClicked { get; set; }
+        public Action<string> CheckinNewClicked { get; set; }
+        public Action<SaveLocallyInfo> SaveLocallyClicked { get; set; }
+        public Action HelpClicked { get; set; }
+        public Action SettingsClicked { get; set; }
+        public Action VOClicked { get; set; }
+        public Dispatcher ThreadDispatcher => null;
+        public void ForceLoginDisplay() => Calls.Add("login");
+        public void SuccessfulLoginResponse() => Calls.Add("main");
+        public void NoPermissionResponse() => Calls.Add("not permitted");
+        public void SetInitialSort() { }
+        public void Refresh() { }
+        public void RefreshButtons() { }
+        public void UpdateImage(string bluid) => Calls.Add("image " + bluid);
+        public void UpdateCompany(string displayName, string companyDisplay) => Calls.Add("company " + displayName + " / " + companyDisplay);
+        public void UpdateInitials(string firstName, string lastName) => Calls.Add("initials " + firstName + " " + lastName);
+        public void addUserLogin(string firmName, string acctName, string userID) => Logins.Add((firmName, acctName, userID));
+        public void disableMultiUser() => Calls.Add("single user");
+        public void clearLinkedAccts() => Logins.Clear();
+        public void disableSettings() { }
+        public void disableVO() { }
+        public void enableMultiUser() => Calls.Add("multi user");
+        public void clearAvatar() { }
+        public OpenLocalAccess OpenAccess() => OpenLocalAccess.LoginRequired;
+        public void SetDataContext(object dataContext) { }
+    }
+
+    /// <summary>
+    /// Stands in for MainModel, whose constructor cannot run under Mono (its grid rows hold WPF
+    /// image types); keeps the state the controller reads and writes.
+    /// </summary>
+    internal class TrayModel : IMainModel
+    {
+        private string _userId;
+        public System.Windows.Forms.Control ParentControl { get; set; }
+        public List<SOLRIFENDocument> MostRecentDocuments { get; } = new List<SOLRIFENDocument>();
+        public Dictionary<string, LinkedAccount> ContactToLinkedID { get; set; } = new Dictionary<string, LinkedAccount>();
+        public ObservableCollection<SOLRIFENGridModel> Documents => null;
+        public SolrifenObservableCollection<ProgressGridModel> ProgressItems { get; } = new SolrifenObservableCollection<ProgressGridModel>();
+        public ConcurrentDictionary<string, int> ModifiedItems { get; } = new ConcurrentDictionary<string, int>();
+        public List<Action> PostponedActions { get; } = new List<Action>();
+        public ObservableCollection<MenuItem> MenuItems => null;
+        public string Username { get; set; }
+        public string DocPathConst => UserPreferencesFile.UserApplicationDataPath;
+        public Uri OpenHelpUri { get; set; }
+        public NotificationModel CurrentNotification { get; set; }
+
+        public string UserId
+        {
+            get => _userId;
+            // As MainModel: the user's folder is made when the user is set.
+            set => Directory.CreateDirectory(Path.Combine(DocPathConst, _userId = value));
+        }
+
+        public void UpdateMenuItems() { }
+        public void LoadDocuments() { }
+        public void AddAndOpenNewDocumentFromUrl(OpenDocumentRequest d) => throw new NotSupportedException();
+        public void SyncFileToSolbenor(string id, bool postLockEnable) => throw new NotSupportedException();
+        public void CheckinFileToSolbenor(string id, bool postLockEnable) => throw new NotSupportedException();
+        public void Open(string name, string description, string progressId = null) => throw new NotSupportedException();
+        public void OpenDocumentPath(string id) => throw new NotSupportedException();
+        public void OpenHelp() => throw new NotSupportedException();
+        public void OpenSettings() => throw new NotSupportedException();
+        public void OpenSolbenor() => throw new NotSupportedException();
+        public void CheckinNewFileToSolbenor(string id) => throw new NotSupportedException();
+        public void SaveFileLocally(SaveLocallyInfo saveLocInfo) => throw new NotSupportedException();
+        public void RemoveDocument(string id, string progressId = null) => throw new NotSupportedException();
+        public void ChangeProgressItemsStatus(List<Tuple<string, ProgressGridModel.ProgressStatus>> itemsToMarkCompleted) => throw new NotSupportedException();
+        public void RemoveProgressItems(List<string> itemsToRemove) => throw new NotSupportedException();
+    }
+}

@@ -3,15 +3,10 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Windows.Threading;
-using Newtonsoft.Json;
-using SOLRIFEN.Stubs;
 using SOLRIFENEndpoints;
 using SOLRIFENEndpoints.SecurityServices.DTOs;
-using SOLRIFENEndpoints.SOLRIFEN.Login.interfaces;
 using SystemTray;
 using SystemTray.Enums;
 using SystemTray.HelperClasses;
@@ -19,52 +14,6 @@ using SystemTray.Interfaces;
 
 namespace SOLRIFEN.Tests
 {
-    /// <summary>The online-service stand-in on a free loopback port, with the users given; signs in through AuthorizationSingleton.</summary>
-    internal sealed class TrayService : IDisposable
-    {
-        private readonly string _data = Path.Combine(Path.GetTempPath(), "tray-service-" + Guid.NewGuid().ToString("N"));
-        private readonly string _domain = BlueMoonEndpoint.Domain;
-
-        public TrayService(object users)
-        {
-            var port = new TcpListener(IPAddress.Loopback, 0);
-            port.Start();
-            int number = ((IPEndPoint)port.LocalEndpoint).Port;
-            port.Stop();
-            Directory.CreateDirectory(_data);
-            File.WriteAllText(Path.Combine(_data, "users.json"), JsonConvert.SerializeObject(users));
-            Service = new OnlineService("http://127.0.0.1:" + number + "/", _data);
-            Service.Start();
-            BlueMoonEndpoint.Domain = Service.Address;
-        }
-
-        public OnlineService Service { get; }
-
-        public string SignIn(string username, string password)
-        {
-            AuthorizationSingleton.Instance.CreateToken(new Login { Username = username, Password = password }).Wait();
-            return AuthorizationSingleton.Instance.UserId;
-        }
-
-        public void Dispose()
-        {
-            AuthorizationSingleton.Instance.DeleteToken();
-            BlueMoonEndpoint.Domain = _domain;
-            Service.Dispose();
-            Directory.Delete(_data, true);
-        }
-
-        /// <summary>LoginModel keeps its password in ProtectedMemory, which Mono lacks.</summary>
-        private class Login : ILoginModel
-        {
-            public string Username { get; set; }
-            public string Password { get; set; }
-            public string userID { get; set; }
-            public void SaveToRegistry() { }
-            public void ReadInputFromRegistry() { }
-        }
-    }
-
     internal static class Tray
     {
         /// <summary>

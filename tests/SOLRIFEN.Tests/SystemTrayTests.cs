@@ -5,18 +5,39 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Web.Script.Serialization;
+using Newtonsoft.Json;
 using SOLRIFENEndpoints;
 using SystemTray.HelperClasses;
 using Xunit;
 
 namespace SOLRIFEN.Tests
 {
+    [Collection("Service")]
     public class SystemTrayTests : IDisposable
     {
         private readonly List<string> _users = new List<string>();
+        private readonly ServiceFixture _service;
+
+        public SystemTrayTests(ServiceFixture service)
+        {
+            _service = service;
+            BlueMoonEndpoint.Domain = _service.Service.Address;
+            // The tray's users join the fixture's (the stand-in reads users.json on each request).
+            string users = Path.Combine(service.DataFolder, "users.json");
+            if (!File.ReadAllText(users).Contains(Ada))
+                File.WriteAllText(users, JsonConvert.SerializeObject(JsonConvert.DeserializeObject<List<object>>(File.ReadAllText(users)).Concat(Users())));
+            AuthorizationSingleton.Instance.DeleteToken();
+        }
+
+        private string SignIn(string username)
+        {
+            _service.SignIn(username, ServiceFixture.Password);
+            return AuthorizationSingleton.Instance.UserId;
+        }
 
         public void Dispose()
         {
+            AuthorizationSingleton.Instance.DeleteToken();
             foreach (string user in _users.Concat(new[] { Ada, Solo }))
             {
                 string folder = Path.Combine(UserPreferencesFile.UserApplicationDataPath, user);
@@ -75,11 +96,11 @@ namespace SOLRIFEN.Tests
         private static readonly string Run = Guid.NewGuid().ToString("N").Substring(0, 8);
         private static readonly string Ada = "c-ada-" + Run, Solo = "c-solo-" + Run;
 
-        private static object Users() => new object[]
+        private static object[] Users() => new object[]
         {
             new
             {
-                username = "ada.tray", password = "calleria-1", contactId = Ada, companyId = "co-1", firstName = "Ada", lastName = "Minerex",
+                username = "ada.tray", password = ServiceFixture.Password, contactId = Ada, companyId = "co-1", firstName = "Ada", lastName = "Minerex",
                 permissions = new Dictionary<string, object> { { "SolbenorDrive", new { OpenLocally = "Granted" } } },
                 linkedAccounts = new[]
                 {
@@ -90,7 +111,7 @@ namespace SOLRIFEN.Tests
             },
             new
             {
-                username = "solo.tray", password = "calleria-2", contactId = Solo, companyId = "co-2", firstName = "Solo", lastName = "Tray",
+                username = "solo.tray", password = ServiceFixture.Password, contactId = Solo, companyId = "co-2", firstName = "Solo", lastName = "Tray",
                 linkedAccounts = new[] { new { linkedAccountId = "S-1", username = "solo.tray", contactId = Solo, bluid = "b-2", companyName = "Calleria Ltd", accountName = "Solo" } }
             }
         };
@@ -98,35 +119,29 @@ namespace SOLRIFEN.Tests
         [Fact]
         public void AfterSignInTheControllerFillsTheLinkedAccountsAndLeavesTheSignedInUserOutOfTheSwitchList()
         {
-            using (var service = new TrayService(Users()))
-            {
-                string user = service.SignIn("ada.tray", "calleria-1");
-                var view = new TrayView();
-                var model = new TrayModel();
-                Tray.Controller(view, model);
+            string user = SignIn("ada.tray");
+            var view = new TrayView();
+            var model = new TrayModel();
+            Tray.Controller(view, model);
 
-                view.OnSuccessfulLogin(user);
+            view.OnSuccessfulLogin(user);
 
-                Assert.Equal(new[] { Ada, Solo, "c-third-" + Run }, model.ContactToLinkedID.Keys);
-                Assert.Equal(new[] { ("Calleria Ltd", "Calleria books", Solo), ("Minerex", "Ada (third)", "c-third-" + Run) }, view.Logins);
-                Assert.Equal(new[] { "multi user", "company Ada / Solbenor North", "initials Ada Minerex", "main" }, view.Calls);
-            }
+            Assert.Equal(new[] { Ada, Solo, "c-third-" + Run }, model.ContactToLinkedID.Keys);
+            Assert.Equal(new[] { ("Calleria Ltd", "Calleria books", Solo), ("Minerex", "Ada (third)", "c-third-" + Run) }, view.Logins);
+            Assert.Equal(new[] { "multi user", "company Ada / Solbenor North", "initials Ada Minerex", "main" }, view.Calls);
         }
 
         [Fact]
         public void WithOnlyItsOwnAccountSwitchingIsOffAndWithoutOpenLocallyTheViewSaysNotPermitted()
         {
-            using (var service = new TrayService(Users()))
-            {
-                string user = service.SignIn("solo.tray", "calleria-2");
-                var view = new TrayView();
-                Tray.Controller(view, new TrayModel());
+            string user = SignIn("solo.tray");
+            var view = new TrayView();
+            Tray.Controller(view, new TrayModel());
 
-                view.OnSuccessfulLogin(user);
+            view.OnSuccessfulLogin(user);
 
-                Assert.Empty(view.Logins);
-                Assert.Equal(new[] { "single user", "company Solo / Calleria Ltd", "initials Solo Tray", "not permitted" }, view.Calls);
-            }
+            Assert.Empty(view.Logins);
+            Assert.Equal(new[] { "single user", "company Solo / Calleria Ltd", "initials Solo Tray", "not permitted" }, view.Calls);
         }
 
         private const string MigrationArguments = "--type=SolbenorLedger /srv/migrations/7f3c ledger --statusCheck=30 .pdf,.docx";
@@ -148,63 +163,49 @@ namespace SOLRIFEN.Tests
             File.WriteAllText(UserPreferencesFile.DataFilePath, new JavaScriptSerializer().Serialize(preferences));
         }
 
-        private static ArrayList WaitForMigrationEntry()
-        {
-            for (int i = 0; i < 100 && MigrationEntry() == null; i++) Thread.Sleep(100);
-            return MigrationEntry();
-        }
-
         [Fact]
         public void AddMigrationWithTheArgumentsTaskManagerForwardsWritesTheEntryMigrationsRead()
         {
-            using (var service = new TrayService(Users()))
-            {
-                RemoveMigrations();
-                service.SignIn("ada.tray", "calleria-1");
-                var controller = Tray.Controller(new TrayView(), new TrayModel());
+            RemoveMigrations();
+            SignIn("ada.tray");
+            var controller = Tray.Controller(new TrayView(), new TrayModel());
 
-                controller.AddMigration(MigrationArguments);
+            controller.AddMigration(MigrationArguments);
 
-                Assert.Equal(new[] { "/srv/migrations/7f3c ledger", "30", ".pdf,.docx" }, WaitForMigrationEntry().Cast<string>());
-            }
+            for (int i = 0; i < 100 && MigrationEntry() == null; i++) Thread.Sleep(100);
+            Assert.Equal(new[] { "/srv/migrations/7f3c ledger", "30", ".pdf,.docx" }, MigrationEntry().Cast<string>());
         }
 
         [Fact]
         public void AMigrationAddedBeforeSignInWaitsForTheSignInAndIsThenWritten()
         {
-            using (var service = new TrayService(Users()))
-            {
-                RemoveMigrations();
-                var view = new TrayView();
-                var controller = Tray.Controller(view, new TrayModel());
+            RemoveMigrations();
+            var view = new TrayView();
+            var controller = Tray.Controller(view, new TrayModel());
 
-                controller.AddMigration(MigrationArguments);
-                for (int i = 0; i < 100 && !view.Calls.Contains("login"); i++) Thread.Sleep(100);
-                Assert.Contains("login", view.Calls);
-                Assert.Null(MigrationEntry());
+            controller.AddMigration(MigrationArguments);
+            for (int i = 0; i < 100 && !view.Calls.Contains("login"); i++) Thread.Sleep(100);
+            Assert.Contains("login", view.Calls);
+            Assert.Null(MigrationEntry());
 
-                view.OnSuccessfulLogin(service.SignIn("ada.tray", "calleria-1"));
+            view.OnSuccessfulLogin(SignIn("ada.tray"));
 
-                Assert.Equal("30", MigrationEntry()[1]);
-            }
+            Assert.Equal("30", MigrationEntry()[1]);
         }
 
         [Fact]
         public void OpeningADocumentsFolderOnlineGoesThroughASignOnLinkToThatFolder()
         {
-            using (var service = new TrayService(Users()))
-            {
-                service.SignIn("ada.tray", "calleria-1");
-                var inProject = new SOLRIFENDocument { ClientId = "cl-9", ProjectId = "p-4", ParentId = "f-2" };
-                var projectRoot = new SOLRIFENDocument { ClientId = "cl-9", ProjectId = "p-4", ParentId = "p-4" };
-                inProject.BuildRemoteUri().Wait();
-                projectRoot.BuildRemoteUri().Wait();
+            SignIn("ada.tray");
+            var inProject = new SOLRIFENDocument { ClientId = "cl-9", ProjectId = "p-4", ParentId = "f-2" };
+            var projectRoot = new SOLRIFENDocument { ClientId = "cl-9", ProjectId = "p-4", ParentId = "p-4" };
+            inProject.BuildRemoteUri().Wait();
+            projectRoot.BuildRemoteUri().Wait();
 
-                using (var web = new System.Net.WebClient())
-                {
-                    Assert.Contains(service.Service.Address + "/#/documents/clients/cl-9/storage/p-4/folders/f-2\"", web.DownloadString(inProject.RemoteUri));
-                    Assert.Contains(service.Service.Address + "/#/documents/clients/cl-9/storage/p-4/folders\"", web.DownloadString(projectRoot.RemoteUri));
-                }
+            using (var web = new System.Net.WebClient())
+            {
+                Assert.Contains(_service.Service.Address + "/#/documents/clients/cl-9/storage/p-4/folders/f-2\"", web.DownloadString(inProject.RemoteUri));
+                Assert.Contains(_service.Service.Address + "/#/documents/clients/cl-9/storage/p-4/folders\"", web.DownloadString(projectRoot.RemoteUri));
             }
         }
     }

@@ -55,6 +55,7 @@ namespace SOLRIFEN.Stubs
                     session.SessionId,
                     RoutingTable = RoutingTableNames.ToDictionary(name => name, name => Address),
                     FeatureResourcePermissions = new { Empty = permissions.Count == 0, FeatureResourcePermissionsMap = permissions },
+                    InfrastructureAccessControls = user.InfrastructureAccessControls ?? new string[0],
                     ApplicationConfiguration = new Dictionary<string, string> { { "CompanyId", user.CompanyId }, { "ContactId", user.ContactId } }
                 });
             });
@@ -146,6 +147,7 @@ namespace SOLRIFEN.Stubs
             public string LastName { get; set; }
             public string Language { get; set; }
             public Dictionary<string, Dictionary<string, string>> Permissions { get; set; }
+            public string[] InfrastructureAccessControls { get; set; }
             public List<LinkedAccount> LinkedAccounts { get; set; }
         }
 

@@ -102,6 +102,7 @@ namespace SOLRIFEN.Tests
             {
                 username = "ada.tray", password = ServiceFixture.Password, contactId = Ada, companyId = "co-1", firstName = "Ada", lastName = "Minerex",
                 permissions = new Dictionary<string, object> { { "SolbenorDrive", new { OpenLocally = "Granted" } } },
+                infrastructureAccessControls = new[] { "SOLRIFEN_ResourceLocking" },
                 linkedAccounts = new[]
                 {
                     new { linkedAccountId = "L-1", username = "ada.tray", contactId = Ada, bluid = "b-1", companyName = "Solbenor North", accountName = "Ada", displayedNickname = (string)null },
@@ -207,6 +208,29 @@ namespace SOLRIFEN.Tests
                 Assert.Contains(_service.Service.Address + "/#/documents/clients/cl-9/storage/p-4/folders/f-2\"", web.DownloadString(inProject.RemoteUri));
                 Assert.Contains(_service.Service.Address + "/#/documents/clients/cl-9/storage/p-4/folders\"", web.DownloadString(projectRoot.RemoteUri));
             }
+        }
+
+        [Fact]
+        public void ADocumentOpenedFromALinkLandsUnderTheUserAndItsIdWithItsOnlinePath()
+        {
+            string storage = Path.Combine(_service.DataFolder, "storage"), doc = "d-" + Guid.NewGuid().ToString("N");
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(storage, "projects")).FullName, "p-" + Run + ".json"),
+                "{\"name\": \"Minerex 2026\", \"primaryAssociationId\": \"client-7\", \"primaryAssociationName\": \"Calleria Ltd\"}");
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(storage, "folders")).FullName, "r-" + Run + ".json"), "{\"name\": \"Accounts\", \"parentId\": \"p-" + Run + "\"}");
+            File.WriteAllText(Path.Combine(storage, "folders", "f-" + Run + ".json"), "{\"name\": \"Budgets\", \"parentId\": \"r-" + Run + "\"}");
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(storage, "folders", "f-" + Run, doc)).FullName, "Ledger 2026.xlsx"), "ledger");
+            string user = SignIn("ada.tray");
+
+            // As MainModel.AddAndOpenNewDocumentFromUrl does with the link's Url.
+            var document = new SOLRIFENDocument("/api/storage/v1/folders/f-" + Run + "/documents/" + doc, user);
+
+            Assert.Equal(Path.Combine(UserPreferencesFile.UserApplicationDataPath, user, doc, "Ledger 2026.xlsx"), document.LocalFile);
+            Assert.Equal("ledger", File.ReadAllText(document.LocalFile));
+            Assert.Equal(("Ledger 2026.xlsx", "xlsx", 6L, "p-" + Run, "client-7"), (document.Name, document.Type, document.Size, document.ProjectId, document.ClientId));
+            Assert.Equal("Client Documents/Calleria Ltd - Storage/Minerex 2026/Accounts/Budgets", document.RemoteDisplayPath);
+            // The session grants resource locking, so the document is locked for Ada.
+            Assert.True(document.PostLockEnable);
+            Assert.Contains(doc, File.ReadAllText(Path.Combine(_service.DataFolder, "locks.json")));
         }
     }
 }

@@ -213,12 +213,17 @@ namespace SOLRIFEN.Tests
         [Fact]
         public void ADocumentOpenedFromALinkLandsUnderTheUserAndItsIdWithItsOnlinePath()
         {
+            // A project, two folders and the document, as the stand-in keeps them (see README).
             string storage = Path.Combine(_service.DataFolder, "storage"), doc = "d-" + Guid.NewGuid().ToString("N");
-            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(storage, "projects")).FullName, "p-" + Run + ".json"),
-                "{\"name\": \"Minerex 2026\", \"primaryAssociationId\": \"client-7\", \"primaryAssociationName\": \"Calleria Ltd\"}");
-            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(storage, "folders")).FullName, "r-" + Run + ".json"), "{\"name\": \"Accounts\", \"parentId\": \"p-" + Run + "\"}");
-            File.WriteAllText(Path.Combine(storage, "folders", "f-" + Run + ".json"), "{\"name\": \"Budgets\", \"parentId\": \"r-" + Run + "\"}");
-            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(storage, "folders", "f-" + Run, doc)).FullName, "Ledger 2026.xlsx"), "ledger");
+            void Put(string path, object value)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(storage, path)));
+                File.WriteAllText(Path.Combine(storage, path), value as string ?? JsonConvert.SerializeObject(value));
+            }
+            Put("projects/p-" + Run + ".json", new { name = "Minerex 2026", primaryAssociationId = "client-7", primaryAssociationName = "Calleria Ltd" });
+            Put("folders/r-" + Run + ".json", new { name = "Accounts", parentId = "p-" + Run });
+            Put("folders/f-" + Run + ".json", new { name = "Budgets", parentId = "r-" + Run });
+            Put("folders/f-" + Run + "/" + doc + "/Ledger 2026.xlsx", "ledger");
             string user = SignIn("ada.tray");
 
             // As MainModel.AddAndOpenNewDocumentFromUrl does with the link's Url.

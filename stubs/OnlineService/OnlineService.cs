@@ -43,6 +43,7 @@ namespace SOLRIFEN.Stubs
             MapSecurity();
             MapPrint();
             MapStorage();
+            MapProfiles();
         }
 
         /// <summary>

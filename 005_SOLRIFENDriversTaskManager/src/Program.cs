@@ -204,7 +204,7 @@ namespace SOLRIFEN.Drivers.TaskManager
 
             // 0 args can happen if previous process exits and we are copying itself to the temp dir.
             if (!args.Any()
-                || args[0].StartsWith("onvio:")
+                || args[0].StartsWith("solbenor:")
                 || args[0] == hideParameter
                 || args[0].StartsWith(typeParameter)
                 || args[0] == copyOnlyParameter)
@@ -286,7 +286,7 @@ namespace SOLRIFEN.Drivers.TaskManager
                 // If we are passed hide, then the process was launched by task scheduler as a new "singleton", so we need to exit and let an existing process pickup
                 if (!(args.Any() && hide))
                 {
-                    if (args.Any() && args[0].StartsWith("onvio:"))
+                    if (args.Any() && args[0].StartsWith("solbenor:"))
                     {
                         // A freshly started copy needs time to open its pipe, so the timeout is 10
                         // seconds instead of 1.

@@ -18,7 +18,7 @@ namespace SystemTray.HelperClasses
     [Serializable]
     public class SOLRIFENDocument
     {
-        private const string _removeString = "onvio:";
+        private const string _removeString = "solbenor:";
         public string Id { get; set; }
         /// <summary>
         /// Not serialized. The constructor builds it from the endpoint route.

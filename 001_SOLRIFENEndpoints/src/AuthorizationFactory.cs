@@ -1,0 +1,10 @@
+namespace SOLRIFENEndpoints
+{
+    public class AuthorizationFactory : IAuthorizationFactory
+    {
+        public IAuthorization GetAuthorization()
+        {
+            return AuthorizationSingleton.Instance;
+        }
+    }
+}

@@ -1,0 +1,24 @@
+using System;
+using System.Threading;
+
+namespace PassiveTimer.Desktop
+{
+  public interface ITimeRecorder
+  {
+    /// <summary>
+    /// Starts the send rounds, which run until the recorder's token is cancelled.
+    /// </summary>
+    void Start();
+
+    /// <summary>
+    /// Feeds one cycle: the foreground window (null when nothing is to be recorded) at utcNow and
+    /// what the tracker returned for that cycle.
+    /// </summary>
+    void Record(ActiveWindowInfo activeWindow, DateTime utcNow, IdleTimeAndEventTracker.IdleTimeAndEventTrackerResults results);
+  }
+
+  public interface ITimeRecorderFactory
+  {
+    ITimeRecorder CreateTimeRecorder(CancellationToken cancellationToken, int sleepFrequency);
+  }
+}

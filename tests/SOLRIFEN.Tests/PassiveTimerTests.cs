@@ -1,46 +1,101 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using Microsoft.Win32;
+using Newtonsoft.Json.Linq;
 using PassiveTimer.Desktop;
 using PassiveTimerUI;
 using SOLRIFENEndpoints;
-using SOLRIFENEndpoints.SecurityServices.DTOs;
 using Xunit;
 
 namespace SOLRIFEN.Tests
 {
-    public class PassiveTimerTests
+    [Collection("Service")]
+    public class PassiveTimerTests : IDisposable
     {
         private static readonly DateTime Nine = new DateTime(2024, 3, 4, 9, 0, 0, DateTimeKind.Utc);
+        private readonly ServiceFixture _service;
+        // Ends the recorders and workers a test starts, also when it fails.
+        private readonly CancellationTokenSource _cancel = new CancellationTokenSource();
 
-        public PassiveTimerTests()
+        public PassiveTimerTests(ServiceFixture service)
         {
+            _service = service;
             Unsaved = new List<ActiveWindowInfo>();
         }
 
+        /// <summary>
+        /// The unsaved logs. A PassiveTimerFile not had (the recorder holds it) reads as empty, so the
+        /// read is repeated until the file is had.
+        /// </summary>
         private static List<ActiveWindowInfo> Unsaved
         {
-            get => new PassiveTimerFileFactory().GetPassiveTimerFile().UnsavedData;
+            get
+            {
+                PassiveTimerFile file;
+                while (!(file = new PassiveTimerFile()).IsOpen)
+                {
+                }
+                return file.UnsavedData;
+            }
             set => new PassiveTimerFileFactory().GetPassiveTimerFile().UnsavedData = value;
         }
+
+        public void Dispose() => _cancel.Cancel();
+
+        private static ActiveWindowInfo Window(string title) => new ActiveWindowInfo { ProcessWindowTitle = title };
 
         private static string[] Spans() =>
             Unsaved.Select(l => $"{l.ProcessWindowTitle} {l.StartTime:HH:mm}-{l.EndTime:HH:mm}").ToArray();
 
         [Fact]
+        public void ARecorderFedTwoWindowsSavesTheFirstWithItsSpanAndItsSendRoundDeliversIt()
+        {
+            _service.SignIn();
+            var recorder = new Rig().RecorderFactory.CreateTimeRecorder(_cancel.Token, 20);
+            recorder.Record(Window("Ledger - Solbenor"), Nine, default);
+            recorder.Record(Window("Ledger - Solbenor"), Nine.AddMinutes(3), default);
+            recorder.Record(Window("Budget - Solbenor"), Nine.AddMinutes(7), default);
+            Assert.Equal(new[] { "Ledger - Solbenor 09:00-09:07" }, Spans());
+
+            recorder.Start();
+            Assert.True(SpinWait.SpinUntil(() => Unsaved.Count == 0, 10000));
+
+            var stored = JArray.Parse(File.ReadAllText(Path.Combine(_service.DataFolder, "activities-company-1.json")));
+            Assert.Equal("Ledger - Solbenor", (string)stored.Single()["processWindowTitle"]);
+            Assert.Equal(TimeSpan.FromMinutes(7), (DateTime)stored[0]["endTime"] - (DateTime)stored[0]["startTime"]);
+        }
+
+        [Fact]
+        public void AFailedSendKeepsTheLogForTheNextRound()
+        {
+            _service.SignIn();
+            RegistryAccessor.WriteToRegistry("TOKEN", "stale");
+            var log = new RecordingLog();
+            var recorder = new Rig(log).RecorderFactory.CreateTimeRecorder(_cancel.Token, 20);
+            recorder.Record(Window("Ledger - Solbenor"), Nine, default);
+            recorder.Record(Window("Budget - Solbenor"), Nine.AddMinutes(7), default);
+
+            recorder.Start();
+            // The second failure means the first round has written back what it kept.
+            Assert.True(SpinWait.SpinUntil(() => log.Exceptions >= 2, 10000));
+
+            Assert.Equal(new[] { "Ledger - Solbenor 09:00-09:07" }, Spans());
+        }
+
+        [Fact]
         public async System.Threading.Tasks.Task TheWorkerRunsOnItsOwnThreadUntilItsTokenEndsAndKeepsTheOpenLog()
         {
             var rig = new Rig();
-            var cancel = new CancellationTokenSource();
             var factory = new PassiveTimerWorkerTaskFactory(Log.Instance, rig.Clock, rig.Window, rig.Tracker, rig.RecorderFactory, rig.IsRecording);
 
-            var task = factory.CreateWorkerTask(cancel.Token, 10).Task;
+            var task = factory.CreateWorkerTask(_cancel.Token, 10).Task;
             Assert.True(SpinWait.SpinUntil(() => rig.Window.Reads >= 2, 5000));
             Assert.True(rig.IsRecording.IsTimeMonitorEnabled);
             rig.Clock.UtcNow = Nine.AddMinutes(5);
-            cancel.Cancel();
+            _cancel.Cancel();
 
             Assert.Same(task, await System.Threading.Tasks.Task.WhenAny(task, System.Threading.Tasks.Task.Delay(5000)));
             Assert.False(rig.IsRecording.IsTimeMonitorEnabled);
@@ -98,26 +153,31 @@ namespace SOLRIFEN.Tests
         }
 
         [Fact]
-        public void ThePreferencesCacheFollowsThePermissionAndTheMachinePreferenceOnAUserChange()
+        public void ThePreferencesCacheFollowsThePermissionAndTheMachinePreference()
         {
-            var session = new FakeSessionManager { Bindings = new FakeBindings(), Granted = true };
-            var authorization = new FakeAuthorization { UserId = "calleria-1" };
-            var machine = new FakeMachinePreferences { EnableActivityLog = true };
-            var cache = new PassiveTimerPreferencesCache(Log.Instance, machine, authorization, session);
-            Assert.True(cache.IsActivityLogEnabled);
+            var machine = new MachinePreferencesFileFactory();
+            var cache = new PassiveTimerPreferencesCache(Log.Instance, machine, new AuthorizationFactory(), new SessionManagerWrapper());
+            try
+            {
+                machine.GetPreferencesFile().EnableActivityLog = true;
+                _service.SignIn("ada");
+                Assert.True(cache.IsActivityLogEnabled);
+                _service.SignIn("bob");
+                Assert.False(cache.IsActivityLogEnabled);
 
-            session.Granted = false;
-            Assert.True(cache.IsActivityLogEnabled);
-            authorization.UserId = "calleria-2";
-            Assert.False(cache.IsActivityLogEnabled);
+                machine.GetPreferencesFile().EnableActivityLog = false;
+                _service.SignIn("ada");
+                Assert.False(cache.IsActivityLogEnabled);
 
-            session.Bindings = null;
-            authorization.UserId = "calleria-3";
-            Assert.True(cache.IsActivityLogEnabled);
-
-            machine.EnableActivityLog = false;
-            authorization.UserId = "calleria-4";
-            Assert.False(cache.IsActivityLogEnabled);
+                // Signed out there are no bindings, and the machine preference alone decides.
+                machine.GetPreferencesFile().EnableActivityLog = true;
+                AuthorizationSingleton.Instance.DeleteToken();
+                Assert.True(cache.IsActivityLogEnabled);
+            }
+            finally
+            {
+                machine.GetPreferencesFile().EnableActivityLog = true;
+            }
         }
 
         [Fact]
@@ -211,34 +271,14 @@ namespace SOLRIFEN.Tests
             }
         }
 
-        private class FakeBindings : ISessionBindings
+        private class RecordingLog : ILog
         {
-            public string CompanyId => "minerex";
-            public string ContactId => null;
-        }
-
-        private class FakeSessionManager : ISessionManager
-        {
-            public ISessionBindings Bindings;
-            public bool Granted;
-            public ISessionBindings GetSessionBindings() => Bindings;
-            public bool IsFeatureResourcePermissionGranted(string feature, string resource) =>
-                Granted && feature == "TimeAndBilling" && resource == ResourcePermissionTypes.AutoTimer;
-        }
-
-        private class FakeAuthorization : IAuthorizationFactory, IAuthorization
-        {
-            public string UserId { get; set; }
-            public string AuthorizationToken => null;
-            public IAuthorization GetAuthorization() => this;
-            public System.Threading.Tasks.Task<bool> IsTokenValid(string linkedAcctID = null) => System.Threading.Tasks.Task.FromResult(true);
-            public void DeleteToken() { }
-        }
-
-        private class FakeMachinePreferences : IMachinePreferencesFileFactory, IMachinePreferencesFile
-        {
-            public bool EnableActivityLog { get; set; }
-            public IMachinePreferencesFile GetPreferencesFile() => this;
+            private int _exceptions;
+            public int Exceptions => _exceptions;
+            public void WriteWithMethodName(string msg, string callerMemberName = "") { }
+            public void LogException(Exception e, string callerMemberName = "") => Interlocked.Increment(ref _exceptions);
+            public void VerboseWrite(string msg, string callerMemberName = "") { }
+            public string Mask(string text, int visibleLength) => text;
         }
     }
 }

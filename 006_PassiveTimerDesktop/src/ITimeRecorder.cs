@@ -1,14 +1,16 @@
 using System;
 using System.Threading;
+using System.Threading.Tasks;
 
 namespace PassiveTimer.Desktop
 {
   public interface ITimeRecorder
   {
     /// <summary>
-    /// Starts the send rounds, which run until the recorder's token is cancelled.
+    /// Starts the send rounds; the task ends when the recorder's token is cancelled, after the round
+    /// in progress.
     /// </summary>
-    void Start();
+    Task Start();
 
     /// <summary>
     /// Feeds one cycle: the foreground window (null when nothing is to be recorded) at utcNow and

@@ -39,9 +39,9 @@ namespace PassiveTimer.Desktop
       _sleepFrequency = sleepFrequency;
     }
 
-    public void Start()
+    public Task Start()
     {
-      Task.Run(() =>
+      return Task.Run(() =>
       {
         while(!_cancellationToken.WaitHandle.WaitOne(_sleepFrequency))
           SendUnsavedData();

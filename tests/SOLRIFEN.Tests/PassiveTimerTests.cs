@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
 using PassiveTimer.Desktop;
@@ -27,19 +28,11 @@ namespace SOLRIFEN.Tests
         }
 
         /// <summary>
-        /// The unsaved logs. A PassiveTimerFile not had (the recorder holds it) reads as empty, so the
-        /// read is repeated until the file is had.
+        /// Read only while no recorder is sending: a file the recorder holds reads as empty.
         /// </summary>
         private static List<ActiveWindowInfo> Unsaved
         {
-            get
-            {
-                PassiveTimerFile file;
-                while (!(file = new PassiveTimerFile()).IsOpen)
-                {
-                }
-                return file.UnsavedData;
-            }
+            get => new PassiveTimerFileFactory().GetPassiveTimerFile().UnsavedData;
             set => new PassiveTimerFileFactory().GetPassiveTimerFile().UnsavedData = value;
         }
 
@@ -51,7 +44,7 @@ namespace SOLRIFEN.Tests
             Unsaved.Select(l => $"{l.ProcessWindowTitle} {l.StartTime:HH:mm}-{l.EndTime:HH:mm}").ToArray();
 
         [Fact]
-        public void ARecorderFedTwoWindowsSavesTheFirstWithItsSpanAndItsSendRoundDeliversIt()
+        public async Task ARecorderFedTwoWindowsSavesTheFirstWithItsSpanAndItsSendRoundDeliversIt()
         {
             _service.SignIn();
             var recorder = new Rig().RecorderFactory.CreateTimeRecorder(_cancel.Token, 20);
@@ -60,16 +53,20 @@ namespace SOLRIFEN.Tests
             recorder.Record(Window("Budget - Solbenor"), Nine.AddMinutes(7), default);
             Assert.Equal(new[] { "Ledger - Solbenor 09:00-09:07" }, Spans());
 
-            recorder.Start();
-            Assert.True(SpinWait.SpinUntil(() => Unsaved.Count == 0, 10000));
+            var sending = recorder.Start();
+            string storedFile = Path.Combine(_service.DataFolder, "activities-company-1.json");
+            Assert.True(SpinWait.SpinUntil(() => File.Exists(storedFile), 10000));
+            _cancel.Cancel();
+            Assert.Same(sending, await Task.WhenAny(sending, Task.Delay(10000)));
 
-            var stored = JArray.Parse(File.ReadAllText(Path.Combine(_service.DataFolder, "activities-company-1.json")));
+            Assert.Empty(Unsaved);
+            var stored = JArray.Parse(File.ReadAllText(storedFile));
             Assert.Equal("Ledger - Solbenor", (string)stored.Single()["processWindowTitle"]);
             Assert.Equal(TimeSpan.FromMinutes(7), (DateTime)stored[0]["endTime"] - (DateTime)stored[0]["startTime"]);
         }
 
         [Fact]
-        public void AFailedSendKeepsTheLogForTheNextRound()
+        public async Task AFailedSendKeepsTheLogForTheNextRound()
         {
             _service.SignIn();
             RegistryAccessor.WriteToRegistry("TOKEN", "stale");
@@ -78,15 +75,16 @@ namespace SOLRIFEN.Tests
             recorder.Record(Window("Ledger - Solbenor"), Nine, default);
             recorder.Record(Window("Budget - Solbenor"), Nine.AddMinutes(7), default);
 
-            recorder.Start();
-            // The second failure means the first round has written back what it kept.
-            Assert.True(SpinWait.SpinUntil(() => log.Exceptions >= 2, 10000));
+            var sending = recorder.Start();
+            Assert.True(SpinWait.SpinUntil(() => log.Exceptions > 0, 10000));
+            _cancel.Cancel();
+            Assert.Same(sending, await Task.WhenAny(sending, Task.Delay(10000)));
 
             Assert.Equal(new[] { "Ledger - Solbenor 09:00-09:07" }, Spans());
         }
 
         [Fact]
-        public async System.Threading.Tasks.Task TheWorkerRunsOnItsOwnThreadUntilItsTokenEndsAndKeepsTheOpenLog()
+        public async Task TheWorkerRunsOnItsOwnThreadUntilItsTokenEndsAndKeepsTheOpenLog()
         {
             var rig = new Rig();
             var factory = new PassiveTimerWorkerTaskFactory(Log.Instance, rig.Clock, rig.Window, rig.Tracker, rig.RecorderFactory, rig.IsRecording);
@@ -97,7 +95,7 @@ namespace SOLRIFEN.Tests
             rig.Clock.UtcNow = Nine.AddMinutes(5);
             _cancel.Cancel();
 
-            Assert.Same(task, await System.Threading.Tasks.Task.WhenAny(task, System.Threading.Tasks.Task.Delay(5000)));
+            Assert.Same(task, await Task.WhenAny(task, Task.Delay(5000)));
             Assert.False(rig.IsRecording.IsTimeMonitorEnabled);
             Assert.Equal(new[] { "Ledger - Solbenor 09:00-09:05" }, Spans());
         }

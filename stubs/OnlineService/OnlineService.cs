@@ -42,6 +42,7 @@ namespace SOLRIFEN.Stubs
         {
             MapSecurity();
             MapActivities();
+            MapStorage();
         }
 
         /// <summary>

@@ -41,6 +41,8 @@ namespace SOLRIFEN.Stubs
         private void MapRoutes()
         {
             MapSecurity();
+            MapStorage();
+            MapProfiles();
         }
 
         /// <summary>

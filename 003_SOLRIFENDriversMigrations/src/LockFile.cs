@@ -23,7 +23,7 @@ namespace SOLRIFEN.Drivers.Migrations
         /// </summary>
         /// <param name="path">Where to lay down the lock</param>
         /// <param name="fileName">What filename to use for the lock</param>
-        public LockFile(string path, string fileName) : base(Path.Combine(path, fileName)) { }
+        public LockFile(string path, string fileName) : base(Path.Combine(path, fileName), maxRetryAttemptsOnLoadFailure: 0, isApplicationLockFile: true) { }
 
         /// <summary>
         /// The last timestamp we recorded that the driver checked for migration events

@@ -41,6 +41,7 @@ namespace SOLRIFEN.Stubs
         private void MapRoutes()
         {
             MapSecurity();
+            MapMigrations();
         }
 
         /// <summary>

@@ -1,12 +1,18 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Newtonsoft.Json;
 using SOLRIFEN.Drivers.Migrations;
+using SOLRIFENEndpoints;
+using SOLRIFENEndpoints.MigrationServices;
+using SOLRIFENEndpoints.MigrationServices.DTOs;
 using Xunit;
 
 namespace SOLRIFEN.Tests
 {
+    [Collection("Service")]
     public class MigrationsTests : IDisposable
     {
         private const string Component = "SOLRIFEN.Drivers.Migrations.Migrations,Migrations";
@@ -17,8 +23,11 @@ namespace SOLRIFEN.Tests
         private string Folder => Path.Combine(Stage, "Job1");
         private string Preferences => Path.Combine(_root, "preferences");
 
-        public MigrationsTests()
+        private readonly ServiceFixture _service;
+
+        public MigrationsTests(ServiceFixture service)
         {
+            _service = service;
             // Migrations.cs joins its paths with backslashes; Mono maps them only with MONO_IOMAP.
             Environment.SetEnvironmentVariable("MONO_IOMAP", "all");
             Directory.CreateDirectory(Path.Combine(Folder, "sub"));
@@ -44,6 +53,45 @@ namespace SOLRIFEN.Tests
             }
         }
 
+        /// <summary>The entry MainController.AddMigration writes: folder, status interval (s), file types.</summary>
+        private string Entry => JsonConvert.SerializeObject(new Dictionary<string, object> { ["Migrations"] = new Dictionary<string, string[]> { [Type] = new[] { Stage, "1", ".cve" } } });
+
+        private string LogPath => Path.Combine(Folder, "Job1Log.txt");
+
+        [Fact]
+        public void StagedFilesAreUploadedAndThenTheEventStatusIsWrittenToTheLog()
+        {
+            _service.SignIn();
+
+            RunComponent(Entry, _service.Service.Address);
+
+            Assert.False(File.Exists(Path.Combine(Folder, "Client1.cve")));
+            Assert.False(File.Exists(Path.Combine(Folder, "sub", "Client2.cve")));
+            // A type that is not configured is left alone.
+            Assert.True(File.Exists(Path.Combine(Folder, "notes.doc")));
+            Assert.Equal(new[] { "Client1", "Client2" }, File.ReadAllLines(Path.Combine(Folder, "UploadLog.txt")).OrderBy(n => n));
+            Assert.False(File.Exists(Path.Combine(Folder, "finished.txt")));
+            Assert.True(File.Exists(Path.Combine(Folder, "finished2.txt")));
+
+            // What MigrationTask does next: publish the event with the manifest, log its guid.
+            string guid = Guid.NewGuid().ToString();
+            MigrationEndpoints.CreateMigrationEvent(new CreateMigrationEventRequest
+            {
+                Payload = File.ReadAllText(Path.Combine(Folder, "UploadLog.txt")),
+                Type = Type,
+                CompanyId = SessionManager.SessionBindings.CompanyId,
+                ItemId = guid
+            }).Wait();
+            File.WriteAllText(LogPath, JsonConvert.SerializeObject(new MigrationLog { Guid = guid, Status = "new", Status_Message = "{}" }));
+
+            RunComponent(Entry, _service.Service.Address);
+
+            var log = JsonConvert.DeserializeObject<MigrationLog>(File.ReadAllText(LogPath));
+            Assert.Equal(guid, log.Guid);
+            Assert.Equal("processed", log.Status);
+            Assert.Contains("Client2", log.Status_Message);
+        }
+
         private void AssertFolderUntouched()
         {
             Assert.True(File.Exists(Path.Combine(Folder, "Client1.cve")));
@@ -52,7 +100,7 @@ namespace SOLRIFEN.Tests
         }
 
         [Fact]
-        public void WithoutAMigrationsEntryTheFolderIsLeftAlone()
+        public void WithoutAMigrationsEntryTheComponentLeavesTheFolderAlone()
         {
             RunComponent("{\"EnableDatasharing\":false}");
 

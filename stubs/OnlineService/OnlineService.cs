@@ -41,6 +41,9 @@ namespace SOLRIFEN.Stubs
         private void MapRoutes()
         {
             MapSecurity();
+            MapActivities();
+            MapStorage();
+            MapProfiles();
             MapMigrations();
         }
 

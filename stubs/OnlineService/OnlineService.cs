@@ -45,6 +45,7 @@ namespace SOLRIFEN.Stubs
             MapActivities();
             MapStorage();
             MapProfiles();
+            MapMigrations();
         }
 
         /// <summary>

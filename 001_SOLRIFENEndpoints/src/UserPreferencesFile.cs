@@ -87,7 +87,10 @@ namespace SOLRIFENEndpoints
             }
             set
             {
-                Data.ApplicationDataPaths = value.ToDictionary(application => application.Id, application => application.DataPath);
+                // Only a path that differs from the default is a choice to keep, so the others
+                // follow their default (e.g. the next year's registry entry).
+                Data.ApplicationDataPaths = value.Where(application => application.DataPath != application.DefaultDataPath)
+                    .ToDictionary(application => application.Id, application => application.DataPath);
                 Save();
             }
         }

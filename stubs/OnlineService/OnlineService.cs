@@ -43,6 +43,7 @@ namespace SOLRIFEN.Stubs
             MapSecurity();
             MapStorage();
             MapProfiles();
+            MapCore();
         }
 
         /// <summary>

@@ -76,7 +76,7 @@ namespace SOLRIFENEndpoints.Share
         }
 
         [JsonIgnore]
-        public static string OnvioAppId => "ONVIO";
+        public static string OnvioAppId => "SOLBENOR";
 
         [JsonIgnore]
         public bool IsInstalled => (Id == OnvioAppId) || !string.IsNullOrWhiteSpace(GetDataPathFromRegistry());
@@ -177,7 +177,7 @@ namespace SOLRIFENEndpoints.Share
                     df = Path.GetFileName(dataPath);
                 }
 
-                var dir = Directory.GetParent(ConfigurationManager.AppSettings["DefaultOnvioDataPath"]);
+                var dir = Directory.GetParent(ConfigurationManager.AppSettings["DefaultSolbenorDataPath"]);
 
                 if (dir == null)
                 {
@@ -203,9 +203,9 @@ namespace SOLRIFENEndpoints.Share
             {
                 return new ShareApplication
                 {
-                    DataFolder = "OnvioData",
+                    DataFolder = "SolbenorData",
                     Id = OnvioAppId,
-                    Name = "Onvio",
+                    Name = "Solbenor",
                     ProductChar = "V"
                 };
             }

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using Microsoft.Win32;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using SOLRIFENEndpoints.CoreServices.DTOs;
 using Xunit;
 
@@ -74,6 +75,13 @@ namespace SOLRIFEN.Tests
             var clients = Enumerable.Range(1, count).Select(i => (object)new { id = "client-" + i, companyId = "company-1", code = "C" + i, name = $"Client {i:D3}", primaryContactExpanded = contact })
                 .Concat(new[] { new { id = "other", companyId = "company-2", name = "Other company's client" } });
             File.WriteAllText(Path.Combine(_service.DataFolder, "clients.json"), JsonConvert.SerializeObject(clients));
+        }
+
+        /// <summary>The data-sharing events the stand-in holds.</summary>
+        private List<JObject> Events()
+        {
+            string path = Path.Combine(_service.DataFolder, "events.json");
+            return (File.Exists(path) ? JArray.Parse(File.ReadAllText(path)) : new JArray()).OfType<JObject>().ToList();
         }
 
         [Fact]

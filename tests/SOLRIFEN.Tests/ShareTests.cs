@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -24,6 +25,8 @@ namespace SOLRIFEN.Tests
         private readonly ServiceFixture _service;
         private readonly string _root = Path.Combine(Path.GetTempPath(), "solrifen-share-" + Guid.NewGuid().ToString("N"));
         private string Preferences => Path.Combine(_root, "preferences");
+        // A change the desktop application leaves; unique, as the stand-in holds the events of every test.
+        private string Change => "{\"code\":\"C1\",\"name\":\"" + Path.GetFileName(_root) + "\"}";
         // Where the registry entry below puts the application's default data folder.
         private string DefaultShareFolder => Path.Combine(_root, "Calleria", "Work" + DateTime.UtcNow.ToString("yy") + "Data", "Share");
 
@@ -57,9 +60,23 @@ namespace SOLRIFEN.Tests
                 EnableDatasharing = true,
                 ApplicationDataPaths = dataPath == null ? null : new Dictionary<string, string> { { "CALLERIAWORK", dataPath } }
             }));
-            using (new TaskUIAppConfig(("Domain", domain ?? _service.Service.Address), ("UserDocumentsLocation", Preferences)))
+            // The child reads its settings from the build folder's TaskUIApp.exe.config.
+            string config = Path.Combine(TaskUIAppRunner.BuildFolder, "TaskUIApp.exe.config");
+            string original = File.ReadAllText(config);
+            var settings = XDocument.Parse(original);
+            foreach (var setting in new Dictionary<string, string> { { "Domain", domain ?? _service.Service.Address }, { "UserDocumentsLocation", Preferences } })
+            {
+                settings.Root.Element("appSettings").Elements("add").Where(e => (string)e.Attribute("key") == setting.Key).Remove();
+                settings.Root.Element("appSettings").Add(new XElement("add", new XAttribute("key", setting.Key), new XAttribute("value", setting.Value)));
+            }
+            settings.Save(config);
+            try
             {
                 TaskUIAppRunner.Run(TaskUIAppRunner.PipeArguments(Component), command + "\0");
+            }
+            finally
+            {
+                File.WriteAllText(config, original);
             }
         }
 
@@ -77,11 +94,12 @@ namespace SOLRIFEN.Tests
             File.WriteAllText(Path.Combine(_service.DataFolder, "clients.json"), JsonConvert.SerializeObject(clients));
         }
 
-        /// <summary>The data-sharing events the stand-in holds.</summary>
+        /// <summary>The events of this test's changes that the stand-in holds (its migration-event
+        /// routes keep them in events.json of its data folder, as sent).</summary>
         private List<JObject> Events()
         {
             string path = Path.Combine(_service.DataFolder, "events.json");
-            return (File.Exists(path) ? JArray.Parse(File.ReadAllText(path)) : new JArray()).OfType<JObject>().ToList();
+            return (File.Exists(path) ? JArray.Parse(File.ReadAllText(path)) : new JArray()).OfType<JObject>().Where(e => (string)e["payload"] == Change).ToList();
         }
 
         [Fact]
@@ -109,14 +127,13 @@ namespace SOLRIFEN.Tests
             Install();
             string shareFolder = Path.Combine(_root, "chosen", "Share");
             Directory.CreateDirectory(shareFolder);
-            File.WriteAllText(Path.Combine(shareFolder, "change-1.json"), "{\"code\":\"C1\",\"name\":\"Client renamed\"}");
+            File.WriteAllText(Path.Combine(shareFolder, "change-1.json"), Change);
             File.WriteAllText(Path.Combine(shareFolder, "SolbenorClients.json"), "[]");
 
             Run("pullChanges", Path.Combine(_root, "chosen"));
 
             var sent = Assert.Single(Events());
             Assert.Equal("cs-data-sharing-desktop", (string)sent["type"]);
-            Assert.Equal("{\"code\":\"C1\",\"name\":\"Client renamed\"}", (string)sent["payload"]);
             Assert.Equal("company-1", (string)sent["companyId"]);
             Assert.Equal("CALLERIAWORK", (string)sent["itemId"]);
             Assert.False(File.Exists(Path.Combine(shareFolder, "change-1.json")));
@@ -129,7 +146,7 @@ namespace SOLRIFEN.Tests
         {
             string shareFolder = Path.Combine(_root, "chosen", "Share");
             Directory.CreateDirectory(shareFolder);
-            File.WriteAllText(Path.Combine(shareFolder, "change-1.json"), "{}");
+            File.WriteAllText(Path.Combine(shareFolder, "change-1.json"), Change);
             WriteClients(1);
 
             Run("pullChanges", Path.Combine(_root, "chosen"));
@@ -144,7 +161,7 @@ namespace SOLRIFEN.Tests
         {
             Install();
             Directory.CreateDirectory(DefaultShareFolder);
-            File.WriteAllText(Path.Combine(DefaultShareFolder, "change-1.json"), "{}");
+            File.WriteAllText(Path.Combine(DefaultShareFolder, "change-1.json"), Change);
 
             // Nothing answers at this address.
             Run("pullChanges", domain: "http://127.0.0.1:9");

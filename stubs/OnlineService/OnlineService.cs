@@ -45,6 +45,7 @@ namespace SOLRIFEN.Stubs
             MapStorage();
             MapProfiles();
             MapMigrations();
+            MapCore();
         }
 
         /// <summary>

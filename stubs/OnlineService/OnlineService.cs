@@ -46,6 +46,7 @@ namespace SOLRIFEN.Stubs
             MapStorage();
             MapProfiles();
             MapMigrations();
+            MapCore();
         }
 
         /// <summary>

@@ -4,6 +4,7 @@
 //   storage/folders/<id>.json           a folder: {"name": ..., "parentId": <folder or project id>}
 //   storage/<parentType>/<parentId>/<documentId>/<file name>   a document, alone in its folder
 // Locks are kept in locks.json: item id -> the lock and the contact id of the user who holds it.
+// Replacing a document's content releases the lock its uploader holds.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -96,6 +97,13 @@ namespace SOLRIFEN.Stubs
 
                 KeyValuePair<string, byte[]> upload = FilePart(request);
                 Store(Path.Combine(ContainerFolder(request), id), upload);
+                // Replacing the content releases the uploader's own lock; a plain sync locks again.
+                var locks = ReadData<Dictionary<string, ItemLock>>(LocksFile);
+                if (locks.Remove(id))
+                {
+                    WriteData(LocksFile, locks);
+                }
+
                 return Response.Json(new { id, name = upload.Key });
             }));
 

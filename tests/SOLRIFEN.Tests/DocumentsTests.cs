@@ -109,6 +109,22 @@ namespace SOLRIFEN.Tests
         }
 
         [Fact]
+        public void ACheckInReplacesTheContentAndReleasesTheUploadersLockForAnotherUser()
+        {
+            string local = DocumentsEndpoints.GetDocumentViaUri(_url, _doc, AuthorizationSingleton.Instance.UserId).Item2;
+            LockEndpoints.CreateLock(_doc).Wait();
+            File.WriteAllBytes(local, Edited);
+
+            // As MainModel.PutToOnvio when checking in: no lock is taken again.
+            DocumentsEndpoints.PutDocument("folders", _folder, _doc, new Document { File = local, Name = Name }, false).Wait();
+
+            _service.SignIn("bob");
+            Assert.True(LockEndpoints.CanCreateLock(_doc));
+            LockEndpoints.CreateLock(_doc).Wait();
+            LockEndpoints.DeleteLock(_doc);
+        }
+
+        [Fact]
         public void CheckingInAsANewFileFindsTakenNamesAndASecondPostOfANameIsRefused()
         {
             string copy = Path.GetTempFileName();

@@ -3,7 +3,9 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Xml.Linq;
 using System.Windows.Threading;
 using SOLRIFENEndpoints;
 using SOLRIFENEndpoints.SecurityServices.DTOs;
@@ -30,6 +32,45 @@ namespace SOLRIFEN.Tests
             changed.SetValue(AuthorizationSingleton.Instance, before);
             ((FileSystemWatcher)typeof(MainController).GetField("_watcher", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(controller)).Dispose();
             return controller;
+        }
+    }
+
+    /// <summary>
+    /// The controller in an AppDomain of its own whose appSettings hold the Language entry of the
+    /// shipped TaskManager.exe.config (whose process hosts the tray window), if it has one;
+    /// AppSettings can't be changed once a process has read them.
+    /// </summary>
+    public sealed class ShippedSettingsTray : MarshalByRefObject
+    {
+        /// <summary>Signs the user in to the controller; gives the help link and the accounts to switch to.</summary>
+        public static (string Help, string[] Linked) AfterSignIn(string domain, string user)
+        {
+            var config = XDocument.Load(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile);
+            var shipped = XDocument.Load(Path.Combine(TaskUIAppRunner.BuildFolder, "TaskManager.exe.config")).Root.Element("appSettings").Elements("add");
+            config.Root.AddFirst(new XElement("appSettings", shipped.Where(e => (string)e.Attribute("key") == "Language")));
+            string file = Path.Combine(Path.GetTempPath(), "solrifen-tray-" + Guid.NewGuid().ToString("N") + ".config");
+            config.Save(file);
+            var appDomain = AppDomain.CreateDomain(file, null, new AppDomainSetup { ApplicationBase = TaskUIAppRunner.BuildFolder, ConfigurationFile = file });
+            try
+            {
+                var tray = (ShippedSettingsTray)appDomain.CreateInstanceAndUnwrap(typeof(ShippedSettingsTray).Assembly.FullName, typeof(ShippedSettingsTray).FullName);
+                return tray.SignIn(domain, user);
+            }
+            finally
+            {
+                AppDomain.Unload(appDomain);
+                File.Delete(file);
+            }
+        }
+
+        public (string Help, string[] Linked) SignIn(string domain, string user)
+        {
+            BlueMoonEndpoint.Domain = domain;
+            var view = new TrayView();
+            var model = new TrayModel();
+            Tray.Controller(view, model);
+            view.OnSuccessfulLogin(user);
+            return (model.OpenHelpUri?.AbsoluteUri, model.ContactToLinkedID.Keys.ToArray());
         }
     }
 

@@ -118,6 +118,15 @@ namespace SOLRIFEN.Tests
         };
 
         [Fact]
+        public void WithTheShippedLanguageSignInGivesTheHelpLinkAndTheAccountsToSwitchTo()
+        {
+            var shown = ShippedSettingsTray.AfterSignIn(_service.Service.Address, SignIn("ada.tray"));
+
+            Assert.Matches("/ua/help/[a-z]+-[a-z]+/[a-z]+/core/documents/solbenor-link.htm$", shown.Help);
+            Assert.Equal(new[] { Ada, Solo, "c-third-" + Run }, shown.Linked);
+        }
+
+        [Fact]
         public void AfterSignInTheControllerFillsTheLinkedAccountsAndLeavesTheSignedInUserOutOfTheSwitchList()
         {
             string user = SignIn("ada.tray");

@@ -27,9 +27,11 @@ namespace SOLRIFENEndpoints.SOLRIFEN.Login
       this.Model = (ILoginModel) SOLRIFENEndpoints.SOLRIFEN.Login.LoginModel.CreateFromRegistry();
       // The command parameter carries the password. A non-string parameter becomes null.
       this.LoginCommand = (ICommand) new CommandHandler(new Action<object>(p => this.DoLogin(p as string)), null);
-      // Changed may be raised off the UI thread. Invoke runs the reload on the dispatcher, so the
-      // bindings update there, and the raising thread waits until it finishes.
-      AuthorizationSingleton.Instance.Changed += (EventHandler) ((sender, args) => Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, (Delegate) new Action(() => this.OnAuthorizationChanged(sender, args))));
+      // Changed may be raised off the UI thread. Invoke runs the reload on the dispatcher of the
+      // thread that creates this view model (the UI thread, with or without a WPF Application), so
+      // the bindings update there, and the raising thread waits until it finishes.
+      Dispatcher dispatcher = Dispatcher.CurrentDispatcher;
+      AuthorizationSingleton.Instance.Changed += (EventHandler) ((sender, args) => dispatcher.Invoke(DispatcherPriority.Normal, (Delegate) new Action(() => this.OnAuthorizationChanged(sender, args))));
     }
 
     private void OnAuthorizationChanged(object sender, EventArgs eventArgs)

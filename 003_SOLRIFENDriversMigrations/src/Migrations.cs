@@ -327,7 +327,7 @@ namespace SOLRIFEN.Drivers.Migrations
                 // Appends to the manifest, so entries from earlier scans are kept.
                 using (StreamWriter sw = File.AppendText(filepath + @"\UploadLog.txt"))
                 {
-                    sw.WriteLine(Path.GetFileNameWithoutExtension(cvePath));
+                    sw.WriteLine(cvePath);
                     Log.Instance.Write("Files that were uploaded have been logged in the manifest for the eventual migration event");
                 }
                 // Deleting the file keeps the next scan from uploading it again.

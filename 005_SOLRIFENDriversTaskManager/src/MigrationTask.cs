@@ -111,7 +111,7 @@ namespace SOLRIFEN.Drivers.TaskManager
                                 string lockName = "MyLock.txt";
                                 if (!File.Exists(currentDir + "\\" + lockName))
                                 {
-                                    File.Create(currentDir + lockName);
+                                    File.Create(currentDir + "\\" + lockName).Dispose();
                                 }
                                 // The lock file is disposed straight away, so isLocked only
                                 // records that it could be opened at this moment.

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using SOLRIFEN.Drivers.Migrations;
@@ -32,7 +33,7 @@ namespace SOLRIFEN.Tests
             Environment.SetEnvironmentVariable("MONO_IOMAP", "all");
             Directory.CreateDirectory(Path.Combine(Folder, "sub"));
             Directory.CreateDirectory(Preferences);
-            File.WriteAllText(Path.Combine(Folder, "Client1.cve"), "first client");
+            File.WriteAllText(Path.Combine(Folder, "Client1.2024.cve"), "first client");
             File.WriteAllText(Path.Combine(Folder, "sub", "Client2.cve"), "second client");
             File.WriteAllText(Path.Combine(Folder, "notes.doc"), "not configured");
             File.WriteAllText(Path.Combine(Folder, "finished.txt"), "");
@@ -65,11 +66,11 @@ namespace SOLRIFEN.Tests
 
             RunComponent(Entry, _service.Service.Address);
 
-            Assert.False(File.Exists(Path.Combine(Folder, "Client1.cve")));
+            Assert.False(File.Exists(Path.Combine(Folder, "Client1.2024.cve")));
             Assert.False(File.Exists(Path.Combine(Folder, "sub", "Client2.cve")));
             // A type that is not configured is left alone.
             Assert.True(File.Exists(Path.Combine(Folder, "notes.doc")));
-            Assert.Equal(new[] { "Client1", "Client2" }, File.ReadAllLines(Path.Combine(Folder, "UploadLog.txt")).OrderBy(n => n));
+            Assert.Equal(new[] { "Client1.2024", "Client2" }, File.ReadAllLines(Path.Combine(Folder, "UploadLog.txt")).OrderBy(n => n));
             Assert.False(File.Exists(Path.Combine(Folder, "finished.txt")));
             Assert.True(File.Exists(Path.Combine(Folder, "finished2.txt")));
 
@@ -92,9 +93,38 @@ namespace SOLRIFEN.Tests
             Assert.Contains("Client2", log.Status_Message);
         }
 
+        [Fact]
+        public void MigrationTaskTakesAStagedFolderToProcessedAndKeepsItsLockFileInsideTheFolder()
+        {
+            _service.SignIn();
+            string preferences = File.Exists(UserPreferencesFile.DataFilePath) ? File.ReadAllText(UserPreferencesFile.DataFilePath) : null;
+            File.WriteAllText(UserPreferencesFile.DataFilePath, Entry);
+            var cancel = new CancellationTokenSource();
+            try
+            {
+                // The worker starts TaskUIApp twice: to upload, then, after publishing the event,
+                // to read its status; it then moves the log up beside the folder.
+                using (new TaskUIAppConfig(("Domain", _service.Service.Address), ("UserDocumentsLocation", UserPreferencesFile.UserApplicationDataPath)))
+                {
+                    var task = new SOLRIFEN.Drivers.TaskManager.MigrationTask(cancel.Token);
+                    Assert.True(TaskManagerTests.WaitFor(() => File.Exists(Path.Combine(Stage, "Job1Log.txt")), 180000), "the migration did not finish");
+                    cancel.Cancel();
+                    TaskManagerTests.WaitFor(() => !task.IsAlive, 30000);
+                }
+            }
+            finally
+            {
+                cancel.Cancel();
+                File.WriteAllText(UserPreferencesFile.DataFilePath, preferences ?? "{}");
+            }
+
+            Assert.Equal("processed", JsonConvert.DeserializeObject<MigrationLog>(File.ReadAllText(Path.Combine(Stage, "Job1Log.txt"))).Status);
+            Assert.Empty(Directory.GetFiles(Stage, "*MyLock.txt"));
+        }
+
         private void AssertFolderUntouched()
         {
-            Assert.True(File.Exists(Path.Combine(Folder, "Client1.cve")));
+            Assert.True(File.Exists(Path.Combine(Folder, "Client1.2024.cve")));
             Assert.True(File.Exists(Path.Combine(Folder, "finished.txt")));
             Assert.False(File.Exists(Path.Combine(Folder, "UploadLog.txt")));
         }

@@ -28,7 +28,7 @@ namespace SOLRIFEN.Tests
             Directory.Delete(_root, true);
         }
 
-        private static bool WaitFor(Func<bool> condition, int timeoutMs)
+        internal static bool WaitFor(Func<bool> condition, int timeoutMs)
         {
             for (var elapsed = 0; !condition(); elapsed += 200)
             {

@@ -155,8 +155,17 @@ namespace SOLRIFENEndpoints
         public Stream GetStream(string uri)
         {
             using (var httpClient = CreateHttpClient())
-
-                return httpClient.GetStreamAsync(uri).Result;
+            {
+                // The content is copied out before the client is disposed, so the caller can read
+                // the returned stream after this method returns.
+                var stream = new MemoryStream();
+                using (var content = httpClient.GetStreamAsync(uri).Result)
+                {
+                    content.CopyTo(stream);
+                }
+                stream.Position = 0;
+                return stream;
+            }
         }
         public async Task<HttpResponseMessage> PutAsync(string uri, HttpContent content)
         {

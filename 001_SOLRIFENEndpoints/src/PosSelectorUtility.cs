@@ -20,20 +20,21 @@ namespace SOLRIFENEndpoints
 
         public static string ReadFromRegistry(string keyName)
         {
-            Microsoft.Win32.RegistryKey key = _baseRegistryKey.OpenSubKey(RootRegistryKey);
-
-            if (key == null)
-                return null;
-            try
+            using (Microsoft.Win32.RegistryKey key = _baseRegistryKey.OpenSubKey(RootRegistryKey))
             {
-                // The name is upper-cased before lookup, and Windows registry value names ignore
-                // case. A value that is not a string, or a null keyName, ends in the catch and
-                // gives null.
-                return (string)key.GetValue(keyName.ToUpper());
-            }
-            catch (Exception)
-            {
-                return null;
+                if (key == null)
+                    return null;
+                try
+                {
+                    // The name is upper-cased before lookup, and Windows registry value names ignore
+                    // case. A value that is not a string, or a null keyName, ends in the catch and
+                    // gives null.
+                    return (string)key.GetValue(keyName.ToUpper());
+                }
+                catch (Exception)
+                {
+                    return null;
+                }
             }
         }
 
@@ -62,16 +63,17 @@ namespace SOLRIFENEndpoints
         {
             try
             {
-                Microsoft.Win32.RegistryKey selectedKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(_subKey, true);
+                using (Microsoft.Win32.RegistryKey selectedKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(_subKey, true))
+                {
+                    if (selectedKey == null)
+                        return false;
 
-                if (selectedKey == null)
-                    return false;
+                    // DeleteValue throws when the value does not exist, so removing a missing value
+                    // gives false.
+                    selectedKey.DeleteValue(keyName);
 
-                // DeleteValue throws when the value does not exist, so removing a missing value
-                // gives false.
-                selectedKey.DeleteValue(keyName);
-
-                return true;
+                    return true;
+                }
             }
             catch (Exception ex)
             {

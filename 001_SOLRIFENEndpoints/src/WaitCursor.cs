@@ -36,12 +36,12 @@ namespace SOLRIFENEndpoints
         /// <param name="disposing">true if called from within the dispose method</param>
         private void Dispose(bool disposing)
         {
+            // The cursor belongs to the UI thread, so the finalizer thread leaves it alone.
             if (disposing)
             {
                 GC.SuppressFinalize(this);
+                Mouse.OverrideCursor = _previousCursor;
             }
-
-            Mouse.OverrideCursor = _previousCursor;
         }
 
         /// <summary>

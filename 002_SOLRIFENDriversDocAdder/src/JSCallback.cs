@@ -27,7 +27,8 @@ namespace SOLRIFEN.Drivers.DocAdder
 				 IntPtr puArgErr);
 		}
 		object target;
-		const int DISPID_UNKNOWN = -1;
+		// A script function object runs through its default member.
+		const int DISPID_VALUE = 0;
 		const int LOCALE_USER_DEFAULT = 0x0400;
 		/// <summary>
 		/// IDispatch::Invoke requires IID_NULL for its reserved riid argument.
@@ -49,7 +50,7 @@ namespace SOLRIFEN.Drivers.DocAdder
 			// Invoke runs synchronously, so the returned task is already complete and awaiting it
 			// adds no further waiting.
 			dispatch.Invoke(
-				DISPID_UNKNOWN,
+				DISPID_VALUE,
 				ref IID_NULL,
 				LOCALE_USER_DEFAULT,
 				System.Runtime.InteropServices.ComTypes.INVOKEKIND.INVOKE_FUNC,

@@ -258,7 +258,7 @@ namespace SOLRIFEN.Drivers.Migrations
                 lastcheck += sleepFrequency;
             }
         }
-        public async Task sendMigrationData(string path)
+        public async Task<bool> sendMigrationData(string path)
         {
             try
             {
@@ -271,21 +271,23 @@ namespace SOLRIFEN.Drivers.Migrations
 
                 FileInfo fileInfo = new FileInfo(path);
                 long fileSize = fileInfo.Length;
-                var fs = new FileStream(path, FileMode.Open, FileAccess.Read);
-                var br = new BinaryReader(fs);
-                // The whole file is read into memory; the cast limits a single upload to
-                // int.MaxValue bytes.
-                byte[] fbytes = br.ReadBytes((Int32)fileSize);
-                br.Close();
-                fs.Close();
+                byte[] fbytes;
+                using (var fs = new FileStream(path, FileMode.Open, FileAccess.Read))
+                using (var br = new BinaryReader(fs))
+                {
+                    // The whole file is read into memory; the cast limits a single upload to
+                    // int.MaxValue bytes.
+                    fbytes = br.ReadBytes((Int32)fileSize);
+                }
                 var body = new ByteArrayContent(fbytes);
                 var response = await client.PutAsync(requestUri, body);
-
+                return true;
             }
             catch (Exception e)
             {
                 Log.Instance.Write("Failed to upload files to static Files");
                 Log.Instance.Write(e.Message);
+                return false;
             }
         }
         public async Task<bool> scanPath(string filepath, List<string> extensions)
@@ -296,7 +298,7 @@ namespace SOLRIFEN.Drivers.Migrations
             var filesFound = Directory.GetFiles(filepath, "*.*", SearchOption.AllDirectories).Where(s => extensions.Contains(Path.GetExtension(s))); ;
             List<string> toUpload = filesFound.ToList();
             Log.Instance.Write("Found " + toUpload.Count.ToString() + " files to upload!");
-            var postMigrationTasks = new List<Task>();
+            var postMigrationTasks = new List<Task<bool>>();
             if (toUpload.Any())
             {
                 found = true;
@@ -317,9 +319,9 @@ namespace SOLRIFEN.Drivers.Migrations
                 }
             }
             // Every upload must finish before the manifest is written and the source files are
-            // deleted.
-            await Task.WhenAll(postMigrationTasks);
-            foreach (var fullCvePath in toUpload)
+            // deleted; a file whose upload failed stays for the next scan.
+            bool[] uploaded = await Task.WhenAll(postMigrationTasks);
+            foreach (var fullCvePath in toUpload.Where((path, index) => uploaded[index]))
             {
                 // write cvePath for uploaded files to manifest
                 var cvePath = Path.GetFileNameWithoutExtension(fullCvePath);

@@ -18,16 +18,17 @@ namespace InstallPrintDriver
 
             try
             {
-                ServiceController sc = new ServiceController(Spooler_);
-
-                if (ServiceControllerStatus.Stopped != sc.Status)
+                using (ServiceController sc = new ServiceController(Spooler_))
                 {
-                    sc.Stop();
-                    sc.WaitForStatus(ServiceControllerStatus.Stopped, MaxWaitTime_);
-                }
+                    if (ServiceControllerStatus.Stopped != sc.Status)
+                    {
+                        sc.Stop();
+                        sc.WaitForStatus(ServiceControllerStatus.Stopped, MaxWaitTime_);
+                    }
 
-                Log.Instance.WriteWithMethodName(string.Format("SpoolerService stopped: {0}", ServiceControllerStatus.Stopped == sc.Status));
-                return ServiceControllerStatus.Stopped == sc.Status;
+                    Log.Instance.WriteWithMethodName(string.Format("SpoolerService stopped: {0}", ServiceControllerStatus.Stopped == sc.Status));
+                    return ServiceControllerStatus.Stopped == sc.Status;
+                }
             }
             catch (Exception ex)
             {
@@ -42,16 +43,17 @@ namespace InstallPrintDriver
 
             try
             {
-                ServiceController sc = new ServiceController(Spooler_);
-
-                if (ServiceControllerStatus.Running != sc.Status)
+                using (ServiceController sc = new ServiceController(Spooler_))
                 {
-                    sc.Start();
-                    sc.WaitForStatus(ServiceControllerStatus.Running, MaxWaitTime_);
-                }
+                    if (ServiceControllerStatus.Running != sc.Status)
+                    {
+                        sc.Start();
+                        sc.WaitForStatus(ServiceControllerStatus.Running, MaxWaitTime_);
+                    }
 
-                Log.Instance.WriteWithMethodName(string.Format("SpoolerService started: {0}", ServiceControllerStatus.Running == sc.Status));
-                return ServiceControllerStatus.Running == sc.Status;
+                    Log.Instance.WriteWithMethodName(string.Format("SpoolerService started: {0}", ServiceControllerStatus.Running == sc.Status));
+                    return ServiceControllerStatus.Running == sc.Status;
+                }
             }
             catch (Exception ex)
             {

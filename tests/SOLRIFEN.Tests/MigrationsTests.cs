@@ -150,5 +150,16 @@ namespace SOLRIFEN.Tests
 
             AssertFolderUntouched();
         }
+
+        [Fact]
+        public void AFileWhoseUploadFailsIsNeitherLoggedNorDeleted()
+        {
+            // Signed out, the upload is refused.
+            AuthorizationSingleton.Instance.DeleteToken();
+
+            Assert.True(new Migrations().scanPath(Folder, new List<string> { ".cve" }).Result);
+
+            AssertFolderUntouched();
+        }
     }
 }

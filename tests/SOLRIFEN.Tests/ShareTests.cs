@@ -139,6 +139,8 @@ namespace SOLRIFEN.Tests
 
             Assert.Empty(Events());
             Assert.Equal(new[] { "change-1.json" }, Directory.GetFiles(shareFolder).Select(Path.GetFileName));
+            // Nor is an entry that names no executable.
+            Assert.False(new SOLRIFENEndpoints.Share.ShareApplication { Id = "CALLERIAWORK" }.IsInstalled);
         }
 
         [Fact]

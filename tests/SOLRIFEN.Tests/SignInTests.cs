@@ -109,5 +109,38 @@ namespace SOLRIFEN.Tests
 
             Assert.True(new DataFile<Data>(path, 1, false).IsOpen);
         }
+
+        private class SavedFile : DataFile<Data>
+        {
+            public SavedFile(string path, bool encryptData = false) : base(path, encryptData) { }
+            public bool Write() => Save();
+        }
+
+        [Fact]
+        public void AMissingFolderFailsTheOpenAndTheSaveInsteadOfRetrying()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            var open = System.Threading.Tasks.Task.Run(() => new SavedFile(Path.Combine(folder, "data.json")).IsOpen);
+            Assert.True(open.Wait(10000), "the open kept retrying");
+            Assert.False(open.Result);
+
+            Directory.CreateDirectory(folder);
+            var file = new SavedFile(Path.Combine(folder, "data.json"));
+            Directory.Delete(folder);
+            var save = System.Threading.Tasks.Task.Run(() => file.Write());
+            Assert.True(save.Wait(10000), "the save kept retrying");
+            Assert.False(save.Result);
+        }
+
+        [Fact]
+        public void AnUnencryptedFileOpenedWithEncryptionIsSavedEncrypted()
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, "{\"Value\":\"plain\"}");
+
+            new SavedFile(path, true).Dispose();
+
+            Assert.StartsWith("Encrypted Data File", File.ReadAllText(path));
+        }
     }
 }

@@ -72,7 +72,7 @@ namespace SOLRIFENEndpoints.CoreServices
             try
             {
                 string relativeUrl = "{0}/v2/companies/{1}/clients?searchBy=code&search={2}";
-                var uri = new Uri(string.Format(relativeUrl, SessionManager.Route(RoutingTableTypes.CoreServices), companyId, clientId));
+                var uri = new Uri(string.Format(relativeUrl, SessionManager.Route(RoutingTableTypes.CoreServices), companyId, Uri.EscapeDataString(clientId)));
 
                 // Matches by client code, and only the first match is returned.
                 var result = new HttpClientWrapper().Get<PagedItemsDto<ClientDto>>(uri.ToString());

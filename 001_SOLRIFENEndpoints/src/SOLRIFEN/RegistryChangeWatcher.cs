@@ -158,11 +158,13 @@ namespace SOLRIFENEndpoints.SOLRIFEN
             break;
           if (num == 0)
           {
-            // With no subscriber, the change is ignored and the wait starts again.
-            if (this.Changed == null)
+            // With no subscriber, the change is ignored and the wait starts again. The handler is
+            // read once, so a Stop on another thread between the check and the call does no harm.
+            RegistryChangeWatcher.RegistryChangeHandler changed = this.Changed;
+            if (changed == null)
               continue;
             RegistryChangeEventArgs e = new RegistryChangeEventArgs(this);
-            this.Changed((object) this, e);
+            changed((object) this, e);
             // A handler can end monitoring by setting Stop on the event args.
             if (e.Stop)
               break;
@@ -171,7 +173,7 @@ namespace SOLRIFENEndpoints.SOLRIFEN
           {
             if (this.Error != null)
             {
-              Win32Exception win32Exception = new Win32Exception();
+              Win32Exception win32Exception = new Win32Exception(num);
               typeof (Exception).InvokeMember("_stackTrace", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.SetField, (Binder) null, (object) win32Exception, new object[1]
               {
                 (object) new StackTrace(true)

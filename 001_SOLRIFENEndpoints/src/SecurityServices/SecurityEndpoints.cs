@@ -251,9 +251,8 @@ namespace SOLRIFENEndpoints.SecurityServices
             // This call uses a JSON formatter for the request body.
             var responce = await(new HttpClientWrapper(new System.Net.Http.Formatting.JsonMediaTypeFormatter()).PostAsync<SsoRequestDto, SsoResponseDto>(uri.ToString(), dto));
 
-            // A null or blank URL from the service becomes null; a null response object would
-            // throw here.
-            if (string.IsNullOrWhiteSpace(responce.Url))
+            // A null response, or a null or blank URL from the service, becomes null.
+            if (string.IsNullOrWhiteSpace(responce?.Url))
             {
                 return null;
             }

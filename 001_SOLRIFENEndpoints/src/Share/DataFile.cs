@@ -87,19 +87,19 @@ namespace SOLRIFENEndpoints.Share
                     {
                         Data = ReadData(readStream);
                     }
+                    IsOpen = true;
                     if (EncryptData && !IsEncrypted)
                     {
                         // File might not have been encrypted already.  If so, save the data encrypted. 
                         Save();
                     }
-                    IsOpen = true;
                 }
                 catch (FileNotFoundException)
                 {
                     IsOpen = true;
                 }
-                catch (IOException ex)
-                {
+                catch (IOException ex) when (ex.HResult == -2147024864) // 0x80070020
+                {// sharing violation, wait until the other opener lets go
                     Log.Instance.WriteWithMethodName("Unable to open file " + FilePath + " for reading with exception: " + ex.Message + " Will try again in 100ms");
                     Thread.Sleep(100);
                     continue;
@@ -302,8 +302,8 @@ namespace SOLRIFENEndpoints.Share
                         return Save(fs);
                     }
                 }
-                catch (IOException ex)
-                {
+                catch (IOException ex) when (ex.HResult == -2147024864) // 0x80070020
+                {// sharing violation, wait until the other opener lets go
                     Log.Instance.WriteWithMethodName("Unable to write to file " + FilePath + " with exception: " + ex.Message + " Will try again in 100ms");
                     Thread.Sleep(100);
                     continue;
@@ -325,6 +325,11 @@ namespace SOLRIFENEndpoints.Share
 
         protected virtual void Dispose(bool disposing)
         {
+            if (disposing)
+            {
+                _aesAlg.Dispose();
+            }
+
             if (FileStream == null)
             {
                 return;

@@ -79,7 +79,7 @@ namespace SOLRIFENEndpoints.Share
         public static string OnvioAppId => "SOLBENOR";
 
         [JsonIgnore]
-        public bool IsInstalled => (Id == OnvioAppId) || !string.IsNullOrWhiteSpace(GetDataPathFromRegistry());
+        public bool IsInstalled => (Id == OnvioAppId) || (!string.IsNullOrWhiteSpace(RegistryExe) && !string.IsNullOrWhiteSpace(GetDataPathFromRegistry()));
 
         private static string GetLocalMachineKeyValue(string subKeyName, string valueName)
         {

@@ -119,8 +119,10 @@ namespace SOLRIFENEndpoints.SOLRIFEN.Login
           }
         }
       }
-      catch
+      catch (Exception ex)
       {
+        // The failure is shown, so the user sees that the sign-in did not happen.
+        this.LoginError = ex.Message;
       }
       // Reached after the catch as well, so the guard is released even when the token calls throw.
       this.InLogin = false;

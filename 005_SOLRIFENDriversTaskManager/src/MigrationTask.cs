@@ -27,9 +27,9 @@ namespace SOLRIFEN.Drivers.TaskManager
         {
             TaskName = "Solbenor Migrations";
             CancelToken = token;
-            _theTask = System.Threading.Tasks.Task.Run(() => { DoWork(); }, CancelToken);
             _migrationCheckFrequency = 10*1000;
             _sleepFrequency = 5000;
+            _theTask = System.Threading.Tasks.Task.Run(() => { DoWork(); }, CancelToken);
         }
 
         /// <summary>
@@ -134,18 +134,18 @@ namespace SOLRIFEN.Drivers.TaskManager
                                         var logFile = jsonResult.Deserialize<MigrationLog>(json);
 
                                         // Finished or failed migrations have their log copied to
-                                        // the parent folder before the folder is removed.
+                                        // the parent folder, over the log of an earlier run of the
+                                        // same name, before the folder is removed.
                                         if (logFile.Status == "processed" || logFile.Status == "localError" || logFile.Status == "remoteError")
                                         {
                                             Log.Instance.Write("Migration Event finished or in error state! Clearing folder, deleting it, and bumping the log up one directory!");
-                                            File.Copy(currentDir + "\\" + currentDirName + "Log.txt", Directory.GetParent(currentDir).ToString() + "\\" + currentDirName + "Log.txt");
+                                            File.Copy(currentDir + "\\" + currentDirName + "Log.txt", Directory.GetParent(currentDir).ToString() + "\\" + currentDirName + "Log.txt", true);
                                             clearFolder(currentDir);
                                             Directory.Delete(currentDir);
+                                            continue;
                                         }
 
                                     }
-                                    // A folder that was just deleted above no longer has this
-                                    // marker, so it falls to the else branch.
                                     if (File.Exists(currentDir + "\\finished2.txt"))
                                     {
                                         if (isLocked)

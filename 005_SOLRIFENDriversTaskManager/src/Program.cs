@@ -342,16 +342,16 @@ namespace SOLRIFEN.Drivers.TaskManager
                     CultureInfo.DefaultThreadCurrentUICulture = cultureInfo; // So it will use while awaiting a Task
                 }
 
-                // Handlers are attached before the task manager starts, so no early request is
-                // missed.
+                // Handlers are attached, and the application and controller they use are created,
+                // before the task manager starts, so no early request is missed or finds them null.
                 TaskEventManager.EditDocument += new EventHandler<TaskEventArgs>(OnEditDocument);
                 TaskEventManager.AddMigration += new EventHandler<TaskEventArgs>(OnMigrationAdded);
-                TaskManager.Instance.Start(installPath);
 
                 _app = new System.Windows.Application();
                 _view = new SystemTray.MainView();
                 _model = new SystemTray.MainModel();
                 _ctl = new SystemTray.MainController(_view, _model);
+                TaskManager.Instance.Start(installPath);
 
                 //args[1] exists if Task Scheduler also passes in "hide" argument
                 bool bHideForm = args.Count() > 1 && args[1] == hideParameter;

@@ -22,9 +22,6 @@ namespace SOLRIFEN.Drivers.TaskManager
         {
             TaskName = "Solbenor & Desktop Application Sharing";
             CancelToken = token;
-            // The task starts before the frequencies below are set, so the first loop pass can
-            // read them as zero.
-            _theTask = System.Threading.Tasks.Task.Run(() => { DoWork(); }, CancelToken);
             _datashareChangesPullFrequency = ConfigurationManager.AppSettings["PullSharingChangesFrequency"] != null ?
                 Convert.ToInt32(ConfigurationManager.AppSettings["PullSharingChangesFrequency"]) : 15*1000;
             _datashareChangesPushFrequency = ConfigurationManager.AppSettings["PushSharingChangesFrequency"] != null
@@ -32,6 +29,8 @@ namespace SOLRIFEN.Drivers.TaskManager
             // The loop ticks at the smaller of both intervals, capped at 5 seconds; with the
             // 15-second defaults the tick is 5000 ms.
             _sleepFrequency = Math.Min(Math.Min(_datashareChangesPullFrequency, _datashareChangesPushFrequency), 5*1000);
+            // The task starts once the frequencies above are set.
+            _theTask = System.Threading.Tasks.Task.Run(() => { DoWork(); }, CancelToken);
         }
 
         /// <summary>

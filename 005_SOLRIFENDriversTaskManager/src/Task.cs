@@ -16,6 +16,7 @@ namespace SOLRIFEN.Drivers.TaskManager
         public Task(CancellationToken token, string taskName, string pipeName, string uiProcess, string uiComponent)
         {
             PipeName = pipeName;
+            UIPipeName = pipeName;
             TaskName = taskName;
             UiProcessToRun = uiProcess;
             UiComponent = uiComponent;
@@ -95,49 +96,57 @@ namespace SOLRIFEN.Drivers.TaskManager
                 return;
             }
 
-            byte[] buffer = new byte[2048];
-            SOLRIFENEndpoints.Log.Instance.WriteWithMethodName("Reading data from pipe [" + PipeName + "]");
-            int read = pipeServer.Read(buffer, 0, buffer.Length);
-
-            if (read > 0)
+            try
             {
-                // A message longer than the buffer, or split across writes, is handled as several
-                // separate inputs.
-                string receivedData = System.Text.Encoding.Default.GetString(buffer, 0, read);
-                if (receivedData.Length > 0)
-                {
-                    SOLRIFENEndpoints.Log.Instance.WriteWithMethodName("Data read from pipe [" + receivedData + "]");
+                byte[] buffer = new byte[2048];
+                SOLRIFENEndpoints.Log.Instance.WriteWithMethodName("Reading data from pipe [" + PipeName + "]");
+                int read = pipeServer.Read(buffer, 0, buffer.Length);
 
-                    _tempFileName = "";
-                    string str;
-                    if (ParseInput(receivedData))
+                if (read > 0)
+                {
+                    // A message longer than the buffer, or split across writes, is handled as several
+                    // separate inputs.
+                    string receivedData = System.Text.Encoding.Default.GetString(buffer, 0, read);
+                    if (receivedData.Length > 0)
                     {
-                        if (string.IsNullOrWhiteSpace(_tempFileName))
+                        SOLRIFENEndpoints.Log.Instance.WriteWithMethodName("Data read from pipe [" + receivedData + "]");
+
+                        _tempFileName = "";
+                        string str;
+                        if (ParseInput(receivedData))
                         {
-                            // The "OK<length>" reply counts characters decoded with the default
-                            // code page, which the pipe clients compare against the length of the
-                            // string they sent.
-                            str = "OK" + receivedData.Length.ToString();
+                            if (string.IsNullOrWhiteSpace(_tempFileName))
+                            {
+                                // The "OK<length>" reply counts characters decoded with the default
+                                // code page, which the pipe clients compare against the length of the
+                                // string they sent.
+                                str = "OK" + receivedData.Length.ToString();
+                            }
+                            else
+                            {
+                                // After TEMPFILENAME the reply is the file path itself, not OK.
+                                str = _tempFileName;
+                            }
+
                         }
                         else
                         {
-                            // After TEMPFILENAME the reply is the file path itself, not OK.
-                            str = _tempFileName;
+                            str = "FAILED" + receivedData.Length.ToString();
+                            SOLRIFENEndpoints.Log.Instance.WriteWithMethodName("ERROR - Failed to parse input, writing [" + str + "] to pipe");
                         }
 
+                        byte[] buf = Encoding.ASCII.GetBytes(str);
+                        pipeServer.Write(buf, 0, buf.Length);
+                        // Waits until the client has read the reply before disconnecting, so the reply
+                        // is not lost.
+                        pipeServer.WaitForPipeDrain();
                     }
-                    else
-                    {
-                        str = "FAILED" + receivedData.Length.ToString();
-                        SOLRIFENEndpoints.Log.Instance.WriteWithMethodName("ERROR - Failed to parse input, writing [" + str + "] to pipe");
-                    }
-
-                    byte[] buf = Encoding.ASCII.GetBytes(str);
-                    pipeServer.Write(buf, 0, buf.Length);
-                    // Waits until the client has read the reply before disconnecting, so the reply
-                    // is not lost.
-                    pipeServer.WaitForPipeDrain();
                 }
+            }
+            catch (System.IO.IOException ex)
+            {
+                // The client closed its end; the pipe is still disconnected below.
+                SOLRIFENEndpoints.Log.Instance.WriteWithMethodName("ERROR - pipe [" + PipeName + "] broke: " + ex.Message);
             }
 
             if (pipeServer.IsConnected)

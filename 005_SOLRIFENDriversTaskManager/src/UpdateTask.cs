@@ -209,6 +209,7 @@ namespace SOLRIFEN.Drivers.TaskManager
                     NotificationResult = null;
                     if(CheckUpdateComplete(updateProcess))
                     {
+                        updateProcess.Dispose();
                         updateProcess = null;
                         lastUpdateCheck = 0;
                     }

@@ -178,7 +178,7 @@ namespace SOLRIFEN.Drivers.TaskManager
 		/// <summary>
 		/// Starts the UI process with the pipe name, then serves the data on the pipe
 		/// "&lt;pipename&gt;_&lt;pid&gt;". Returns true once the process has started, even if it
-		/// never connects.
+		/// never connects, and false when starting it or creating the pipe throws.
 		/// </summary>
 		public static bool DumpDataToUIProcess(string uiProcessToRun, string pipeName, string uiComponent, string data)
 		{
@@ -261,7 +261,12 @@ namespace SOLRIFEN.Drivers.TaskManager
 				}
 				catch (Exception ex)
 				{
-					Console.WriteLine(ex.Message);
+					SOLRIFENEndpoints.Log.Instance.WriteWithMethodName("ERROR - Failed to hand data to uiapplication: " + ex.Message);
+					success = false;
+				}
+				finally
+				{
+					process.Dispose();
 				}
 			}
 

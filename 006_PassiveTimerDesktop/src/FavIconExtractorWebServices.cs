@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Net;
+using Bitmap = System.Drawing.Bitmap;
 using Image = System.Drawing.Image;
 
 namespace PassiveTimer.Desktop
@@ -9,7 +10,7 @@ namespace PassiveTimer.Desktop
   {
     /// <summary>
     /// Errors from the request or image decoding reach the caller. Null is returned only when the
-    /// response has no stream.
+    /// response has no stream. The image is a copy that outlives the response stream.
     /// </summary>
     public Image DownloadIcon(Uri url)
     {
@@ -19,7 +20,8 @@ namespace PassiveTimer.Desktop
       using (var stream = response.GetResponseStream())
       {
         if(stream != null)
-          return Image.FromStream(stream);
+          using(var image = Image.FromStream(stream))
+            return new Bitmap(image);
       }
 
       return null;

@@ -70,9 +70,11 @@ namespace PassiveTimer.Desktop
 
     public static Bitmap GetIconBitmap(string filePath)
     {
-      var retVal = GetIcon(filePath);
-      // Null when no icon is found.
-      return retVal == null ? null : retVal.ToBitmap();
+      using (var retVal = GetIcon(filePath))
+      {
+        // Null when no icon is found.
+        return retVal == null ? null : retVal.ToBitmap();
+      }
     }
   }
 }

@@ -20,7 +20,13 @@ namespace PassiveTimer.Desktop
     /// </summary>
     public DateTime? DontRecordUntilUtc
     {
-      get { return dontRecordUntilUtc; }
+      get
+      {
+        lock(lockObject)
+        {
+          return dontRecordUntilUtc;
+        }
+      }
       set
       {
         lock(lockObject)

@@ -62,10 +62,11 @@ namespace SOLRIFEN.Drivers.Share
         protected virtual void Dispose(bool disposing)
             {
             // free unmanaged resources
-            if (_cookie != IntPtr.Zero)
+            if (disposing && _cookie != IntPtr.Zero)
                 {
                 // Deactivate before releasing, since the context must not be freed while still
-                // active. The cookie is tied to the thread that activated it.
+                // active. The cookie is tied to the thread that activated it, so the finalizer
+                // thread leaves it alone.
                 UnsafeNativeMethods.DeactivateActCtx(0, _cookie);
                 }
             if (_actCtx != new IntPtr(-1))

@@ -99,6 +99,8 @@ namespace SOLRIFEN.Tests
             _service.SignIn();
             string preferences = File.Exists(UserPreferencesFile.DataFilePath) ? File.ReadAllText(UserPreferencesFile.DataFilePath) : null;
             File.WriteAllText(UserPreferencesFile.DataFilePath, Entry);
+            // The log of an earlier run of a folder of the same name is replaced.
+            File.WriteAllText(Path.Combine(Stage, "Job1Log.txt"), "{\"Status\":\"remoteError\"}");
             var cancel = new CancellationTokenSource();
             try
             {
@@ -107,7 +109,7 @@ namespace SOLRIFEN.Tests
                 using (new TaskUIAppConfig(("Domain", _service.Service.Address), ("UserDocumentsLocation", UserPreferencesFile.UserApplicationDataPath)))
                 {
                     var task = new SOLRIFEN.Drivers.TaskManager.MigrationTask(cancel.Token);
-                    Assert.True(TaskManagerTests.WaitFor(() => File.Exists(Path.Combine(Stage, "Job1Log.txt")), 180000), "the migration did not finish");
+                    Assert.True(TaskManagerTests.WaitFor(() => !Directory.Exists(Folder), 180000), "the migration did not finish");
                     cancel.Cancel();
                     TaskManagerTests.WaitFor(() => !task.IsAlive, 30000);
                 }

@@ -115,7 +115,7 @@ namespace SystemTray
             }
             else
             {
-                handlePostLoginDisplay();
+                await handlePostLoginDisplay();
             }
         }
 
@@ -136,7 +136,7 @@ namespace SystemTray
         {
             if (await AuthorizationSingleton.Instance.IsTokenValid())
             {
-                handlePostLoginDisplay();
+                await handlePostLoginDisplay();
             }
             else
             {
@@ -203,9 +203,10 @@ namespace SystemTray
             List<Tuple<String, ProgressGridModel.ProgressStatus>> itemsToChangeStatus =
                 new List<Tuple<string, ProgressGridModel.ProgressStatus>>();
             // Items already in Error are never re-examined, so an errored item keeps that status
-            // until it is removed by other means.
-            foreach (ProgressGridModel p in _model.ProgressItems.Where(
-                i => ProgressGridModel.ProgressStatus.Error != i.Status))
+            // until it is removed by other means. The items are taken on the UI thread, which
+            // changes the collection.
+            foreach (ProgressGridModel p in _view.ThreadDispatcher.Invoke(() => _model.ProgressItems.Where(
+                i => ProgressGridModel.ProgressStatus.Error != i.Status).ToList()))
             {
                 if (ProgressGridModel.ProgressStatus.Completed == p.Status)
                 {
@@ -260,13 +261,12 @@ namespace SystemTray
 
             _sInModifiedDateTimer = true;
 
-            bool refreshView = false;
-
             // Idle counter per modified document. A file-system write sets it to 0, each tick with
             // no change in size or write time adds one, and at 4 the entry is dropped. A document
             // stops being tracked about four seconds after its last write.
             foreach (string id in _model.ModifiedItems.Keys)
             {
+                bool refreshView = false;
                 SOLRIFENDocument mostRecentDoc =
                     _model.MostRecentDocuments.Find(i => i.Id == id);
                 if (null == mostRecentDoc || !File.Exists(mostRecentDoc.LocalFile))
@@ -292,17 +292,19 @@ namespace SystemTray
                     {
                         // The stored size and date are updated from disk and the list is
                         // persisted, so the next tick sees no change and starts counting idle
-                        // time. Single requires exactly one grid row with this id.
-                        SOLRIFENGridModel matchingModel = _model.Documents.Single(i => i.Id == mostRecentDoc.Id);
-                        mostRecentDoc.Size = matchingModel.Size = localFileInfo.Length;
-                        mostRecentDoc.ModifiedDate = matchingModel.ModifiedDate = localFileInfo.LastWriteTime;
-                        SOLRIFENContentHandler.WriteList(_model.MostRecentDocuments);
-                        _view.Refresh();
+                        // time. Single requires exactly one grid row with this id. The grid rows and
+                        // the view belong to the UI thread.
+                        _view.ThreadDispatcher.Invoke(() =>
+                        {
+                            SOLRIFENGridModel matchingModel = _model.Documents.Single(i => i.Id == mostRecentDoc.Id);
+                            mostRecentDoc.Size = matchingModel.Size = localFileInfo.Length;
+                            mostRecentDoc.ModifiedDate = matchingModel.ModifiedDate = localFileInfo.LastWriteTime;
+                            SOLRIFENContentHandler.WriteList(_model.MostRecentDocuments);
+                            _view.Refresh();
+                        });
                     }
                 }
 
-                // The flag is never reset inside the loop. Once one document triggers it, every
-                // later id in this tick is also removed from tracking.
                 if (refreshView)
                 {
                     int value;
@@ -445,11 +447,11 @@ namespace SystemTray
             }
         }
 
-        private void OnSuccessfulLogin(string userId)
+        private async void OnSuccessfulLogin(string userId)
         {
             try
             {
-                handlePostLoginDisplay();
+                await handlePostLoginDisplay();
             }
             catch (Exception e)
             {
@@ -572,7 +574,7 @@ namespace SystemTray
         /// Runs after every sign-in or account switch: loads per-user metadata, builds the help
         /// link, refreshes account details, then applies the open-locally permission check.
         /// </summary>
-        private void handlePostLoginDisplay()
+        private async Task handlePostLoginDisplay()
         {
 
             changeMetadataFiles(AuthorizationSingleton.Instance.UserId);
@@ -584,15 +586,14 @@ namespace SystemTray
             {
 
                 String actorType = SOLRIFENEndpoints.SessionManager.IsStaffUser ? "staff" : "client";
-                // The language tag is flipped, so "en-us" becomes "us-en". It must contain a
-                // hyphen, or fields[1] is out of range.
+                // The language tag is flipped, so "en-us" becomes "us-en"; a tag without a region,
+                // such as "en", stays as it is.
                 string[] fields = (ConfigurationManager.AppSettings["Language"] ?? "en-us").ToLower().Split('-');
-                string lang = string.Format("{0}-{1}", fields[1], fields[0]);
+                string lang = fields.Length > 1 ? string.Format("{0}-{1}", fields[1], fields[0]) : fields[0];
                 _model.OpenHelpUri =
                     new Uri(string.Format("{0}/ua/help/{1}/{2}/core/documents/solbenor-link.htm", SOLRIFENEndpoints.SessionManager.Route(RoutingTableTypes.Accounts), lang, actorType));
-                // This call is not awaited, so the code below may run before the linked-account
-                // list has finished loading.
-                InitializeMultiusers();
+                // The code below reads the linked-account list, so it waits for it to load.
+                await InitializeMultiusers();
                 blueMoonIdDocs();
 
                 populateDisplay();
@@ -711,7 +712,7 @@ namespace SystemTray
             if (tasks.Count == 0)
             {
                 if ((await AuthorizationSingleton.Instance.CreateLinkedToken(id, _model.ContactToLinkedID[id].linkedAccountId)))
-                    handlePostLoginDisplay();
+                    await handlePostLoginDisplay();
             }
         }
 

@@ -183,7 +183,8 @@ namespace SystemTray
         /// </summary>
         public void initializePsi(string filePath, string application, string arguments, [Out] ProcessStartInfo psi)
         {
-            var s = new StringBuilder();
+            // FindExecutable writes up to MAX_PATH (260) characters.
+            var s = new StringBuilder(260);
             FindExecutable(filePath, null, s);
             if (s.ToString().Contains(application))
             {
@@ -219,7 +220,7 @@ namespace SystemTray
             // The task is recorded on the progress item so that item follows the launch.
             var t = Task.Factory.StartNew(() =>
                  {
-                     return Process.Start(psi);
+                     Process.Start(psi)?.Dispose();
                  }
             );
 
@@ -614,6 +615,8 @@ namespace SystemTray
             {
                 // Determine if the document name already exists in this folder...
                 var extIndex = mrd.Name.LastIndexOf('.');
+                // A name without an extension is numbered at its end.
+                if (extIndex < 0) extIndex = mrd.Name.Length;
                 var nameNoExt = mrd.Name.Remove(extIndex);
                 var ext = mrd.Name.Substring(extIndex);
                 // Numbering always starts at 1 and never reuses the plain name. Example:

@@ -150,7 +150,7 @@ namespace SystemTray
             while (true)
             {
                 subString = text.Substring(0, length);
-                var formattedText = new FormattedText(subString, System.Globalization.CultureInfo.GetCultureInfo("en-us"), System.Windows.FlowDirection.LeftToRight, new Typeface("Segoe UI"), this.FontSize = 12, Brushes.Black);
+                var formattedText = new FormattedText(subString, System.Globalization.CultureInfo.GetCultureInfo("en-us"), System.Windows.FlowDirection.LeftToRight, new Typeface("Segoe UI"), 12, Brushes.Black);
                 if (formattedText.Width <= width)
                 {
                     break;

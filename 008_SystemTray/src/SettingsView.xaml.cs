@@ -327,7 +327,7 @@ namespace SystemTray
 			// this handler.
 			System.Threading.Tasks.Task.Factory.StartNew(() =>
 			{
-				return Process.Start(BuildUrlForPassiveTimerHelp().AbsoluteUri);
+				Process.Start(BuildUrlForPassiveTimerHelp().AbsoluteUri)?.Dispose();
 			});
 		}
 
@@ -337,9 +337,8 @@ namespace SystemTray
 			// the help URL.
 			var localeParts = (System.Configuration.ConfigurationManager.AppSettings["Language"] ?? "en-us").ToLower().Split('-');
 			// The setting is lower-cased and split on '-', then the two parts are swapped, so
-			// "en-US" becomes "us-en". A value with no '-' leaves one part and localeParts[1]
-			// throws.
-			var shoutBoardLocale = $"{localeParts[1]}-{localeParts[0]}";
+			// "en-US" becomes "us-en". A value with no '-', such as "en", stays as it is.
+			var shoutBoardLocale = localeParts.Length > 1 ? $"{localeParts[1]}-{localeParts[0]}" : localeParts[0];
 			return new Uri($"{SessionManager.Route(RoutingTableTypes.BASEURL)}/ua/help/{shoutBoardLocale}/staff/core/time-and-expense/time-monitor.htm");
 		}
 		#endregion

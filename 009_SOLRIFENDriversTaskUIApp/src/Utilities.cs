@@ -257,9 +257,9 @@ namespace SOLRIFEN.Drivers.TaskUIApp
                                 rcvbuffer = new char[Convert.ToInt32(new string(rcvbuffer, 5, charsRead - 5))];
                                 Log.Instance.Write("Requesting DATA from server");
                                 sw.Write("DATA");
-                                // A single Read fills the buffer; charsRead can be less than the
-                                // announced size, and only the chars actually read are parsed.
-                                charsRead = sr.Read(rcvbuffer, 0, rcvbuffer.Length);
+                                // ReadBlock reads until the announced size has arrived or the server
+                                // closes the pipe; only the chars actually read are parsed.
+                                charsRead = sr.ReadBlock(rcvbuffer, 0, rcvbuffer.Length);
                                 Log.Instance.Write("Received DATA from server of size: " + charsRead.ToString());
                                 data = new string(rcvbuffer, 0, charsRead);
                             }

@@ -76,9 +76,9 @@ namespace SOLRIFEN.Drivers.TaxDocAdder
         /// </summary>
         public bool Initialize(string token, string uri)
         {
-            Initialized = true;
             UdsLongToken = token;
             Uri = new Uri(uri);
+            Initialized = true;
             return Initialized;
         }
 
@@ -91,7 +91,8 @@ namespace SOLRIFEN.Drivers.TaxDocAdder
             if (!Initialized) return taxPrintJson;
 
             string ret = taxPrintJson;
-            // Added on every call, so repeated calls register the resolver again.
+            // Removed first, so repeated calls keep one registration.
+            AppDomain.CurrentDomain.AssemblyResolve -= new ResolveEventHandler(Resolver);
             AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(Resolver);
 
             // WPF needs an STA thread with its own dispatcher, independent of the calling thread's

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -245,6 +246,30 @@ namespace SOLRIFEN.Tests
             // The session grants resource locking, so the document is locked for Ada.
             Assert.True(document.PostLockEnable);
             Assert.Contains(doc, File.ReadAllText(Path.Combine(_service.DataFolder, "locks.json")));
+
+            // A document whose name has no extension opens too, with no type.
+            Put("folders/f-" + Run + "/" + doc + "-2/Ledger", "ledger");
+            Assert.Equal("", new SOLRIFENDocument("/api/storage/v1/folders/f-" + Run + "/documents/" + doc + "-2", user).Type);
+        }
+
+        [Fact]
+        public void ProgressItemsRefreshTheViewOnlyForTheItemsTheListHolds()
+        {
+            var items = new SolrifenObservableCollection<ProgressGridModel> { new ProgressGridModel() };
+            ProgressGridModel replaced = items[0], added = new ProgressGridModel();
+            int resets = 0;
+            items.CollectionChanged += (sender, e) => resets += e.Action == NotifyCollectionChangedAction.Reset ? 1 : 0;
+
+            items[0] = added;
+            replaced.Status = ProgressGridModel.ProgressStatus.Completed;
+            Assert.Equal(0, resets);
+            added.Status = ProgressGridModel.ProgressStatus.Completed;
+            Assert.Equal(1, resets);
+
+            items.Clear();
+            added.Status = ProgressGridModel.ProgressStatus.Error;
+            // Only the Clear itself.
+            Assert.Equal(2, resets);
         }
     }
 }

@@ -288,7 +288,7 @@ namespace SystemTray.HelperClasses
         {
             return name.Replace("|firmdocuments|", Resources.FirmDocuments)
                 .Replace("|mydocuments|", Resources.MyDocuments)
-                .Replace("|templates", Resources.Templates)
+                .Replace("|templates|", Resources.Templates)
                 .Replace("|storage|",Resources.Storage)
                 .Replace("|clientdocuments|", Resources.ClientDocuments);
         }
@@ -297,8 +297,9 @@ namespace SystemTray.HelperClasses
         {
             var fileInfo = new FileInfo(this.LocalFile);
             Size = fileInfo.Length;
-            // Takes the extension without its leading dot, so '.docx' gives 'docx'.
-            Type = fileInfo.Extension.Substring(1);
+            // Takes the extension without its leading dot, so '.docx' gives 'docx' and a name
+            // without one gives ''.
+            Type = fileInfo.Extension.TrimStart('.');
             this.ModifiedDate = fileInfo.LastWriteTime;
         }
 

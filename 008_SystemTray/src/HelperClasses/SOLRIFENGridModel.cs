@@ -37,6 +37,9 @@ namespace SystemTray.HelperClasses
             set
             {
             _type = value;
+            // A document with no type has no icon.
+            if (string.IsNullOrWhiteSpace(_type))
+                return;
             //add image source if it doesn't exist yet
             if (_allImageSources.ContainsKey(_type))
             {

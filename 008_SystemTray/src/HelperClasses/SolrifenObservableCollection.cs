@@ -31,10 +31,16 @@ namespace SystemTray.HelperClasses
 
 		private void OnSolrifenCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
 		{
-			// Only Add and Remove change item subscriptions.
-			if (e.Action == NotifyCollectionChangedAction.Replace) return;
+			// A Replace lets go of the old items, then takes on the new ones as an Add does.
+			if (e.Action == NotifyCollectionChangedAction.Replace)
+			{
+				foreach (INotifyPropertyChanged item in e.OldItems)
+				{
+					item.PropertyChanged -= ItemPropertyChanged;
+				}
+			}
 
-			if (e.Action == NotifyCollectionChangedAction.Add)
+			if (e.Action == NotifyCollectionChangedAction.Add || e.Action == NotifyCollectionChangedAction.Replace)
 			{
 				//starting listening to newly added item's property changed event, and pumping as the list's reset event
 				foreach (INotifyPropertyChanged item in e.NewItems)
@@ -49,6 +55,18 @@ namespace SystemTray.HelperClasses
 					item.PropertyChanged -= ItemPropertyChanged;
 				}
 			}
+		}
+
+		/// <summary>
+		/// Clear raises a Reset that names no items, so the items are let go here.
+		/// </summary>
+		protected override void ClearItems()
+		{
+			foreach (INotifyPropertyChanged item in this)
+			{
+				item.PropertyChanged -= ItemPropertyChanged;
+			}
+			base.ClearItems();
 		}
 
 		private void ItemPropertyChanged(object sender, PropertyChangedEventArgs e)

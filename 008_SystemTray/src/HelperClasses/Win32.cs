@@ -96,8 +96,8 @@ namespace SystemTray.HelperClasses {
             if (shfi.hIcon != IntPtr.Zero)
                 return Icon.FromHandle(shfi.hIcon);
 
-            // Otherwise guess icon.
-            return GetIconFromExtension(newExt);
+            // Otherwise there is no icon for the extension.
+            return null;
         }
 
         /// <summary>

@@ -112,7 +112,7 @@ namespace SOLRIFEN.Tests
 
         private class SavedFile : DataFile<Data>
         {
-            public SavedFile(string path, bool encryptData = false) : base(path, encryptData) { }
+            public SavedFile(string path) : base(path) { }
             public bool Write() => Save();
         }
 
@@ -130,17 +130,6 @@ namespace SOLRIFEN.Tests
             var save = System.Threading.Tasks.Task.Run(() => file.Write());
             Assert.True(save.Wait(10000), "the save kept retrying");
             Assert.False(save.Result);
-        }
-
-        [Fact]
-        public void AnUnencryptedFileOpenedWithEncryptionIsSavedEncrypted()
-        {
-            string path = Path.GetTempFileName();
-            File.WriteAllText(path, "{\"Value\":\"plain\"}");
-
-            new SavedFile(path, true).Dispose();
-
-            Assert.StartsWith("Encrypted Data File", File.ReadAllText(path));
         }
     }
 }

@@ -18,8 +18,16 @@ namespace SOLRIFENEndpoints
 
         public static string RootRegistryKey => _subKey;
 
+        /// <summary>
+        /// Held from opening a key here to closing it, and by RegistryChangeWatcher to close its key:
+        /// Mono keeps one value table per key and drops it when any handle to the key closes, so a
+        /// close on another thread could otherwise make a read come back empty.
+        /// </summary>
+        internal static readonly object KeyLock = new object();
+
         public static string ReadFromRegistry(string keyName)
         {
+            lock (KeyLock)
             using (Microsoft.Win32.RegistryKey key = _baseRegistryKey.OpenSubKey(RootRegistryKey))
             {
                 if (key == null)
@@ -44,6 +52,7 @@ namespace SOLRIFENEndpoints
             {
                 // CreateSubKey opens the key, or creates it if it is missing, so the first write
                 // also sets up the path.
+                lock (KeyLock)
                 using (Microsoft.Win32.RegistryKey key = _baseRegistryKey.CreateSubKey(RootRegistryKey))
                 {
                     if (key == null)
@@ -63,6 +72,7 @@ namespace SOLRIFENEndpoints
         {
             try
             {
+                lock (KeyLock)
                 using (Microsoft.Win32.RegistryKey selectedKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(_subKey, true))
                 {
                     if (selectedKey == null)

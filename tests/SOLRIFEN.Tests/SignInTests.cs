@@ -57,6 +57,24 @@ namespace SOLRIFEN.Tests
         }
 
         [Fact]
+        public void TheTokenIsReadBackWhileAWatcherStarts()
+        {
+            // Each process's AuthorizationSingleton starts a watcher as it first reads the token;
+            // under Mono the watcher closes its key again at once.
+            _service.SignIn();
+            string token = Auth.AuthorizationToken;
+
+            for (int i = 0; i < 200; i++)
+            {
+                new SOLRIFENEndpoints.SOLRIFEN.RegistryChangeWatcher(SOLRIFENEndpoints.SOLRIFEN.RegistryChangeWatcher.RootHKey.HKeyCurrentUser, RegistryAccessor.RootRegistryKey).Start();
+                for (int read = 0; read < 20; read++)
+                {
+                    Assert.Equal(token, Auth.AuthorizationToken);
+                }
+            }
+        }
+
+        [Fact]
         public void SessionBindingsGiveRoutesAndPermissionsOfTheUser()
         {
             _service.SignIn();

@@ -92,7 +92,8 @@ namespace SOLRIFENEndpoints.SOLRIFEN
       }
       if (this._monitorKey == null)
         return;
-      this._monitorKey.Close();
+      lock (RegistryAccessor.KeyLock)
+        this._monitorKey.Close();
       this._monitorKey = (RegistryKey) null;
     }
 

@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using SOLRIFENEndpoints;
 using SOLRIFENEndpoints.SecurityServices;
+using SOLRIFENEndpoints.SOLRIFEN;
 using SOLRIFENEndpoints.Share;
 using Xunit;
 
@@ -66,7 +67,7 @@ namespace SOLRIFEN.Tests
 
             for (int i = 0; i < 200; i++)
             {
-                new SOLRIFENEndpoints.SOLRIFEN.RegistryChangeWatcher(SOLRIFENEndpoints.SOLRIFEN.RegistryChangeWatcher.RootHKey.HKeyCurrentUser, RegistryAccessor.RootRegistryKey).Start();
+                new RegistryChangeWatcher(RegistryChangeWatcher.RootHKey.HKeyCurrentUser, RegistryAccessor.RootRegistryKey).Start();
                 for (int read = 0; read < 20; read++)
                 {
                     Assert.Equal(token, Auth.AuthorizationToken);

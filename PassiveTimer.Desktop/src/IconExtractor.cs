@@ -36,9 +36,9 @@ namespace PassiveTimer.Desktop
         {
           uri = new Uri(filePath);
         }
-        catch(UriFormatException ex2)
+        catch(UriFormatException ex)
         {
-          Trace.TraceError(ex2.ToString());
+          Trace.TraceError(ex.ToString());
           return null;
         }
       }
@@ -70,10 +70,10 @@ namespace PassiveTimer.Desktop
 
     public static Bitmap GetIconBitmap(string filePath)
     {
-      using (var retVal = GetIcon(filePath))
+      using (var icon = GetIcon(filePath))
       {
         // Null when no icon is found.
-        return retVal == null ? null : retVal.ToBitmap();
+        return icon == null ? null : icon.ToBitmap();
       }
     }
   }

@@ -53,16 +53,16 @@ namespace InstallPrintDriver
 
         #region Write
 
-        public void Write(string v)
+        public void Write(string message)
         {
             if (!String.IsNullOrEmpty(FileName))
-                if (!String.IsNullOrEmpty(v))
+                if (!String.IsNullOrEmpty(message))
                 {
-                    int t1 = Environment.TickCount;
+                    int startTick = Environment.TickCount;
                     // Retries IOException, such as a lock held by another process, for up to 15 s.
                     // The elapsed time is computed by subtraction, so it stays correct when
                     // TickCount wraps.
-                    while (Environment.TickCount - t1 < 15000) // Try for 15s
+                    while (Environment.TickCount - startTick < 15000) // Try for 15s
                     {
                         try
                         {
@@ -74,8 +74,8 @@ namespace InstallPrintDriver
 
                                 // Each line has the form "time | pid | thread | message", matching
                                 // the header's column line.
-                                string dt = DateTime.Now.ToString() + " | " + Process.GetCurrentProcess().Id.ToString() + " | " + Thread.CurrentThread.ManagedThreadId.ToString() + " | " + v;
-                                sw.WriteLine(dt);
+                                string line = DateTime.Now.ToString() + " | " + Process.GetCurrentProcess().Id.ToString() + " | " + Thread.CurrentThread.ManagedThreadId.ToString() + " | " + message;
+                                sw.WriteLine(line);
                                 break;
                             }
                         }

@@ -112,8 +112,6 @@ namespace InstallPrintDriver
 
             try
             {
-                Process p = Process.GetCurrentProcess();
-
                 sw.WriteLine("##################################################################################################");
                 sw.WriteLine("### Program: " + Process.GetCurrentProcess().MainModule.FileName);
                 sw.WriteLine("### Commandline: " + Environment.CommandLine);

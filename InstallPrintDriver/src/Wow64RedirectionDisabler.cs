@@ -22,7 +22,7 @@ namespace InstallPrintDriver
         public Wow64RedirectionDisabler()
         {
             bDisabled = false;
-            oldValue = (IntPtr)0;
+            oldValue = IntPtr.Zero;
             if (Environment.Is64BitOperatingSystem)
                 bDisabled = Wow64DisableWow64FsRedirection(ref oldValue);
         }

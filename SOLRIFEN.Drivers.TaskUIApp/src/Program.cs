@@ -39,10 +39,10 @@ namespace SOLRIFEN.Drivers.TaskUIApp
         public string FileName { get; set; }
         private bool WroteHeader { get; set; }
 
-        public void Write(string v)
+        public void Write(string message)
         {
             if (!string.IsNullOrEmpty(FileName)
-                && !string.IsNullOrEmpty(v))
+                && !string.IsNullOrEmpty(message))
             {
                 int startTick = Environment.TickCount;
                 // IOExceptions (usually another process holding the file) are retried for up to 15
@@ -60,7 +60,7 @@ namespace SOLRIFEN.Drivers.TaskUIApp
 
                             // Each line reads "time | pid | message", matching the column header
                             // written once per process.
-                            string output = DateTime.Now.ToString() + " | " + Process.GetCurrentProcess().Id.ToString() + " | " + v;
+                            string output = DateTime.Now.ToString() + " | " + Process.GetCurrentProcess().Id.ToString() + " | " + message;
                             sw.WriteLine(output);
                             break;
                         }

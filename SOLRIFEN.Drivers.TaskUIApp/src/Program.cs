@@ -144,13 +144,13 @@ namespace SOLRIFEN.Drivers.TaskUIApp
             {
                 // Read after ParseData has run, so a "Language" entry sent under AppSettings
                 // through the pipe overrides the config file value.
-                string ci = ConfigurationManager.AppSettings["Language"];
-                if (!string.IsNullOrWhiteSpace(ci))
+                string language = ConfigurationManager.AppSettings["Language"];
+                if (!string.IsNullOrWhiteSpace(language))
                 {
-                    var ciNeutral = new CultureInfo(ci);
-                    Log.Instance.Write($"Setting thread culture to {ci}.");
-                    Thread.CurrentThread.CurrentUICulture = ciNeutral;
-                    CultureInfo.DefaultThreadCurrentUICulture = ciNeutral;
+                    var culture = new CultureInfo(language);
+                    Log.Instance.Write($"Setting thread culture to {language}.");
+                    Thread.CurrentThread.CurrentUICulture = culture;
+                    CultureInfo.DefaultThreadCurrentUICulture = culture;
                 }
 
                 Log.Instance.Write("Forwarding data to UI Component: " + uiComponent);

@@ -182,8 +182,8 @@ namespace SOLRIFEN.Drivers.TaskUIApp
                     return;
                 }
 
-                object uic = System.Activator.CreateInstance(t);
-                if (uic == null)
+                object component = System.Activator.CreateInstance(t);
+                if (component == null)
                 {
                     Log.Instance.Write("ERROR - Failed to create instance of UI Component: " + uiComponent);
                     return;
@@ -194,7 +194,7 @@ namespace SOLRIFEN.Drivers.TaskUIApp
                     Log.Instance.Write("Sending data to UI component [" + uiComponent + "] data= (" + kvp.Key + "," + kvp.Value + ")");
                     // Items go to the component one at a time, in the dictionary's enumeration
                     // order, each as (key, value) with value possibly null.
-                    processCommandMethod.Invoke(uic, new object[] { kvp.Key, kvp.Value });
+                    processCommandMethod.Invoke(component, new object[] { kvp.Key, kvp.Value });
                 }
             }
             else

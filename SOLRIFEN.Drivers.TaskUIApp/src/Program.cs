@@ -288,21 +288,21 @@ namespace SOLRIFEN.Drivers.TaskUIApp
         private static Dictionary<string, string> ParseData(string data)
         {
             int offset = 0;
-            Dictionary<string, string> dvpairs = new Dictionary<string, string>();
+            Dictionary<string, string> pairs = new Dictionary<string, string>();
             while (offset < data.Length)
             {
                 // Pairs are separated by '\0'; the last pair may omit the terminator, and empty
                 // segments such as a trailing '\0' are skipped.
                 int nextNull = data.IndexOf('\0', offset);
-                string key_value = data.Substring(offset, nextNull > -1 ? nextNull - offset : data.Length - offset);
+                string pair = data.Substring(offset, nextNull > -1 ? nextNull - offset : data.Length - offset);
                 offset = nextNull > -1 ? nextNull + 1 : data.Length;
-                if (key_value.Length > 0)
+                if (pair.Length > 0)
                 {
-                    int hasValue = key_value.IndexOf(':', 0);
-                    string key = key_value.Substring(0, hasValue > -1 ? hasValue : key_value.Length);
+                    int separator = pair.IndexOf(':', 0);
+                    string key = pair.Substring(0, separator > -1 ? separator : pair.Length);
                     // Only the first ':' splits, so "a:b:c" gives key "a" and value "b:c"; "a" and
                     // "a:" both give a null value.
-                    string value = hasValue > -1 && hasValue + 1 < key_value.Length ? key_value.Substring(hasValue + 1) : null;
+                    string value = separator > -1 && separator + 1 < pair.Length ? pair.Substring(separator + 1) : null;
 
                     // The AppSettings entry is applied to ConfigurationManager.AppSettings and is
                     // never handed to the UI component.
@@ -328,12 +328,12 @@ namespace SOLRIFEN.Drivers.TaskUIApp
                     {
                         // Dictionary.Add throws on a repeated key; the outer catch in
                         // GetDataFromPipe then logs it and returns an empty dictionary.
-                        dvpairs.Add(key, value);
+                        pairs.Add(key, value);
                     }
                 }
             }
 
-            return dvpairs;
+            return pairs;
         }
     }
 }

@@ -39,10 +39,10 @@ namespace SOLRIFEN.Drivers.TaskUIApp
         public string FileName { get; set; }
         private bool WroteHeader { get; set; }
 
-        public void Write(string v)
+        public void Write(string message)
         {
             if (!string.IsNullOrEmpty(FileName)
-                && !string.IsNullOrEmpty(v))
+                && !string.IsNullOrEmpty(message))
             {
                 int startTick = Environment.TickCount;
                 // IOExceptions (usually another process holding the file) are retried for up to 15
@@ -60,7 +60,7 @@ namespace SOLRIFEN.Drivers.TaskUIApp
 
                             // Each line reads "time | pid | message", matching the column header
                             // written once per process.
-                            string output = DateTime.Now.ToString() + " | " + Process.GetCurrentProcess().Id.ToString() + " | " + v;
+                            string output = DateTime.Now.ToString() + " | " + Process.GetCurrentProcess().Id.ToString() + " | " + message;
                             sw.WriteLine(output);
                             break;
                         }
@@ -144,13 +144,13 @@ namespace SOLRIFEN.Drivers.TaskUIApp
             {
                 // Read after ParseData has run, so a "Language" entry sent under AppSettings
                 // through the pipe overrides the config file value.
-                string ci = ConfigurationManager.AppSettings["Language"];
-                if (!string.IsNullOrWhiteSpace(ci))
+                string language = ConfigurationManager.AppSettings["Language"];
+                if (!string.IsNullOrWhiteSpace(language))
                 {
-                    var ciNeutral = new CultureInfo(ci);
-                    Log.Instance.Write($"Setting thread culture to {ci}.");
-                    Thread.CurrentThread.CurrentUICulture = ciNeutral;
-                    CultureInfo.DefaultThreadCurrentUICulture = ciNeutral;
+                    var culture = new CultureInfo(language);
+                    Log.Instance.Write($"Setting thread culture to {language}.");
+                    Thread.CurrentThread.CurrentUICulture = culture;
+                    CultureInfo.DefaultThreadCurrentUICulture = culture;
                 }
 
                 Log.Instance.Write("Forwarding data to UI Component: " + uiComponent);
@@ -182,8 +182,8 @@ namespace SOLRIFEN.Drivers.TaskUIApp
                     return;
                 }
 
-                object uic = System.Activator.CreateInstance(t);
-                if (uic == null)
+                object component = System.Activator.CreateInstance(t);
+                if (component == null)
                 {
                     Log.Instance.Write("ERROR - Failed to create instance of UI Component: " + uiComponent);
                     return;
@@ -194,7 +194,7 @@ namespace SOLRIFEN.Drivers.TaskUIApp
                     Log.Instance.Write("Sending data to UI component [" + uiComponent + "] data= (" + kvp.Key + "," + kvp.Value + ")");
                     // Items go to the component one at a time, in the dictionary's enumeration
                     // order, each as (key, value) with value possibly null.
-                    processCommandMethod.Invoke(uic, new object[] { kvp.Key, kvp.Value });
+                    processCommandMethod.Invoke(component, new object[] { kvp.Key, kvp.Value });
                 }
             }
             else
@@ -288,21 +288,21 @@ namespace SOLRIFEN.Drivers.TaskUIApp
         private static Dictionary<string, string> ParseData(string data)
         {
             int offset = 0;
-            Dictionary<string, string> dvpairs = new Dictionary<string, string>();
+            Dictionary<string, string> pairs = new Dictionary<string, string>();
             while (offset < data.Length)
             {
                 // Pairs are separated by '\0'; the last pair may omit the terminator, and empty
                 // segments such as a trailing '\0' are skipped.
                 int nextNull = data.IndexOf('\0', offset);
-                string key_value = data.Substring(offset, nextNull > -1 ? nextNull - offset : data.Length - offset);
+                string pair = data.Substring(offset, nextNull > -1 ? nextNull - offset : data.Length - offset);
                 offset = nextNull > -1 ? nextNull + 1 : data.Length;
-                if (key_value.Length > 0)
+                if (pair.Length > 0)
                 {
-                    int hasValue = key_value.IndexOf(':', 0);
-                    string key = key_value.Substring(0, hasValue > -1 ? hasValue : key_value.Length);
+                    int separator = pair.IndexOf(':', 0);
+                    string key = pair.Substring(0, separator > -1 ? separator : pair.Length);
                     // Only the first ':' splits, so "a:b:c" gives key "a" and value "b:c"; "a" and
                     // "a:" both give a null value.
-                    string value = hasValue > -1 && hasValue + 1 < key_value.Length ? key_value.Substring(hasValue + 1) : null;
+                    string value = separator > -1 && separator + 1 < pair.Length ? pair.Substring(separator + 1) : null;
 
                     // The AppSettings entry is applied to ConfigurationManager.AppSettings and is
                     // never handed to the UI component.
@@ -328,12 +328,12 @@ namespace SOLRIFEN.Drivers.TaskUIApp
                     {
                         // Dictionary.Add throws on a repeated key; the outer catch in
                         // GetDataFromPipe then logs it and returns an empty dictionary.
-                        dvpairs.Add(key, value);
+                        pairs.Add(key, value);
                     }
                 }
             }
 
-            return dvpairs;
+            return pairs;
         }
     }
 }

@@ -98,12 +98,12 @@ namespace SOLRIFEN.Drivers.Migrations
                 Log.Instance.Write("Lock acquired on " + filepath);
 
                 // grab command and folder path if needed to monitor
-                var migrationLog = new DirectoryInfo(filepath);
-                var fileName = migrationLog.Name;
+                var folder = new DirectoryInfo(filepath);
+                var folderName = folder.Name;
                 // A log named after the folder itself, e.g. C:\Stage\Job1 gives
                 // C:\Stage\Job1\Job1Log.txt; its presence switches the job from uploading to
                 // status polling.
-                var path = filepath + "\\" + fileName + "Log.txt";
+                var path = filepath + "\\" + folderName + "Log.txt";
                 if(!initializeValues(filepath))
                 {
                     return false;
@@ -150,9 +150,9 @@ namespace SOLRIFEN.Drivers.Migrations
 
             // pull guid
             var js = new JavaScriptSerializer();
-            var migrationLog = new DirectoryInfo(filepath);
-            var fileName = migrationLog.Name;
-            MigrationLog log = js.Deserialize<MigrationLog>(File.ReadAllText(filepath + "\\" + fileName + "Log.txt"));
+            var folder = new DirectoryInfo(filepath);
+            var folderName = folder.Name;
+            MigrationLog log = js.Deserialize<MigrationLog>(File.ReadAllText(filepath + "\\" + folderName + "Log.txt"));
             var guid = log.Guid;
 
 
@@ -194,8 +194,8 @@ namespace SOLRIFEN.Drivers.Migrations
                             var obj = js2.Serialize(statusLog);
                             // Overwrites the log with the latest Guid, status and message,
                             // replacing the previous contents.
-                            File.WriteAllText(filepath + "\\" + fileName + "Log.txt", obj);
-                            Log.Instance.Write("Succesfully wrote Migration Status to " + filepath + "\\" + fileName + "Log.txt");
+                            File.WriteAllText(filepath + "\\" + folderName + "Log.txt", obj);
+                            Log.Instance.Write("Succesfully wrote Migration Status to " + filepath + "\\" + folderName + "Log.txt");
                             if(finalized)
                             {
                                 Log.Instance.Write("Migration event is either processed or in error state! Finish");

@@ -59,11 +59,11 @@ namespace SOLRIFEN.Drivers.Migrations
                     // Each migration entry is expected to be an array with at least three items:
                     // index 1 holds the status interval in seconds and index 2 a comma-separated
                     // extension list.
-                    ArrayList test = (ArrayList)((Dictionary<string, object>)result["Migrations"])[migrationType];
-                    statusCheck = test[1].ToString();
+                    ArrayList migrationEntry = (ArrayList)((Dictionary<string, object>)result["Migrations"])[migrationType];
+                    statusCheck = migrationEntry[1].ToString();
                     // Split keeps entries exactly as written, so ".pdf,.docx" yields ".pdf" and
                     // ".docx", while "pdf, docx" would never match Path.GetExtension output.
-                    fileTypes = test[2].ToString().Split(',').ToList();
+                    fileTypes = migrationEntry[2].ToString().Split(',').ToList();
                     Log.Instance.Write("StatusCheck time set to: " + statusCheck);
                     Log.Instance.Write("File Types to upload: " + fileTypes.Count.ToString());
                     return true;

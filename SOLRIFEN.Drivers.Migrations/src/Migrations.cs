@@ -184,17 +184,17 @@ namespace SOLRIFEN.Drivers.Migrations
                         // returned; otherwise the loop keeps waiting.
                         if (list.Count == 1)
                         {
-                            var js2 = new JavaScriptSerializer();
+                            var statusSerializer = new JavaScriptSerializer();
                             MigrationLog statusLog = new MigrationLog
                             {
                                 Guid = guid,
                                 Status = list[0].Status,
                                 Status_Message = list[0].StatusMessage,
                             };
-                            var obj = js2.Serialize(statusLog);
+                            var statusJson = statusSerializer.Serialize(statusLog);
                             // Overwrites the log with the latest Guid, status and message,
                             // replacing the previous contents.
-                            File.WriteAllText(filepath + "\\" + folderName + "Log.txt", obj);
+                            File.WriteAllText(filepath + "\\" + folderName + "Log.txt", statusJson);
                             Log.Instance.Write("Succesfully wrote Migration Status to " + filepath + "\\" + folderName + "Log.txt");
                             if(finalized)
                             {
@@ -271,15 +271,15 @@ namespace SOLRIFEN.Drivers.Migrations
 
                 FileInfo fileInfo = new FileInfo(path);
                 long fileSize = fileInfo.Length;
-                byte[] fbytes;
+                byte[] fileBytes;
                 using (var fs = new FileStream(path, FileMode.Open, FileAccess.Read))
                 using (var br = new BinaryReader(fs))
                 {
                     // The whole file is read into memory; the cast limits a single upload to
                     // int.MaxValue bytes.
-                    fbytes = br.ReadBytes((Int32)fileSize);
+                    fileBytes = br.ReadBytes((Int32)fileSize);
                 }
-                var body = new ByteArrayContent(fbytes);
+                var body = new ByteArrayContent(fileBytes);
                 var response = await client.PutAsync(requestUri, body);
                 return true;
             }

@@ -13,15 +13,15 @@ namespace SOLRIFEN.Drivers.Share
         #region Constructor
         public ActCtx(string dll)
             {
-            UnsafeNativeMethods.ACTCTX Context = new UnsafeNativeMethods.ACTCTX();
-            Context.cbSize = Marshal.SizeOf(typeof(UnsafeNativeMethods.ACTCTX));
+            UnsafeNativeMethods.ACTCTX context = new UnsafeNativeMethods.ACTCTX();
+            context.cbSize = Marshal.SizeOf(typeof(UnsafeNativeMethods.ACTCTX));
             string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            Context.lpSource = Path.Combine(string.IsNullOrWhiteSpace(path) ? string.Empty : path, dll);
-            Context.dwFlags = UnsafeNativeMethods.ACTCTX_FLAG_RESOURCE_NAME_VALID;
+            context.lpSource = Path.Combine(string.IsNullOrWhiteSpace(path) ? string.Empty : path, dll);
+            context.dwFlags = UnsafeNativeMethods.ACTCTX_FLAG_RESOURCE_NAME_VALID;
             // 2 is the resource ID Windows uses for a library's embedded manifest.
-            Context.lpResourceName = 2;
+            context.lpResourceName = 2;
 
-            _actCtx = UnsafeNativeMethods.CreateActCtx(ref Context);
+            _actCtx = UnsafeNativeMethods.CreateActCtx(ref context);
             // CreateActCtx returns -1 on failure. The class also uses -1 to mean no context is
             // held.
             if (new IntPtr(-1) == _actCtx)

@@ -59,11 +59,11 @@ namespace SOLRIFEN.Drivers.Migrations
                     // Each migration entry is expected to be an array with at least three items:
                     // index 1 holds the status interval in seconds and index 2 a comma-separated
                     // extension list.
-                    ArrayList test = (ArrayList)((Dictionary<string, object>)result["Migrations"])[migrationType];
-                    statusCheck = test[1].ToString();
+                    ArrayList migrationEntry = (ArrayList)((Dictionary<string, object>)result["Migrations"])[migrationType];
+                    statusCheck = migrationEntry[1].ToString();
                     // Split keeps entries exactly as written, so ".pdf,.docx" yields ".pdf" and
                     // ".docx", while "pdf, docx" would never match Path.GetExtension output.
-                    fileTypes = test[2].ToString().Split(',').ToList();
+                    fileTypes = migrationEntry[2].ToString().Split(',').ToList();
                     Log.Instance.Write("StatusCheck time set to: " + statusCheck);
                     Log.Instance.Write("File Types to upload: " + fileTypes.Count.ToString());
                     return true;
@@ -98,12 +98,12 @@ namespace SOLRIFEN.Drivers.Migrations
                 Log.Instance.Write("Lock acquired on " + filepath);
 
                 // grab command and folder path if needed to monitor
-                var migrationLog = new DirectoryInfo(filepath);
-                var fileName = migrationLog.Name;
+                var folder = new DirectoryInfo(filepath);
+                var folderName = folder.Name;
                 // A log named after the folder itself, e.g. C:\Stage\Job1 gives
                 // C:\Stage\Job1\Job1Log.txt; its presence switches the job from uploading to
                 // status polling.
-                var path = filepath + "\\" + fileName + "Log.txt";
+                var path = filepath + "\\" + folderName + "Log.txt";
                 if(!initializeValues(filepath))
                 {
                     return false;
@@ -150,9 +150,9 @@ namespace SOLRIFEN.Drivers.Migrations
 
             // pull guid
             var js = new JavaScriptSerializer();
-            var migrationLog = new DirectoryInfo(filepath);
-            var fileName = migrationLog.Name;
-            MigrationLog log = js.Deserialize<MigrationLog>(File.ReadAllText(filepath + "\\" + fileName + "Log.txt"));
+            var folder = new DirectoryInfo(filepath);
+            var folderName = folder.Name;
+            MigrationLog log = js.Deserialize<MigrationLog>(File.ReadAllText(filepath + "\\" + folderName + "Log.txt"));
             var guid = log.Guid;
 
 
@@ -184,18 +184,18 @@ namespace SOLRIFEN.Drivers.Migrations
                         // returned; otherwise the loop keeps waiting.
                         if (list.Count == 1)
                         {
-                            var js2 = new JavaScriptSerializer();
+                            var statusSerializer = new JavaScriptSerializer();
                             MigrationLog statusLog = new MigrationLog
                             {
                                 Guid = guid,
                                 Status = list[0].Status,
                                 Status_Message = list[0].StatusMessage,
                             };
-                            var obj = js2.Serialize(statusLog);
+                            var statusJson = statusSerializer.Serialize(statusLog);
                             // Overwrites the log with the latest Guid, status and message,
                             // replacing the previous contents.
-                            File.WriteAllText(filepath + "\\" + fileName + "Log.txt", obj);
-                            Log.Instance.Write("Succesfully wrote Migration Status to " + filepath + "\\" + fileName + "Log.txt");
+                            File.WriteAllText(filepath + "\\" + folderName + "Log.txt", statusJson);
+                            Log.Instance.Write("Succesfully wrote Migration Status to " + filepath + "\\" + folderName + "Log.txt");
                             if(finalized)
                             {
                                 Log.Instance.Write("Migration event is either processed or in error state! Finish");
@@ -271,15 +271,15 @@ namespace SOLRIFEN.Drivers.Migrations
 
                 FileInfo fileInfo = new FileInfo(path);
                 long fileSize = fileInfo.Length;
-                byte[] fbytes;
+                byte[] fileBytes;
                 using (var fs = new FileStream(path, FileMode.Open, FileAccess.Read))
                 using (var br = new BinaryReader(fs))
                 {
                     // The whole file is read into memory; the cast limits a single upload to
                     // int.MaxValue bytes.
-                    fbytes = br.ReadBytes((Int32)fileSize);
+                    fileBytes = br.ReadBytes((Int32)fileSize);
                 }
-                var body = new ByteArrayContent(fbytes);
+                var body = new ByteArrayContent(fileBytes);
                 var response = await client.PutAsync(requestUri, body);
                 return true;
             }

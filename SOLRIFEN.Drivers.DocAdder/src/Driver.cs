@@ -262,10 +262,10 @@ namespace SOLRIFEN.Drivers.DocAdder
 			_doc = d;
 			SetDocNameViaRegex();
 			InitializeComponent();
-			SOLRIFENEndpoints.SOLRIFEN.Login.interfaces.ILoginViewModel asd = LoginControl.DataContext as SOLRIFENEndpoints.SOLRIFEN.Login.interfaces.ILoginViewModel;
-			if (asd != null)
+			SOLRIFENEndpoints.SOLRIFEN.Login.interfaces.ILoginViewModel loginViewModel = LoginControl.DataContext as SOLRIFENEndpoints.SOLRIFEN.Login.interfaces.ILoginViewModel;
+			if (loginViewModel != null)
 			{
-				asd.LoginSuccessful += (object sender, SOLRIFENEndpoints.SOLRIFEN.Login.LoginEventArgs args) =>
+				loginViewModel.LoginSuccessful += (object sender, SOLRIFENEndpoints.SOLRIFEN.Login.LoginEventArgs args) =>
 				{
 					CheckAuthorization();
 				};

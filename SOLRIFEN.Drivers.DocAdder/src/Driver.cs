@@ -76,8 +76,7 @@ namespace SOLRIFEN.Drivers.DocAdder
 			{
 				if (onError != null)
 				{
-					var onErrorCallback = new JSCallback(onError);
-					await onErrorCallback.ExecuteAsync(e.Message);
+					await new JSCallback(onError).ExecuteAsync(e.Message);
 				}
 				else
 				{
@@ -271,8 +270,7 @@ namespace SOLRIFEN.Drivers.DocAdder
 				};
 			}
 
-			var thread = System.Threading.Thread.CurrentThread;
-			this.DataContext = new { threadId = thread.ManagedThreadId };
+			this.DataContext = new { threadId = System.Threading.Thread.CurrentThread.ManagedThreadId };
 			WindowTitle = Properties.Resources.Title;
 
 			CheckAuthorization();

@@ -182,7 +182,7 @@ namespace SOLRIFEN.Drivers.DocAdder
 								var df = new DocForm(doc) { Topmost = true };
 								df.Show();
 								AllowFocus(new WindowInteropHelper(df).Handle);
-								df.Closed += (sender2, e2) =>
+								df.Closed += (sender, e) =>
 								{
 									df.Dispatcher.InvokeShutdown();
 									// Reads doc.File at close time, so a file renamed to .xps

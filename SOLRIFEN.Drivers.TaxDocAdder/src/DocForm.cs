@@ -74,9 +74,9 @@ namespace SOLRIFEN.Drivers.TaxDocAdder
             string baseDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             // The WebView2 user data (cookies, cache) lives beside the assembly, so that folder
             // must be writable.
-            string userDataFodler = $"{baseDir}\\WebView2";
+            string userDataFolder = $"{baseDir}\\WebView2";
 
-            CoreWebView2Environment env = await CoreWebView2Environment.CreateAsync(null, userDataFodler);
+            CoreWebView2Environment env = await CoreWebView2Environment.CreateAsync(null, userDataFolder);
             await Browser.EnsureCoreWebView2Async(env);
 
             var solrifenUserPreferences = new UserPreferencesFile();

@@ -47,10 +47,9 @@ namespace SOLRIFEN.Drivers.TaxDocAdder
             Uri = uri;
 
             InitializeComponent();
-            var mTID = System.Threading.Thread.CurrentThread;
             DataContext = new
             {
-                SOLRIFENMainThreadId = mTID.ManagedThreadId
+                SOLRIFENMainThreadId = System.Threading.Thread.CurrentThread.ManagedThreadId
             };
             WindowTitle = Properties.Resources.Title;
 

@@ -76,8 +76,7 @@ namespace SOLRIFEN.Drivers.DocAdder
 			{
 				if (onError != null)
 				{
-					var onErrorCallback = new JSCallback(onError);
-					await onErrorCallback.ExecuteAsync(e.Message);
+					await new JSCallback(onError).ExecuteAsync(e.Message);
 				}
 				else
 				{
@@ -183,7 +182,7 @@ namespace SOLRIFEN.Drivers.DocAdder
 								var df = new DocForm(doc) { Topmost = true };
 								df.Show();
 								AllowFocus(new WindowInteropHelper(df).Handle);
-								df.Closed += (sender2, e2) =>
+								df.Closed += (sender, e) =>
 								{
 									df.Dispatcher.InvokeShutdown();
 									// Reads doc.File at close time, so a file renamed to .xps
@@ -262,17 +261,16 @@ namespace SOLRIFEN.Drivers.DocAdder
 			_doc = d;
 			SetDocNameViaRegex();
 			InitializeComponent();
-			SOLRIFENEndpoints.SOLRIFEN.Login.interfaces.ILoginViewModel asd = LoginControl.DataContext as SOLRIFENEndpoints.SOLRIFEN.Login.interfaces.ILoginViewModel;
-			if (asd != null)
+			SOLRIFENEndpoints.SOLRIFEN.Login.interfaces.ILoginViewModel loginViewModel = LoginControl.DataContext as SOLRIFENEndpoints.SOLRIFEN.Login.interfaces.ILoginViewModel;
+			if (loginViewModel != null)
 			{
-				asd.LoginSuccessful += (object sender, SOLRIFENEndpoints.SOLRIFEN.Login.LoginEventArgs args) =>
+				loginViewModel.LoginSuccessful += (object sender, SOLRIFENEndpoints.SOLRIFEN.Login.LoginEventArgs args) =>
 				{
 					CheckAuthorization();
 				};
 			}
 
-			var thread = System.Threading.Thread.CurrentThread;
-			this.DataContext = new { threadId = thread.ManagedThreadId };
+			this.DataContext = new { threadId = System.Threading.Thread.CurrentThread.ManagedThreadId };
 			WindowTitle = Properties.Resources.Title;
 
 			CheckAuthorization();

@@ -48,7 +48,7 @@ namespace SOLRIFEN.Drivers.DocAdder.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Onvio Print App.
+        ///   Looks up a localized string similar to SOLRIFEN Print App.
         /// </summary>
         internal static string ApplicationName {
             get {
@@ -84,7 +84,7 @@ namespace SOLRIFEN.Drivers.DocAdder.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Save To Onvio Link.
+        ///   Looks up a localized string similar to Save To SOLRIFEN.
         /// </summary>
         internal static string Title {
             get {

@@ -113,16 +113,16 @@ namespace SystemTray
             btnSettings.ApplyTemplate();
             btnVO.ApplyTemplate();
 
-            var template = btnAvatar.Template;
-            var template2 = btnQuestion.Template;
-            var template3 = btnSettings.Template;
-            var template4 = btnVO.Template;
+            var avatarTemplate = btnAvatar.Template;
+            var helpTemplate = btnQuestion.Template;
+            var settingsTemplate = btnSettings.Template;
+            var voTemplate = btnVO.Template;
 
-            var btnEllipse = (Ellipse) template.FindName("btnEllipse", btnAvatar);
-            var btnEllipseHelp = (Ellipse) template2.FindName("btnEllipseHelp", btnQuestion);
-            var lblHelp = (Label) template2.FindName("lblHelp", btnQuestion);
-            var lblSettings = (Label) template3.FindName("lblSettings", btnSettings);
-            var lblVO = (Label) template4.FindName("lblVO", btnVO);
+            var btnEllipse = (Ellipse) avatarTemplate.FindName("btnEllipse", btnAvatar);
+            var btnEllipseHelp = (Ellipse) helpTemplate.FindName("btnEllipseHelp", btnQuestion);
+            var lblHelp = (Label) helpTemplate.FindName("lblHelp", btnQuestion);
+            var lblSettings = (Label) settingsTemplate.FindName("lblSettings", btnSettings);
+            var lblVO = (Label) voTemplate.FindName("lblVO", btnVO);
 
             // A new SolidColorBrush is unfrozen, so the hover handlers can animate its Color. The
             // help ellipse and "?" share helpStroke. The other parts each get their own brush, so
@@ -133,7 +133,7 @@ namespace SystemTray
 
             var textColor = new SolidColorBrush((Color) ColorConverter.ConvertFromString("#FFAEAEAE"));
 
-            var vorderColor = new SolidColorBrush((Color) ColorConverter.ConvertFromString("#FFAEAEAE"));
+            var voTextColor = new SolidColorBrush((Color) ColorConverter.ConvertFromString("#FFAEAEAE"));
 
             btnEllipseHelp.Stroke = helpStroke;
             // The help ring is drawn heavier (2.5) than the avatar ring (0.7).
@@ -142,7 +142,7 @@ namespace SystemTray
             btnEllipse.Stroke = avatarStroke;
             lblHelp.Foreground = helpStroke;
             lblSettings.Foreground = textColor;
-            lblVO.Foreground = vorderColor;
+            lblVO.Foreground = voTextColor;
         }
 
         /// <summary>
@@ -299,30 +299,30 @@ namespace SystemTray
             // Hover fades the avatar ring and initials to white over 0.15 s. The leave handler
             // fades them back to #FFAEAEAE. A new BeginAnimation replaces a running one and starts
             // from the current color, so quick in-and-out moves do not jump.
-            var severalStringsAnim = new ColorAnimation(
+            var toWhiteAnim = new ColorAnimation(
                 Colors.White,
                 new Duration(TimeSpan.FromSeconds(.15)))
             {
             };
             var template = btnAvatar.Template;
             var btnEllipse = (Ellipse) template.FindName("btnEllipse", btnAvatar);
-            btnEllipse.Stroke.BeginAnimation(SolidColorBrush.ColorProperty, severalStringsAnim);
+            btnEllipse.Stroke.BeginAnimation(SolidColorBrush.ColorProperty, toWhiteAnim);
             if (initialsAvatar != null)
-                initialsAvatar.Foreground.BeginAnimation(SolidColorBrush.ColorProperty, severalStringsAnim);
+                initialsAvatar.Foreground.BeginAnimation(SolidColorBrush.ColorProperty, toWhiteAnim);
         }
 
         private void btnAvatar_MouseLeave(object sender, MouseEventArgs e)
         {
-            var threeStringsAnim = new ColorAnimation(
+            var toGreyAnim = new ColorAnimation(
                 (Color) ColorConverter.ConvertFromString("#FFAEAEAE"),
                 new Duration(TimeSpan.FromSeconds(.15)))
             {
             };
             var template = btnAvatar.Template;
             var btnEllipse = (Ellipse) template.FindName("btnEllipse", btnAvatar);
-            btnEllipse.Stroke.BeginAnimation(SolidColorBrush.ColorProperty, threeStringsAnim);
+            btnEllipse.Stroke.BeginAnimation(SolidColorBrush.ColorProperty, toGreyAnim);
             if (initialsAvatar != null)
-                initialsAvatar.Foreground.BeginAnimation(SolidColorBrush.ColorProperty, threeStringsAnim);
+                initialsAvatar.Foreground.BeginAnimation(SolidColorBrush.ColorProperty, toGreyAnim);
         }
 
         private void LblLogout_OnMouseUp(object sender, RoutedEventArgs e)
@@ -332,26 +332,26 @@ namespace SystemTray
 
         private void lblFirm_MouseEnter(object sender, MouseEventArgs e)
         {
-            var threeStringsAnim = new ColorAnimation(
+            var toWhiteAnim = new ColorAnimation(
                 Colors.White,
                 new Duration(TimeSpan.FromSeconds(.15)))
             {
             };
 
-            lblFirm.Foreground.BeginAnimation(SolidColorBrush.ColorProperty, threeStringsAnim);
-            txtArrow.Foreground.BeginAnimation(SolidColorBrush.ColorProperty, threeStringsAnim);
+            lblFirm.Foreground.BeginAnimation(SolidColorBrush.ColorProperty, toWhiteAnim);
+            txtArrow.Foreground.BeginAnimation(SolidColorBrush.ColorProperty, toWhiteAnim);
         }
 
         private void lblFirm_MouseLeave(object sender, MouseEventArgs e)
         {
-            var threeStringsAnim = new ColorAnimation(
+            var toGreyAnim = new ColorAnimation(
                 (Color) ColorConverter.ConvertFromString("#FFAEAEAE"),
                 new Duration(TimeSpan.FromSeconds(.15)))
             {
             };
 
-            lblFirm.Foreground.BeginAnimation(SolidColorBrush.ColorProperty, threeStringsAnim);
-            txtArrow.Foreground.BeginAnimation(SolidColorBrush.ColorProperty, threeStringsAnim);
+            lblFirm.Foreground.BeginAnimation(SolidColorBrush.ColorProperty, toGreyAnim);
+            txtArrow.Foreground.BeginAnimation(SolidColorBrush.ColorProperty, toGreyAnim);
 
         }
 
@@ -373,7 +373,7 @@ namespace SystemTray
 
         private void btnQuestion_MouseEnter(object sender, MouseEventArgs e)
         {
-            var severalStringsAnim = new ColorAnimation(
+            var toWhiteAnim = new ColorAnimation(
                 Colors.White,
                 new Duration(TimeSpan.FromSeconds(.15)))
             {
@@ -381,13 +381,13 @@ namespace SystemTray
             var template = btnQuestion.Template;
             var btnEllipse = (Ellipse) template.FindName("btnEllipseHelp", btnQuestion);
             var lblText = (Label) template.FindName("lblHelp", btnQuestion);
-            btnEllipse.Stroke.BeginAnimation(SolidColorBrush.ColorProperty, severalStringsAnim);
-            lblText.Foreground.BeginAnimation(SolidColorBrush.ColorProperty, severalStringsAnim);
+            btnEllipse.Stroke.BeginAnimation(SolidColorBrush.ColorProperty, toWhiteAnim);
+            lblText.Foreground.BeginAnimation(SolidColorBrush.ColorProperty, toWhiteAnim);
         }
 
         private void btnQuestion_MouseLeave(object sender, MouseEventArgs e)
         {
-            var threeStringsAnim = new ColorAnimation(
+            var toGreyAnim = new ColorAnimation(
                 (Color) ColorConverter.ConvertFromString("#FFAEAEAE"),
                 new Duration(TimeSpan.FromSeconds(.15)))
             {
@@ -395,56 +395,56 @@ namespace SystemTray
             var template = btnQuestion.Template;
             var btnEllipse = (Ellipse) template.FindName("btnEllipseHelp", btnQuestion);
             var lblText = (Label) template.FindName("lblHelp", btnQuestion);
-            btnEllipse.Stroke.BeginAnimation(SolidColorBrush.ColorProperty, threeStringsAnim);
-            lblText.Foreground.BeginAnimation(SolidColorBrush.ColorProperty, threeStringsAnim);
+            btnEllipse.Stroke.BeginAnimation(SolidColorBrush.ColorProperty, toGreyAnim);
+            lblText.Foreground.BeginAnimation(SolidColorBrush.ColorProperty, toGreyAnim);
         }
 
         private void btnSettings_MouseEnter(object sender, MouseEventArgs e)
         {
-            var threeStringsAnim = new ColorAnimation(
+            var toWhiteAnim = new ColorAnimation(
                 Colors.White,
                 new Duration(TimeSpan.FromSeconds(.15)))
             {
             };
             var template = btnSettings.Template;
             var lblText = (Label) template.FindName("lblSettings", btnSettings);
-            lblText.Foreground.BeginAnimation(SolidColorBrush.ColorProperty, threeStringsAnim);
+            lblText.Foreground.BeginAnimation(SolidColorBrush.ColorProperty, toWhiteAnim);
         }
 
         private void btnSettings_MouseLeave(object sender, MouseEventArgs e)
         {
-            var threeStringsAnim = new ColorAnimation(
+            var toGreyAnim = new ColorAnimation(
                 (Color) ColorConverter.ConvertFromString("#FFAEAEAE"),
                 new Duration(TimeSpan.FromSeconds(.15)))
             {
             };
             var template = btnSettings.Template;
             var lblText = (Label) template.FindName("lblSettings", btnSettings);
-            lblText.Foreground.BeginAnimation(SolidColorBrush.ColorProperty, threeStringsAnim);
+            lblText.Foreground.BeginAnimation(SolidColorBrush.ColorProperty, toGreyAnim);
         }
 
         private void btnVO_MouseEnter(object sender, MouseEventArgs e)
         {
-            var threeStringsAnim = new ColorAnimation(
+            var toWhiteAnim = new ColorAnimation(
                 Colors.White,
                 new Duration(TimeSpan.FromSeconds(.15)))
             {
             };
             var template = btnVO.Template;
             var lblText = (Label)template.FindName("lblVO", btnVO);
-            lblText.Foreground.BeginAnimation(SolidColorBrush.ColorProperty, threeStringsAnim);
+            lblText.Foreground.BeginAnimation(SolidColorBrush.ColorProperty, toWhiteAnim);
         }
 
         private void btnVO_MouseLeave(object sender, MouseEventArgs e)
         {
-            var threeStringsAnim = new ColorAnimation(
+            var toGreyAnim = new ColorAnimation(
                 (Color)ColorConverter.ConvertFromString("#FFAEAEAE"),
                 new Duration(TimeSpan.FromSeconds(.15)))
             {
             };
             var template = btnVO.Template;
             var lblText = (Label)template.FindName("lblVO", btnVO);
-            lblText.Foreground.BeginAnimation(SolidColorBrush.ColorProperty, threeStringsAnim);
+            lblText.Foreground.BeginAnimation(SolidColorBrush.ColorProperty, toGreyAnim);
         }
 
         #endregion

@@ -153,7 +153,6 @@ namespace SystemTray
         {
             // Bento Grid Avi Text
             btnAvatarContext.ApplyTemplate();
-            var template = btnAvatarContext.Template;
             var lblSignOut = (System.Windows.Controls.MenuItem) btnAvatarContext.Items[0];
             lblSignOut.Header = Properties.Resources.SignOut;
         }

@@ -85,9 +85,9 @@ namespace SystemTray
 
             // The handler is attached only when the login control's data context implements
             // ILoginViewModel; otherwise successful logins are never forwarded.
-            if (LoginControl.DataContext is ILoginViewModel Login && Login != null)
+            if (LoginControl.DataContext is ILoginViewModel loginViewModel && loginViewModel != null)
             {
-                Login.LoginSuccessful += loginViewModel_LoginSuccessful;
+                loginViewModel.LoginSuccessful += loginViewModel_LoginSuccessful;
             }
         }
 
@@ -566,8 +566,8 @@ namespace SystemTray
         private void MenuItem_OnMouseUp(object sender, MouseButtonEventArgs e)
         {
             // The clicked image's data context is the MenuItem it was bound to from MenuItems.
-            var initials = (MenuItem)((FrameworkElement)sender).DataContext;
-            MenuItemClicked?.Invoke(initials);
+            var menuItem = (MenuItem)((FrameworkElement)sender).DataContext;
+            MenuItemClicked?.Invoke(menuItem);
         }
     }
 }

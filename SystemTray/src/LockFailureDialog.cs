@@ -17,12 +17,12 @@ namespace SystemTray
         /// <summary>
         /// The id given to the constructor, kept for the caller once the dialog closes.
         /// </summary>
-        public string _id { get; set; }
+        public string Id { get; set; }
         /// <summary>
         /// Set only when the folder browser returns OK; otherwise it keeps its earlier value, null
         /// on a new dialog.
         /// </summary>
-        public string _selectedPath { get; set; }
+        public string SelectedPath { get; set; }
 
         #endregion Public Fields
 
@@ -43,7 +43,7 @@ namespace SystemTray
         public LockFailureDialog(string id)
         {
             this.InitializeComponent();
-            this._id = id;
+            this.Id = id;
         }
 
         #endregion Public Constructors
@@ -74,11 +74,11 @@ namespace SystemTray
             FolderBrowserDialog folderBrowserDialog1 = new FolderBrowserDialog();
             if ((folderBrowserDialog1.ShowDialog() == DialogResult.OK))
             {
-                this._selectedPath = folderBrowserDialog1.SelectedPath;
+                this.SelectedPath = folderBrowserDialog1.SelectedPath;
             }
 
             // OK is returned even when the folder browser was cancelled, so the caller must check
-            // _selectedPath as well.
+            // SelectedPath as well.
             this.DialogResult = DialogResult.OK;
             this.Close();
         }

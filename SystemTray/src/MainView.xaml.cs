@@ -531,7 +531,7 @@ namespace SystemTray
                         return;
 
                     case DialogResult.OK:
-                        SaveLocallyClicked(new SaveLocallyInfo { FileToSave = selectedItem.Description, LocationToSaveFile = lockFailureDialog._selectedPath });
+                        SaveLocallyClicked(new SaveLocallyInfo { FileToSave = selectedItem.Description, LocationToSaveFile = lockFailureDialog.SelectedPath });
                         break;
 
                     case DialogResult.Yes:

@@ -266,12 +266,12 @@ namespace SystemTray
             // stops being tracked about four seconds after its last write.
             foreach (string id in _model.ModifiedItems.Keys)
             {
-                bool refreshView = false;
+                bool stopTracking = false;
                 SOLRIFENDocument mostRecentDoc =
                     _model.MostRecentDocuments.Find(i => i.Id == id);
                 if (null == mostRecentDoc || !File.Exists(mostRecentDoc.LocalFile))
                 {
-                    refreshView = true;
+                    stopTracking = true;
                 }
                 else
                 {
@@ -285,7 +285,7 @@ namespace SystemTray
                         // A missing entry counts as idle, so the document is dropped.
                         if (!_model.ModifiedItems.TryGetValue(id, out idleSeconds) || idleSeconds >= 4)
                         {
-                            refreshView = true;
+                            stopTracking = true;
                         }
                     }
                     else
@@ -305,7 +305,7 @@ namespace SystemTray
                     }
                 }
 
-                if (refreshView)
+                if (stopTracking)
                 {
                     int value;
                     _model.ModifiedItems.TryRemove(id, out value);

@@ -431,8 +431,8 @@ namespace SystemTray
 
                     if (checkIn)
                     {
-                        SOLRIFENDocument doc2 = _model.MostRecentDocuments.Find(i => i.Id == id);
-                        _model.CheckinFileToSolbenor(id, doc2.PostLockEnable);
+                        SOLRIFENDocument docToCheckIn = _model.MostRecentDocuments.Find(i => i.Id == id);
+                        _model.CheckinFileToSolbenor(id, docToCheckIn.PostLockEnable);
                     }
                     else
                     {

@@ -487,8 +487,7 @@ namespace SystemTray
                 // Looks up the profile by the id returned from the token validity check. Any
                 // failure returns null.
                 string url = SOLRIFENEndpoints.SessionManager.Route(RoutingTableTypes.Accounts) + "/api/profiles/v1/users/" + validityResponse.PrismGuid;
-                var response = httpClient.Get<Dictionary<string, string>>(url);
-                return response;
+                return httpClient.Get<Dictionary<string, string>>(url);
             } catch (Exception e)
             {
                 return null;

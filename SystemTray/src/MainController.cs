@@ -682,9 +682,9 @@ namespace SystemTray
         {
             _model.RemoveProgressItems(new List<String> { id });
         }
-        private void View_CheckinNewClicked(String id)
+        private void View_CheckinNewClicked(String name)
         {
-            _model.CheckinNewFileToSolbenor(id);
+            _model.CheckinNewFileToSolbenor(name);
         }
 
         private void View_SaveLocallyClicked(SaveLocallyInfo info)

@@ -152,7 +152,7 @@ namespace SOLRIFEN.Tests
         public void OpenHelp() => throw new NotSupportedException();
         public void OpenSettings() => throw new NotSupportedException();
         public void OpenSolbenor() => throw new NotSupportedException();
-        public void CheckinNewFileToSolbenor(string id) => throw new NotSupportedException();
+        public void CheckinNewFileToSolbenor(string name) => throw new NotSupportedException();
         public void SaveFileLocally(SaveLocallyInfo saveLocInfo) => throw new NotSupportedException();
         public void RemoveDocument(string id, string progressId = null) => throw new NotSupportedException();
         public void ChangeProgressItemsStatus(List<Tuple<string, ProgressGridModel.ProgressStatus>> itemsToMarkCompleted) => throw new NotSupportedException();

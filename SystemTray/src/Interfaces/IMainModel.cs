@@ -22,7 +22,7 @@ namespace SystemTray.Interfaces {
         void OpenHelp();
         void OpenSettings();
         void OpenSolbenor();
-        void CheckinNewFileToSolbenor(string id);
+        void CheckinNewFileToSolbenor(string name);
         void SaveFileLocally(SaveLocallyInfo saveLocInfo);
         void UpdateMenuItems();
 

@@ -155,7 +155,7 @@ namespace SOLRIFEN.Tests
         public void CheckinNewFileToSolbenor(string name) => throw new NotSupportedException();
         public void SaveFileLocally(SaveLocallyInfo saveLocInfo) => throw new NotSupportedException();
         public void RemoveDocument(string id, string progressId = null) => throw new NotSupportedException();
-        public void ChangeProgressItemsStatus(List<Tuple<string, ProgressGridModel.ProgressStatus>> itemsToMarkCompleted) => throw new NotSupportedException();
+        public void ChangeProgressItemsStatus(List<Tuple<string, ProgressGridModel.ProgressStatus>> itemsToChange) => throw new NotSupportedException();
         public void RemoveProgressItems(List<string> itemsToRemove) => throw new NotSupportedException();
     }
 }

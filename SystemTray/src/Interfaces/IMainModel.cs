@@ -56,7 +56,7 @@ namespace SystemTray.Interfaces {
         /// <summary>
         /// Each tuple pairs an item id with the status to set on it.
         /// </summary>
-        void ChangeProgressItemsStatus(List<Tuple<string, ProgressGridModel.ProgressStatus>> itemsToMarkCompleted);
+        void ChangeProgressItemsStatus(List<Tuple<string, ProgressGridModel.ProgressStatus>> itemsToChange);
         void RemoveProgressItems(List<string> itemsToRemove);
         NotificationModel CurrentNotification { get; set; }
     }

@@ -101,7 +101,7 @@ namespace SOLRIFEN.Tests
         public void SetInitialSort() { }
         public void Refresh() { }
         public void RefreshButtons() { }
-        public void UpdateImage(string bluid) => Calls.Add("image " + bluid);
+        public void UpdateImage(string base64Avatar) => Calls.Add("image " + base64Avatar);
         public void UpdateCompany(string displayName, string companyDisplay) => Calls.Add("company " + displayName + " / " + companyDisplay);
         public void UpdateInitials(string firstName, string lastName) => Calls.Add("initials " + firstName + " " + lastName);
         public void addUserLogin(string firmName, string acctName, string userID) => Logins.Add((firmName, acctName, userID));

@@ -32,7 +32,7 @@ namespace SystemTray.Interfaces {
         void SetInitialSort();
         void Refresh();
         void RefreshButtons();
-        void UpdateImage(string bluid);
+        void UpdateImage(string base64Avatar);
         void UpdateCompany(string displayName, string companyDisplay);
         void UpdateInitials(string firstName, string lastName);
         void addUserLogin(string firmName, string acctName, string userID);

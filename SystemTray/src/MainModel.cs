@@ -611,7 +611,7 @@ namespace SystemTray
         private string PostToOnvio(string docName)
         {
             var mrd = MostRecentDocuments.Find(i => i.Name == docName);
-            var task = new ProgressGridModel(Task.Factory.StartNew(() =>
+            var progress = new ProgressGridModel(Task.Factory.StartNew(() =>
             {
                 // Determine if the document name already exists in this folder...
                 var extIndex = mrd.Name.LastIndexOf('.');
@@ -650,9 +650,9 @@ namespace SystemTray
                 DisplayCompleteStatus = Properties.Resources.SyncComplete,
                 ErrorMessage = string.Format(Properties.Resources.SyncFailed, mrd.Name)
             };
-            ProgressItems.Add(task);
+            ProgressItems.Add(progress);
 
-            return task.Id;
+            return progress.Id;
         }
 
         private string PutToOnvio(string id, bool checkingIn, bool postLockEnable)

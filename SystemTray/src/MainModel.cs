@@ -184,9 +184,9 @@ namespace SystemTray
         public void initializePsi(string filePath, string application, string arguments, [Out] ProcessStartInfo psi)
         {
             // FindExecutable writes up to MAX_PATH (260) characters.
-            var s = new StringBuilder(260);
-            FindExecutable(filePath, null, s);
-            if (s.ToString().Contains(application))
+            var executable = new StringBuilder(260);
+            FindExecutable(filePath, null, executable);
+            if (executable.ToString().Contains(application))
             {
                 psi.FileName = application;
                 psi.Arguments += arguments;

@@ -338,8 +338,8 @@ namespace SystemTray
 			var localeParts = (System.Configuration.ConfigurationManager.AppSettings["Language"] ?? "en-us").ToLower().Split('-');
 			// The setting is lower-cased and split on '-', then the two parts are swapped, so
 			// "en-US" becomes "us-en". A value with no '-', such as "en", stays as it is.
-			var shoutBoardLocale = localeParts.Length > 1 ? $"{localeParts[1]}-{localeParts[0]}" : localeParts[0];
-			return new Uri($"{SessionManager.Route(RoutingTableTypes.BASEURL)}/ua/help/{shoutBoardLocale}/staff/core/time-and-expense/time-monitor.htm");
+			var helpLocale = localeParts.Length > 1 ? $"{localeParts[1]}-{localeParts[0]}" : localeParts[0];
+			return new Uri($"{SessionManager.Route(RoutingTableTypes.BASEURL)}/ua/help/{helpLocale}/staff/core/time-and-expense/time-monitor.htm");
 		}
 		#endregion
 	}

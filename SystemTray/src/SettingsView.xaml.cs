@@ -120,7 +120,7 @@ namespace SystemTray
 
 		private void _dataGridDataLocations_MouseDoubleClick(object sender, MouseButtonEventArgs e)
 		{
-			System.Windows.DependencyObject obj;
+			System.Windows.DependencyObject element;
 
 			// Double-clicks made with the right button are ignored.
 			if (e.RightButton == MouseButtonState.Pressed)
@@ -131,13 +131,13 @@ namespace SystemTray
 			// Walk up the visual tree from the clicked element. Only a double-click that lands
 			// inside a cell opens the browser, so clicks on headers or empty grid space do
 			// nothing.
-			for (obj = (System.Windows.DependencyObject)e.OriginalSource;
-				obj != null && !(obj is DataGridCell);
-				obj = System.Windows.Media.VisualTreeHelper.GetParent(obj))
+			for (element = (System.Windows.DependencyObject)e.OriginalSource;
+				element != null && !(element is DataGridCell);
+				element = System.Windows.Media.VisualTreeHelper.GetParent(element))
 			{
 			}
 
-			if (obj == null)
+			if (element == null)
 			{
 				return;
 			}

@@ -201,9 +201,9 @@ namespace SystemTray.HelperClasses
 
         private void getFromRemote()
         {
-            var task = DocumentsEndpoints.GetDocumentViaUri(Url, Id, _userId);
-            Name = task.Item1;
-            LocalFile = task.Item2;
+            var nameAndFile = DocumentsEndpoints.GetDocumentViaUri(Url, Id, _userId);
+            Name = nameAndFile.Item1;
+            LocalFile = nameAndFile.Item2;
         }
 
         private void getParentData()

@@ -7,7 +7,7 @@ using Newtonsoft.Json;
 namespace SystemTray.HelperClasses;
 public static class SOLRIFENContentHandler
 {
-    private static int CurrentVersion_ = 1;
+    private static int _currentVersion = 1;
     private static string _fileName;
     private static string curPath;
     private static string _userId;
@@ -31,7 +31,7 @@ public static class SOLRIFENContentHandler
                 solrifenContent = JsonConvert.DeserializeObject<SolrifenContent>(content);
                 // An empty file, as SetFilename creates, deserializes to null, skips migration and
                 // falls through to an empty list.
-                if (solrifenContent != null && solrifenContent.Version != CurrentVersion_)
+                if (solrifenContent != null && solrifenContent.Version != _currentVersion)
                 {
                     solrifenContent = UpdateToCurrentVersion(solrifenContent);
                 }
@@ -53,7 +53,7 @@ public static class SOLRIFENContentHandler
             using (var sw = new StreamWriter(Path.Combine(curPath, _fileName)))
             {
                 // The version is stamped on every write so ReadList can tell when to migrate.
-                var solrifenContent = new SolrifenContent {Documents = documents, Version = CurrentVersion_};
+                var solrifenContent = new SolrifenContent {Documents = documents, Version = _currentVersion};
                 var serializedData = JsonConvert.SerializeObject(solrifenContent);
                 sw.WriteLine(serializedData);
             }

@@ -47,16 +47,16 @@ namespace SystemTray.HelperClasses
             }
             else
             {
-                var res = Win32.GetIconFromExtension(_type);
+                var icon = Win32.GetIconFromExtension(_type);
                 // When no icon is found nothing is cached, so the lookup repeats for that type and
                 // ImageSrc stays unchanged.
-                if (res != null)
+                if (icon != null)
                 {
                     // The bitmap is created before DestroyIcon releases the native handle.
-                    ImageSource imageSource = Imaging.CreateBitmapSourceFromHIcon(res.Handle, Int32Rect.Empty,
+                    ImageSource imageSource = Imaging.CreateBitmapSourceFromHIcon(icon.Handle, Int32Rect.Empty,
                         System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
                     _allImageSources[_type] = imageSource;
-                    Win32.DestroyIcon(res);
+                    Win32.DestroyIcon(icon);
                     ImageSrc = imageSource;
                 }
             }

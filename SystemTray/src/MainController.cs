@@ -266,12 +266,12 @@ namespace SystemTray
             // stops being tracked about four seconds after its last write.
             foreach (string id in _model.ModifiedItems.Keys)
             {
-                bool refreshView = false;
+                bool stopTracking = false;
                 SOLRIFENDocument mostRecentDoc =
                     _model.MostRecentDocuments.Find(i => i.Id == id);
                 if (null == mostRecentDoc || !File.Exists(mostRecentDoc.LocalFile))
                 {
-                    refreshView = true;
+                    stopTracking = true;
                 }
                 else
                 {
@@ -285,7 +285,7 @@ namespace SystemTray
                         // A missing entry counts as idle, so the document is dropped.
                         if (!_model.ModifiedItems.TryGetValue(id, out idleSeconds) || idleSeconds >= 4)
                         {
-                            refreshView = true;
+                            stopTracking = true;
                         }
                     }
                     else
@@ -305,7 +305,7 @@ namespace SystemTray
                     }
                 }
 
-                if (refreshView)
+                if (stopTracking)
                 {
                     int value;
                     _model.ModifiedItems.TryRemove(id, out value);
@@ -431,8 +431,8 @@ namespace SystemTray
 
                     if (checkIn)
                     {
-                        SOLRIFENDocument doc2 = _model.MostRecentDocuments.Find(i => i.Id == id);
-                        _model.CheckinFileToSolbenor(id, doc2.PostLockEnable);
+                        SOLRIFENDocument docToCheckIn = _model.MostRecentDocuments.Find(i => i.Id == id);
+                        _model.CheckinFileToSolbenor(id, docToCheckIn.PostLockEnable);
                     }
                     else
                     {
@@ -487,8 +487,7 @@ namespace SystemTray
                 // Looks up the profile by the id returned from the token validity check. Any
                 // failure returns null.
                 string url = SOLRIFENEndpoints.SessionManager.Route(RoutingTableTypes.Accounts) + "/api/profiles/v1/users/" + validityResponse.PrismGuid;
-                var response = httpClient.Get<Dictionary<string, string>>(url);
-                return response;
+                return httpClient.Get<Dictionary<string, string>>(url);
             } catch (Exception e)
             {
                 return null;
@@ -683,9 +682,9 @@ namespace SystemTray
         {
             _model.RemoveProgressItems(new List<String> { id });
         }
-        private void View_CheckinNewClicked(String id)
+        private void View_CheckinNewClicked(String name)
         {
-            _model.CheckinNewFileToSolbenor(id);
+            _model.CheckinNewFileToSolbenor(name);
         }
 
         private void View_SaveLocallyClicked(SaveLocallyInfo info)

@@ -184,9 +184,9 @@ namespace SystemTray
         public void initializePsi(string filePath, string application, string arguments, [Out] ProcessStartInfo psi)
         {
             // FindExecutable writes up to MAX_PATH (260) characters.
-            var s = new StringBuilder(260);
-            FindExecutable(filePath, null, s);
-            if (s.ToString().Contains(application))
+            var executable = new StringBuilder(260);
+            FindExecutable(filePath, null, executable);
+            if (executable.ToString().Contains(application))
             {
                 psi.FileName = application;
                 psi.Arguments += arguments;
@@ -611,7 +611,7 @@ namespace SystemTray
         private string PostToOnvio(string docName)
         {
             var mrd = MostRecentDocuments.Find(i => i.Name == docName);
-            var task = new ProgressGridModel(Task.Factory.StartNew(() =>
+            var progress = new ProgressGridModel(Task.Factory.StartNew(() =>
             {
                 // Determine if the document name already exists in this folder...
                 var extIndex = mrd.Name.LastIndexOf('.');
@@ -650,9 +650,9 @@ namespace SystemTray
                 DisplayCompleteStatus = Properties.Resources.SyncComplete,
                 ErrorMessage = string.Format(Properties.Resources.SyncFailed, mrd.Name)
             };
-            ProgressItems.Add(task);
+            ProgressItems.Add(progress);
 
-            return task.Id;
+            return progress.Id;
         }
 
         private string PutToOnvio(string id, bool checkingIn, bool postLockEnable)

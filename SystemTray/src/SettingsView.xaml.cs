@@ -120,7 +120,7 @@ namespace SystemTray
 
 		private void _dataGridDataLocations_MouseDoubleClick(object sender, MouseButtonEventArgs e)
 		{
-			System.Windows.DependencyObject obj;
+			System.Windows.DependencyObject element;
 
 			// Double-clicks made with the right button are ignored.
 			if (e.RightButton == MouseButtonState.Pressed)
@@ -131,13 +131,13 @@ namespace SystemTray
 			// Walk up the visual tree from the clicked element. Only a double-click that lands
 			// inside a cell opens the browser, so clicks on headers or empty grid space do
 			// nothing.
-			for (obj = (System.Windows.DependencyObject)e.OriginalSource;
-				obj != null && !(obj is DataGridCell);
-				obj = System.Windows.Media.VisualTreeHelper.GetParent(obj))
+			for (element = (System.Windows.DependencyObject)e.OriginalSource;
+				element != null && !(element is DataGridCell);
+				element = System.Windows.Media.VisualTreeHelper.GetParent(element))
 			{
 			}
 
-			if (obj == null)
+			if (element == null)
 			{
 				return;
 			}
@@ -338,8 +338,8 @@ namespace SystemTray
 			var localeParts = (System.Configuration.ConfigurationManager.AppSettings["Language"] ?? "en-us").ToLower().Split('-');
 			// The setting is lower-cased and split on '-', then the two parts are swapped, so
 			// "en-US" becomes "us-en". A value with no '-', such as "en", stays as it is.
-			var shoutBoardLocale = localeParts.Length > 1 ? $"{localeParts[1]}-{localeParts[0]}" : localeParts[0];
-			return new Uri($"{SessionManager.Route(RoutingTableTypes.BASEURL)}/ua/help/{shoutBoardLocale}/staff/core/time-and-expense/time-monitor.htm");
+			var helpLocale = localeParts.Length > 1 ? $"{localeParts[1]}-{localeParts[0]}" : localeParts[0];
+			return new Uri($"{SessionManager.Route(RoutingTableTypes.BASEURL)}/ua/help/{helpLocale}/staff/core/time-and-expense/time-monitor.htm");
 		}
 		#endregion
 	}

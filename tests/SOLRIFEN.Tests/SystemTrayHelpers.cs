@@ -101,7 +101,7 @@ namespace SOLRIFEN.Tests
         public void SetInitialSort() { }
         public void Refresh() { }
         public void RefreshButtons() { }
-        public void UpdateImage(string bluid) => Calls.Add("image " + bluid);
+        public void UpdateImage(string base64Avatar) => Calls.Add("image " + base64Avatar);
         public void UpdateCompany(string displayName, string companyDisplay) => Calls.Add("company " + displayName + " / " + companyDisplay);
         public void UpdateInitials(string firstName, string lastName) => Calls.Add("initials " + firstName + " " + lastName);
         public void addUserLogin(string firmName, string acctName, string userID) => Logins.Add((firmName, acctName, userID));
@@ -152,10 +152,10 @@ namespace SOLRIFEN.Tests
         public void OpenHelp() => throw new NotSupportedException();
         public void OpenSettings() => throw new NotSupportedException();
         public void OpenSolbenor() => throw new NotSupportedException();
-        public void CheckinNewFileToSolbenor(string id) => throw new NotSupportedException();
+        public void CheckinNewFileToSolbenor(string name) => throw new NotSupportedException();
         public void SaveFileLocally(SaveLocallyInfo saveLocInfo) => throw new NotSupportedException();
         public void RemoveDocument(string id, string progressId = null) => throw new NotSupportedException();
-        public void ChangeProgressItemsStatus(List<Tuple<string, ProgressGridModel.ProgressStatus>> itemsToMarkCompleted) => throw new NotSupportedException();
+        public void ChangeProgressItemsStatus(List<Tuple<string, ProgressGridModel.ProgressStatus>> itemsToChange) => throw new NotSupportedException();
         public void RemoveProgressItems(List<string> itemsToRemove) => throw new NotSupportedException();
     }
 }

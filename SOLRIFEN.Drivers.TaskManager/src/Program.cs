@@ -47,27 +47,27 @@ namespace SOLRIFEN.Drivers.TaskManager
                 string exeDir = Path.GetDirectoryName(Application.ExecutablePath);
 
                 // Any files that are specified in the exe configuration section CopyFilesForceRestart
-                NameValueCollection clientswinSection = ConfigurationManager.GetSection("CopyFilesForceRestart") as NameValueCollection;
+                NameValueCollection forceRestartSection = ConfigurationManager.GetSection("CopyFilesForceRestart") as NameValueCollection;
 
-                if (clientswinSection != null)
+                if (forceRestartSection != null)
                 {
 
                     // Each entry's value is a file name relative to the install folder and is
                     // reused as the name under the per-user folder.
-                    for (int i = 0; i < clientswinSection.Count; i++)
+                    for (int i = 0; i < forceRestartSection.Count; i++)
                     {
-                        Utils.CopyFile(Path.Combine(exeDir, clientswinSection[i]), Utils.GetTempPath(clientswinSection[i]));
+                        Utils.CopyFile(Path.Combine(exeDir, forceRestartSection[i]), Utils.GetTempPath(forceRestartSection[i]));
                     }
                 }
 
                 // Any files that are specified in the exe configuration section CopyFiles
-                NameValueCollection clientswebSection = ConfigurationManager.GetSection("CopyFiles") as NameValueCollection;
+                NameValueCollection copyFilesSection = ConfigurationManager.GetSection("CopyFiles") as NameValueCollection;
 
-                if (clientswebSection != null)
+                if (copyFilesSection != null)
                 {
-                    for (int i = 0; i < clientswebSection.Count; i++)
+                    for (int i = 0; i < copyFilesSection.Count; i++)
                     {
-                        Utils.CopyFile(Path.Combine(exeDir, clientswebSection[i]), Utils.GetTempPath(clientswebSection[i]));
+                        Utils.CopyFile(Path.Combine(exeDir, copyFilesSection[i]), Utils.GetTempPath(copyFilesSection[i]));
                     }
                 }
                 return tempFile;
@@ -156,10 +156,10 @@ namespace SOLRIFEN.Drivers.TaskManager
         /// </summary>
         private static void WriteToEditDocumentPipe(string data, int connectionTimeoutInMilliseconds = 1000)
         {
-            var migrationPipeName = "EditDocument_" + Environment.UserName;
-            Log.Instance.Write(string.Format("Writing data [{0}] to pipe [{1}]", data, migrationPipeName));
+            var editDocumentPipeName = "EditDocument_" + Environment.UserName;
+            Log.Instance.Write(string.Format("Writing data [{0}] to pipe [{1}]", data, editDocumentPipeName));
 
-            using (NamedPipeClientStream pipeStream = new NamedPipeClientStream(".", migrationPipeName))
+            using (NamedPipeClientStream pipeStream = new NamedPipeClientStream(".", editDocumentPipeName))
             {
                 try
                 {
@@ -190,7 +190,7 @@ namespace SOLRIFEN.Drivers.TaskManager
                     Log.Instance.Write("ERROR writing to pipe: " + ex.Message);
                 }
             }
-            Log.Instance.Write("Finished writing data to pipe: " + migrationPipeName);
+            Log.Instance.Write("Finished writing data to pipe: " + editDocumentPipeName);
         }
 
         /// <summary>

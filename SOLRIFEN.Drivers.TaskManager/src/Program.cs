@@ -24,8 +24,8 @@ namespace SOLRIFEN.Drivers.TaskManager
         private static string typeParameter = "--type";
         private static string statusParameter = "--statusCheck";
 
-        private static int MAX_CHECK_INTERVAL_ = 30000;
-        private static int CHECK_INTERVAL_ = 5000;
+        private static int MAX_CHECK_INTERVAL = 30000;
+        private static int CHECK_INTERVAL = 5000;
 
         private static SystemTray.MainController _ctl;
         private static SystemTray.MainView _view;
@@ -231,20 +231,20 @@ namespace SOLRIFEN.Drivers.TaskManager
                             // With no arguments this waits up to 30 seconds in 5 second steps for
                             // an exiting copy to release mutexRun. With arguments it starts at
                             // 29999, so the loop checks exactly once without sleeping.
-                            int nWaitTime = args.Any() ? (MAX_CHECK_INTERVAL_ - 1) : 0; // nWaitTime will be 0 when no arguments are given
+                            int nWaitTime = args.Any() ? (MAX_CHECK_INTERVAL - 1) : 0; // nWaitTime will be 0 when no arguments are given
 
                             Mutex existingMutex;
                             bool bExists = true;
 
-                            while (nWaitTime < MAX_CHECK_INTERVAL_)
+                            while (nWaitTime < MAX_CHECK_INTERVAL)
                             {
                                 if (Mutex.TryOpenExisting(mutexRun, out existingMutex))
                                 {
                                     existingMutex.Close();
                                     if(!args.Any())
-                                        Thread.Sleep(CHECK_INTERVAL_);
+                                        Thread.Sleep(CHECK_INTERVAL);
                                         
-                                    nWaitTime += CHECK_INTERVAL_;
+                                    nWaitTime += CHECK_INTERVAL;
                                        
                                 }
                                 else

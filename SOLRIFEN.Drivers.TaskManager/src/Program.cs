@@ -74,8 +74,7 @@ namespace SOLRIFEN.Drivers.TaskManager
             }
             catch (Exception ex)
             {
-                var temp = $"Exception occurred: {ex.Message}";
-                Log.Instance.WriteWithMethodName(temp);
+                Log.Instance.WriteWithMethodName($"Exception occurred: {ex.Message}");
             }
             return null;
         }
@@ -100,8 +99,7 @@ namespace SOLRIFEN.Drivers.TaskManager
             }
             catch (Exception ex)
             {
-                var temp = $"Exception occurred: {ex.Message}";
-                Log.Instance.WriteWithMethodName(temp);
+                Log.Instance.WriteWithMethodName($"Exception occurred: {ex.Message}");
             }
         }
 
@@ -278,8 +276,7 @@ namespace SOLRIFEN.Drivers.TaskManager
                         }
                         catch (Exception ex)
                         {
-                            var temp = $"Exception occurred while checking for Mutex:\n\n{ex.Message}";
-                            Log.Instance.WriteWithMethodName(temp);
+                            Log.Instance.WriteWithMethodName($"Exception occurred while checking for Mutex:\n\n{ex.Message}");
                         }
                     }
                 }

@@ -44,20 +44,20 @@ namespace SOLRIFEN.Drivers.TaskManager
         /// </summary>
         public void BringToTop(IntPtr h)
         {
-            uint cPid;
-            // GetWindowThreadProcessId returns the thread id. The process id goes to cPid, so fPid
-            // and tPid hold thread ids.
-            uint fPid = GetWindowThreadProcessId(GetForegroundWindow(), out cPid);
-            uint tPid = GetWindowThreadProcessId(h, out cPid);
+            uint processId;
+            // GetWindowThreadProcessId returns the thread id. The process id goes to processId,
+            // which is not used.
+            uint foregroundThreadId = GetWindowThreadProcessId(GetForegroundWindow(), out processId);
+            uint targetThreadId = GetWindowThreadProcessId(h, out processId);
 
             // A thread cannot attach input to itself, so the attach step is only done across
             // different threads.
-            if (fPid != tPid)
+            if (foregroundThreadId != targetThreadId)
             {
-                AttachThreadInput(fPid, tPid, true);
+                AttachThreadInput(foregroundThreadId, targetThreadId, true);
                 BringWindowToTop(h);
                 // Detach at once so the two threads do not keep sharing focus and keyboard state.
-                AttachThreadInput(fPid, tPid, false);
+                AttachThreadInput(foregroundThreadId, targetThreadId, false);
             }
             else
             {

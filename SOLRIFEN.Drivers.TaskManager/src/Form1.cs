@@ -177,15 +177,15 @@ namespace SOLRIFEN.Drivers.TaskManager
             // runs without the lock, but the handler rechecks under it. If another notification
             // took the slot first, the handler starts a new timer. Waiting notifications are not
             // kept in arrival order.
-            System.Threading.Timer t = null;
-            t = new System.Threading.Timer( (callback) =>
+            System.Threading.Timer timer = null;
+            timer = new System.Threading.Timer( (state) =>
             {
                 if (CurrentNotification == null)
                 {
                     TaskEventManagerOnShowNotification(sender, taskEventArgs);
                     // Either this notification was shown or a fresh timer now owns it, so this
                     // timer is finished.
-                    t.Dispose();
+                    timer.Dispose();
                 }
 
             }, null, 1000, 1000);

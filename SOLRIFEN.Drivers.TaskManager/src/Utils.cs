@@ -363,7 +363,7 @@ namespace SOLRIFEN.Drivers.TaskManager
 			{
 				if (IsVirtualOffice)
 				{
-					return 0;
+					return (int)UpdateAvailability.None;
 				}
 
 				Version installedVersion = TaskManager.Instance.Version;
@@ -372,29 +372,29 @@ namespace SOLRIFEN.Drivers.TaskManager
 				if (string.IsNullOrWhiteSpace(SOLRIFENEndpoints.AuthorizationSingleton.Instance.AuthorizationToken))
 				{
 					SOLRIFENEndpoints.Log.Instance.WriteWithMethodName("Unable to retrieve information from print vertical - no authorization token");
-					return 0;
+					return (int)UpdateAvailability.None;
 				}
 
 				Version availableVersion = SOLRIFENEndpoints.SOLRIFEN.PrintEndpoints.GetVersion();
 				if (null == availableVersion)
 				{
 					SOLRIFENEndpoints.Log.Instance.WriteWithMethodName("Unable to retrieve version information from print vertical, no updates to apply");
-					return 0;
+					return (int)UpdateAvailability.None;
 				}
 
 				if (availableVersion <= installedVersion)
 				{
 					SOLRIFENEndpoints.Log.Instance.WriteWithMethodName(string.Format("No newer version detected [{0}], skipping update", availableVersion.ToString()));
-					return 0;
+					return (int)UpdateAvailability.None;
 				}
 
 				SOLRIFENEndpoints.Log.Instance.WriteWithMethodName(string.Format("Newer version detected [{0}]", availableVersion.ToString()));
-				return 1;
+				return (int)UpdateAvailability.Available;
 			}
 			catch (Exception ex)
 			{
 				SOLRIFENEndpoints.Log.Instance.WriteWithMethodName(string.Format("Checking for updates failed with exception: {0}", ex.Message));
-				return 2;
+				return (int)UpdateAvailability.Failed;
 			}
 		}
 	}

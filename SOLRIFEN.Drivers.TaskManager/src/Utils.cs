@@ -324,7 +324,7 @@ namespace SOLRIFEN.Drivers.TaskManager
                         else if (i == 1 && bytesRead == 4 && new string(cbuffer, 0, bytesRead) == "DATA")
                         {
                             SOLRIFENEndpoints.Log.Instance.WriteWithMethodName("DATA requested from pipe, returning: " + pipeData.Data);
-                            streamWriter.Write(pipeData.Data.ToString());
+                            streamWriter.Write(pipeData.Data);
                         }
                         else
                         {

@@ -130,8 +130,8 @@ namespace SOLRIFEN.Drivers.TaskManager
                                     if (File.Exists(currentDir + "\\"+ currentDirName+"Log.txt"))
                                     {
                                         string json = File.ReadAllText(currentDir + "\\"+ currentDirName+"Log.txt");
-                                        var jsonResult = new JavaScriptSerializer();
-                                        var logFile = jsonResult.Deserialize<MigrationLog>(json);
+                                        var serializer = new JavaScriptSerializer();
+                                        var logFile = serializer.Deserialize<MigrationLog>(json);
 
                                         // Finished or failed migrations have their log copied to
                                         // the parent folder, over the log of an earlier run of the
@@ -166,7 +166,7 @@ namespace SOLRIFEN.Drivers.TaskManager
 
                                                 //Create a log file to track the upload status solbenor-side
 
-                                                string dir = currentDir + "\\" + currentDirName + "Log.txt";
+                                                string logPath = currentDir + "\\" + currentDirName + "Log.txt";
                                                 MigrationLog log = new MigrationLog
                                                 {
                                                     Guid = guid,
@@ -174,9 +174,9 @@ namespace SOLRIFEN.Drivers.TaskManager
                                                     Status_Message = "{}"
                                                 };
 
-                                                var jsonResult = new JavaScriptSerializer();
-                                                string json = jsonResult.Serialize(log);
-                                                File.WriteAllText(dir, json);
+                                                var serializer = new JavaScriptSerializer();
+                                                string json = serializer.Serialize(log);
+                                                File.WriteAllText(logPath, json);
 
                                                 Log.Instance.Write("Created Migration Event Status Log");
 

@@ -83,8 +83,8 @@ namespace SOLRIFEN.Drivers.TaskManager
 
             sectionList.ForEach(s =>
             {
-                if (ConfigurationManager.GetSection(s.Item1) is NameValueCollection forceRestartFiles)
-                    AddFilesToList(rv, srcDir, destDir, forceRestartFiles, s.Item2);
+                if (ConfigurationManager.GetSection(s.Item1) is NameValueCollection sectionFiles)
+                    AddFilesToList(rv, srcDir, destDir, sectionFiles, s.Item2);
             });
             return rv;
         }

@@ -112,7 +112,7 @@ namespace SOLRIFEN.Drivers.TaskManager
                         SOLRIFENEndpoints.Log.Instance.WriteWithMethodName("Data read from pipe [" + receivedData + "]");
 
                         _tempFileName = "";
-                        string str;
+                        string reply;
                         if (ParseInput(receivedData))
                         {
                             if (string.IsNullOrWhiteSpace(_tempFileName))
@@ -120,22 +120,22 @@ namespace SOLRIFEN.Drivers.TaskManager
                                 // The "OK<length>" reply counts characters decoded with the default
                                 // code page, which the pipe clients compare against the length of the
                                 // string they sent.
-                                str = "OK" + receivedData.Length.ToString();
+                                reply = "OK" + receivedData.Length.ToString();
                             }
                             else
                             {
                                 // After TEMPFILENAME the reply is the file path itself, not OK.
-                                str = _tempFileName;
+                                reply = _tempFileName;
                             }
 
                         }
                         else
                         {
-                            str = "FAILED" + receivedData.Length.ToString();
-                            SOLRIFENEndpoints.Log.Instance.WriteWithMethodName("ERROR - Failed to parse input, writing [" + str + "] to pipe");
+                            reply = "FAILED" + receivedData.Length.ToString();
+                            SOLRIFENEndpoints.Log.Instance.WriteWithMethodName("ERROR - Failed to parse input, writing [" + reply + "] to pipe");
                         }
 
-                        byte[] buf = Encoding.ASCII.GetBytes(str);
+                        byte[] buf = Encoding.ASCII.GetBytes(reply);
                         pipeServer.Write(buf, 0, buf.Length);
                         // Waits until the client has read the reply before disconnecting, so the reply
                         // is not lost.

@@ -24,8 +24,8 @@ namespace SOLRIFEN.Drivers.TaskManager
         private static string typeParameter = "--type";
         private static string statusParameter = "--statusCheck";
 
-        private static int MAX_CHECK_INTERVAL_ = 30000;
-        private static int CHECK_INTERVAL_ = 5000;
+        private static int MAX_CHECK_INTERVAL = 30000;
+        private static int CHECK_INTERVAL = 5000;
 
         private static SystemTray.MainController _ctl;
         private static SystemTray.MainView _view;
@@ -47,35 +47,34 @@ namespace SOLRIFEN.Drivers.TaskManager
                 string exeDir = Path.GetDirectoryName(Application.ExecutablePath);
 
                 // Any files that are specified in the exe configuration section CopyFilesForceRestart
-                NameValueCollection clientswinSection = ConfigurationManager.GetSection("CopyFilesForceRestart") as NameValueCollection;
+                NameValueCollection forceRestartSection = ConfigurationManager.GetSection("CopyFilesForceRestart") as NameValueCollection;
 
-                if (clientswinSection != null)
+                if (forceRestartSection != null)
                 {
 
                     // Each entry's value is a file name relative to the install folder and is
                     // reused as the name under the per-user folder.
-                    for (int i = 0; i < clientswinSection.Count; i++)
+                    for (int i = 0; i < forceRestartSection.Count; i++)
                     {
-                        Utils.CopyFile(Path.Combine(exeDir, clientswinSection[i]), Utils.GetTempPath(clientswinSection[i]));
+                        Utils.CopyFile(Path.Combine(exeDir, forceRestartSection[i]), Utils.GetTempPath(forceRestartSection[i]));
                     }
                 }
 
                 // Any files that are specified in the exe configuration section CopyFiles
-                NameValueCollection clientswebSection = ConfigurationManager.GetSection("CopyFiles") as NameValueCollection;
+                NameValueCollection copyFilesSection = ConfigurationManager.GetSection("CopyFiles") as NameValueCollection;
 
-                if (clientswebSection != null)
+                if (copyFilesSection != null)
                 {
-                    for (int i = 0; i < clientswebSection.Count; i++)
+                    for (int i = 0; i < copyFilesSection.Count; i++)
                     {
-                        Utils.CopyFile(Path.Combine(exeDir, clientswebSection[i]), Utils.GetTempPath(clientswebSection[i]));
+                        Utils.CopyFile(Path.Combine(exeDir, copyFilesSection[i]), Utils.GetTempPath(copyFilesSection[i]));
                     }
                 }
                 return tempFile;
             }
             catch (Exception ex)
             {
-                var temp = $"Exception occurred: {ex.Message}";
-                Log.Instance.WriteWithMethodName(temp);
+                Log.Instance.WriteWithMethodName($"Exception occurred: {ex.Message}");
             }
             return null;
         }
@@ -100,8 +99,7 @@ namespace SOLRIFEN.Drivers.TaskManager
             }
             catch (Exception ex)
             {
-                var temp = $"Exception occurred: {ex.Message}";
-                Log.Instance.WriteWithMethodName(temp);
+                Log.Instance.WriteWithMethodName($"Exception occurred: {ex.Message}");
             }
         }
 
@@ -156,10 +154,10 @@ namespace SOLRIFEN.Drivers.TaskManager
         /// </summary>
         private static void WriteToEditDocumentPipe(string data, int connectionTimeoutInMilliseconds = 1000)
         {
-            var migrationPipeName = "EditDocument_" + Environment.UserName;
-            Log.Instance.Write(string.Format("Writing data [{0}] to pipe [{1}]", data, migrationPipeName));
+            var editDocumentPipeName = "EditDocument_" + Environment.UserName;
+            Log.Instance.Write(string.Format("Writing data [{0}] to pipe [{1}]", data, editDocumentPipeName));
 
-            using (NamedPipeClientStream pipeStream = new NamedPipeClientStream(".", migrationPipeName))
+            using (NamedPipeClientStream pipeStream = new NamedPipeClientStream(".", editDocumentPipeName))
             {
                 try
                 {
@@ -190,7 +188,7 @@ namespace SOLRIFEN.Drivers.TaskManager
                     Log.Instance.Write("ERROR writing to pipe: " + ex.Message);
                 }
             }
-            Log.Instance.Write("Finished writing data to pipe: " + migrationPipeName);
+            Log.Instance.Write("Finished writing data to pipe: " + editDocumentPipeName);
         }
 
         /// <summary>
@@ -231,20 +229,20 @@ namespace SOLRIFEN.Drivers.TaskManager
                             // With no arguments this waits up to 30 seconds in 5 second steps for
                             // an exiting copy to release mutexRun. With arguments it starts at
                             // 29999, so the loop checks exactly once without sleeping.
-                            int nWaitTime = args.Any() ? (MAX_CHECK_INTERVAL_ - 1) : 0; // nWaitTime will be 0 when no arguments are given
+                            int nWaitTime = args.Any() ? (MAX_CHECK_INTERVAL - 1) : 0; // nWaitTime will be 0 when no arguments are given
 
                             Mutex existingMutex;
                             bool bExists = true;
 
-                            while (nWaitTime < MAX_CHECK_INTERVAL_)
+                            while (nWaitTime < MAX_CHECK_INTERVAL)
                             {
                                 if (Mutex.TryOpenExisting(mutexRun, out existingMutex))
                                 {
                                     existingMutex.Close();
                                     if(!args.Any())
-                                        Thread.Sleep(CHECK_INTERVAL_);
+                                        Thread.Sleep(CHECK_INTERVAL);
                                         
-                                    nWaitTime += CHECK_INTERVAL_;
+                                    nWaitTime += CHECK_INTERVAL;
                                        
                                 }
                                 else
@@ -278,8 +276,7 @@ namespace SOLRIFEN.Drivers.TaskManager
                         }
                         catch (Exception ex)
                         {
-                            var temp = $"Exception occurred while checking for Mutex:\n\n{ex.Message}";
-                            Log.Instance.WriteWithMethodName(temp);
+                            Log.Instance.WriteWithMethodName($"Exception occurred while checking for Mutex:\n\n{ex.Message}");
                         }
                     }
                 }

@@ -1,5 +1,5 @@
 // Stand-in for the SOLRIFEN online service (not product code): core services' activity records,
-// which the time monitor (006's CoreServicesApi) posts, kept per company in
+// which the time monitor (PassiveTimer.Desktop's CoreServicesApi) posts, kept per company in
 // activities-<companyId>.json of the data folder.
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;

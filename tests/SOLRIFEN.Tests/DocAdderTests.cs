@@ -9,7 +9,7 @@ using PrintDocument = SOLRIFEN.Drivers.DocAdder.Document;
 namespace SOLRIFEN.Tests
 {
     /// <summary>
-    /// The print-job component (002) and the tax print confirmation component (010) on the paths
+    /// The print-job component (DocAdder) and the tax print confirmation component (TaxDocAdder) on the paths
     /// that run without WPF: their windows (DocForm) are never created here.
     /// </summary>
     public class DocAdderTests

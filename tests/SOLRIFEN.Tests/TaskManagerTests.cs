@@ -12,7 +12,7 @@ using Xunit;
 namespace SOLRIFEN.Tests
 {
     /// <summary>
-    /// The tray program's workers and Utils (005), without its Program and Form1, which hold WPF types.
+    /// The tray program's workers and Utils (TaskManager), without its Program and Form1, which hold WPF types.
     /// </summary>
     public class TaskManagerTests : IDisposable
     {

@@ -54,7 +54,7 @@ namespace SOLRIFENEndpoints.SOLRIFEN
     private void Dispose(bool disposing)
     {
       if (disposing)
-        GC.SuppressFinalize((object) this);
+        GC.SuppressFinalize(this);
       this.Stop();
     }
 
@@ -86,22 +86,22 @@ namespace SOLRIFENEndpoints.SOLRIFEN
     {
       lock (this)
       {
-        this.Changed = (RegistryChangeWatcher.RegistryChangeHandler) null;
-        this.Error = (RegistryChangeWatcher.RegistryChangeHandler) null;
-        this._monitorThread = (Thread) null;
+        this.Changed = null;
+        this.Error = null;
+        this._monitorThread = null;
       }
       if (this._monitorKey == null)
         return;
       lock (RegistryAccessor.KeyLock)
         this._monitorKey.Close();
-      this._monitorKey = (RegistryKey) null;
+      this._monitorKey = null;
     }
 
     private void MonitorThread()
     {
       try
       {
-        IntPtr valueInternal = IntPtr.Zero;
+        IntPtr handle = IntPtr.Zero;
         lock (this)
         {
           RegistryKey registryKey;
@@ -139,25 +139,25 @@ namespace SOLRIFENEndpoints.SOLRIFEN
           }
           if (this._monitorKey != null)
           {
-            object obj1 = typeof (RegistryKey).InvokeMember("hkey", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.GetField, (Binder) null, (object) this._monitorKey, (object[]) null);
+            object hkey = typeof (RegistryKey).InvokeMember("hkey", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.GetField, null, this._monitorKey, null);
             // Reads the native handle through non-public fields of RegistryKey and SafeHandle,
             // because RegNotifyChangeKeyValue needs a raw HKEY. If those fields are absent,
             // InvokeMember throws and the catch below reports it through Error.
-            valueInternal = (IntPtr) typeof (SafeHandle).InvokeMember("handle", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.GetField, (Binder) null, obj1, (object[]) null);
+            handle = (IntPtr) typeof (SafeHandle).InvokeMember("handle", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.GetField, null, hkey, null);
           }
         }
-        if (valueInternal == IntPtr.Zero)
+        if (handle == IntPtr.Zero)
           return;
         while (this._monitorThread != null && this._monitorKey != null)
         {
           // Blocks this thread until a change matching _filter occurs on the key or any subkey, or
           // the call fails. Zero means a change was seen.
-          int num = RegistryChangeWatcher.RegNotifyChangeKeyValue(valueInternal, true, this._filter, IntPtr.Zero, false);
+          int result = RegistryChangeWatcher.RegNotifyChangeKeyValue(handle, true, this._filter, IntPtr.Zero, false);
           // Stop may have run while the call was blocked. Recheck so no event is raised after
           // stopping.
           if (this._monitorThread == null || this._monitorKey == null)
             break;
-          if (num == 0)
+          if (result == 0)
           {
             // With no subscriber, the change is ignored and the wait starts again. The handler is
             // read once, so a Stop on another thread between the check and the call does no harm.
@@ -165,7 +165,7 @@ namespace SOLRIFENEndpoints.SOLRIFEN
             if (changed == null)
               continue;
             RegistryChangeEventArgs e = new RegistryChangeEventArgs(this);
-            changed((object) this, e);
+            changed(this, e);
             // A handler can end monitoring by setting Stop on the event args.
             if (e.Stop)
               break;
@@ -174,14 +174,14 @@ namespace SOLRIFENEndpoints.SOLRIFEN
           {
             if (this.Error != null)
             {
-              Win32Exception win32Exception = new Win32Exception(num);
-              typeof (Exception).InvokeMember("_stackTrace", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.SetField, (Binder) null, (object) win32Exception, new object[1]
+              Win32Exception win32Exception = new Win32Exception(result);
+              typeof (Exception).InvokeMember("_stackTrace", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.SetField, null, win32Exception, new object[1]
               {
-                (object) new StackTrace(true)
+                new StackTrace(true)
               });
-              this.Error((object) this, new RegistryChangeEventArgs(this)
+              this.Error(this, new RegistryChangeEventArgs(this)
               {
-                Exception = (Exception) win32Exception
+                Exception = win32Exception
               });
             }
             break;
@@ -191,7 +191,7 @@ namespace SOLRIFENEndpoints.SOLRIFEN
       catch (Exception ex)
       {
         if (this.Error != null)
-          this.Error((object) this, new RegistryChangeEventArgs(this)
+          this.Error(this, new RegistryChangeEventArgs(this)
           {
             Exception = ex
           });

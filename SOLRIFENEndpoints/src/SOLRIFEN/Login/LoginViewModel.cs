@@ -24,21 +24,21 @@ namespace SOLRIFENEndpoints.SOLRIFEN.Login
 
     public LoginViewModel()
     {
-      this.Model = (ILoginModel) SOLRIFENEndpoints.SOLRIFEN.Login.LoginModel.CreateFromRegistry();
+      this.Model = LoginModel.CreateFromRegistry();
       // The command parameter carries the password. A non-string parameter becomes null.
-      this.LoginCommand = (ICommand) new CommandHandler(new Action<object>(p => this.DoLogin(p as string)), null);
+      this.LoginCommand = new CommandHandler(p => this.DoLogin(p as string), null);
       // Changed may be raised off the UI thread. Invoke runs the reload on the dispatcher of the
       // thread that creates this view model (the UI thread, with or without a WPF Application), so
       // the bindings update there, and the raising thread waits until it finishes.
       Dispatcher dispatcher = Dispatcher.CurrentDispatcher;
-      AuthorizationSingleton.Instance.Changed += (EventHandler) ((sender, args) => dispatcher.Invoke(DispatcherPriority.Normal, (Delegate) new Action(() => this.OnAuthorizationChanged(sender, args))));
+      AuthorizationSingleton.Instance.Changed += (sender, args) => dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => this.OnAuthorizationChanged(sender, args)));
     }
 
     private void OnAuthorizationChanged(object sender, EventArgs eventArgs)
     {
       // Reloads from the registry instead of keeping what the user typed, so the fields show the
       // stored credentials after an authorization change.
-      ILoginModel loginModel = (ILoginModel) SOLRIFENEndpoints.SOLRIFEN.Login.LoginModel.CreateFromRegistry();
+      ILoginModel loginModel = LoginModel.CreateFromRegistry();
       this.Username = loginModel.Username;
       this.Password = loginModel.Password;
     }
@@ -52,7 +52,7 @@ namespace SOLRIFENEndpoints.SOLRIFEN.Login
       get => this._loginError;
       set
       {
-        if (!(this._loginError != value))
+        if (this._loginError == value)
           return;
         this._loginError = value;
         this.RaisePropertyChanged(nameof (LoginError));
@@ -63,10 +63,9 @@ namespace SOLRIFENEndpoints.SOLRIFEN.Login
 
     private void RouteLoginEvent(EventHandler<LoginEventArgs> eventHandler, LoginEventArgs args = null)
     {
-      EventHandler<LoginEventArgs> eventHandler1 = eventHandler;
-      if (eventHandler1 == null)
+      if (eventHandler == null)
         return;
-      eventHandler1((object) this, args);
+      eventHandler(this, args);
     }
 
     public string LoginErrorVisibility
@@ -156,7 +155,7 @@ namespace SOLRIFENEndpoints.SOLRIFEN.Login
       PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
       if (propertyChanged == null)
         return;
-      propertyChanged((object) this, new PropertyChangedEventArgs(propertyName));
+      propertyChanged(this, new PropertyChangedEventArgs(propertyName));
     }
   }
 }

@@ -28,12 +28,12 @@ namespace SOLRIFENEndpoints
                && SessionBindings.FeatureResourcePermissions.FeatureResourcePermissionsMap != null
                && SessionBindings.FeatureResourcePermissions.FeatureResourcePermissionsMap.ContainsKey(feature)
                && SessionBindings.FeatureResourcePermissions.FeatureResourcePermissionsMap[feature].ContainsKey(resource)
-               && SessionBindings.FeatureResourcePermissions.FeatureResourcePermissionsMap[feature][resource] == "Granted";
+               && SessionBindings.FeatureResourcePermissions.FeatureResourcePermissionsMap[feature][resource] == FeatureResourcePermissonStrings.PermissionGranted;
       }
 
       public static bool IsStaffUser
       {
-            get { return IsFeatureResourcePermissionGranted("Applications", ResourcePermissionTypes.Solbenor); }
+            get { return IsFeatureResourcePermissionGranted(FeaturePermissionTypes.Applications, ResourcePermissionTypes.Solbenor); }
       }
 
       public static string Route(RoutingTableTypes routeKey)

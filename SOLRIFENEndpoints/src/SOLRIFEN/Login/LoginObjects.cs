@@ -46,7 +46,7 @@ namespace SOLRIFENEndpoints.SOLRIFEN.Login
                 // Prevent from having to read the username from the registry multiple times.
                 if (_hasReadFromRegistry) return;
 
-                this._username = RegistryAccessor.ReadFromRegistry("Username");
+                this._username = RegistryAccessor.ReadFromRegistry(SOLRIFENSecurityManager.UserKey);
 
                 this._password = SOLRIFENSecurityManager.ReadPassFromRegistry();
                 this._userID = RegistryAccessor.ReadFromRegistry("UserID");
@@ -88,8 +88,8 @@ namespace SOLRIFENEndpoints.SOLRIFEN.Login
 
                 // Setting null or empty deletes the registry value instead of storing an empty
                 // string.
-                if (String.IsNullOrEmpty(this._username)) RegistryAccessor.RemoveFromRegistry("Username");
-                else RegistryAccessor.WriteToRegistry("Username", this._username);
+                if (String.IsNullOrEmpty(this._username)) RegistryAccessor.RemoveFromRegistry(SOLRIFENSecurityManager.UserKey);
+                else RegistryAccessor.WriteToRegistry(SOLRIFENSecurityManager.UserKey, this._username);
             }
         }
 
@@ -156,7 +156,7 @@ namespace SOLRIFENEndpoints.SOLRIFEN.Login
             // and user id are not written in that case.
             if (this._password == null)
             {
-                RegistryAccessor.RemoveFromRegistry("Chloride");
+                RegistryAccessor.RemoveFromRegistry(SOLRIFENSecurityManager.PasswordKey);
                 return;
             }
             else
@@ -172,8 +172,8 @@ namespace SOLRIFENEndpoints.SOLRIFEN.Login
                 SOLRIFENSecurityManager.WritePassToRegistry(copiedPw);
             }
 
-            if (String.IsNullOrEmpty(this._username)) RegistryAccessor.RemoveFromRegistry("Username");
-            else RegistryAccessor.WriteToRegistry("Username", this._username);
+            if (String.IsNullOrEmpty(this._username)) RegistryAccessor.RemoveFromRegistry(SOLRIFENSecurityManager.UserKey);
+            else RegistryAccessor.WriteToRegistry(SOLRIFENSecurityManager.UserKey, this._username);
 
             if (String.IsNullOrEmpty(this._userID)) RegistryAccessor.RemoveFromRegistry("UserID");
             else RegistryAccessor.WriteToRegistry("UserID", this._userID);

@@ -58,11 +58,11 @@ namespace SOLRIFENEndpoints.SecurityServices
 
                 string content = await(response.Content.ReadAsStringAsync());
                 // Deserializing an empty body yields null, which makes the result Failure below.
-                SessionResponseDto dt = JsonConvert.DeserializeObject<SessionResponseDto>(content);
+                SessionResponseDto sessionResponse = JsonConvert.DeserializeObject<SessionResponseDto>(content);
 
                 // Success needs both a body and a parsed object; the token is read from a second
                 // parse of the same content.
-                return new KeyValuePair<SecurityEndpointStatus, string>(content != null && dt != null ? SecurityEndpointStatus.Success : SecurityEndpointStatus.Failure, JsonConvert.DeserializeObject<SessionResponseDto>(content)?.LongToken);
+                return new KeyValuePair<SecurityEndpointStatus, string>(content != null && sessionResponse != null ? SecurityEndpointStatus.Success : SecurityEndpointStatus.Failure, JsonConvert.DeserializeObject<SessionResponseDto>(content)?.LongToken);
             }
             else
             {
@@ -74,8 +74,8 @@ namespace SOLRIFENEndpoints.SecurityServices
 
                 // A null result is the only failure signal on this route; no token is deleted
                 // here.
-                SessionResponseDto responceObject = await httpClientWrapper.PostAsync<CreateSessionDto, SessionResponseDto>(uri, session);
-                return new KeyValuePair<SecurityEndpointStatus, string>(responceObject != null ? SecurityEndpointStatus.Success : SecurityEndpointStatus.Failure, responceObject?.LongToken);
+                SessionResponseDto sessionResponse = await httpClientWrapper.PostAsync<CreateSessionDto, SessionResponseDto>(uri, session);
+                return new KeyValuePair<SecurityEndpointStatus, string>(sessionResponse != null ? SecurityEndpointStatus.Success : SecurityEndpointStatus.Failure, sessionResponse?.LongToken);
             }
         }
 
@@ -104,13 +104,13 @@ namespace SOLRIFENEndpoints.SecurityServices
             HttpClientWrapper wrapper = new HttpClientWrapper();
             // Posts an empty string body; a null response is returned to the caller as a null
             // token.
-            var responce = await wrapper.PostAsync<string, SessionResponseDto>(uri, body);
-            if (responce == null)
+            var response = await wrapper.PostAsync<string, SessionResponseDto>(uri, body);
+            if (response == null)
             {
                 return default(string);
             }
 
-            return responce.LongToken;
+            return response.LongToken;
         }
 
         /// <summary>
@@ -249,16 +249,16 @@ namespace SOLRIFENEndpoints.SecurityServices
                 Vertical = vertical
             };
             // This call uses a JSON formatter for the request body.
-            var responce = await(new HttpClientWrapper(new System.Net.Http.Formatting.JsonMediaTypeFormatter()).PostAsync<SsoRequestDto, SsoResponseDto>(uri.ToString(), dto));
+            var response = await(new HttpClientWrapper(new System.Net.Http.Formatting.JsonMediaTypeFormatter()).PostAsync<SsoRequestDto, SsoResponseDto>(uri.ToString(), dto));
 
             // A null response, or a null or blank URL from the service, becomes null.
-            if (string.IsNullOrWhiteSpace(responce?.Url))
+            if (string.IsNullOrWhiteSpace(response?.Url))
             {
                 return null;
             }
 
             // The returned URL is URL-decoded before it is handed back.
-            return System.Web.HttpUtility.UrlDecode(responce.Url);
+            return System.Web.HttpUtility.UrlDecode(response.Url);
         }
     }
 }

@@ -159,7 +159,7 @@ namespace SOLRIFENEndpoints.Share
         {
             get
             {
-                var df = DataFolder;
+                var dataFolder = DataFolder;
 
                 string dataPath = "";
 
@@ -174,7 +174,7 @@ namespace SOLRIFENEndpoints.Share
                     {
                         return dataPath;
                     }
-                    df = Path.GetFileName(dataPath);
+                    dataFolder = Path.GetFileName(dataPath);
                 }
 
                 var dir = Directory.GetParent(ConfigurationManager.AppSettings["DefaultSolbenorDataPath"]);
@@ -183,7 +183,7 @@ namespace SOLRIFENEndpoints.Share
                 {
                     return null;
                 }
-                return Path.Combine(dir.ToString(), df);
+                return Path.Combine(dir.ToString(), dataFolder);
             }
         }
 
@@ -192,8 +192,8 @@ namespace SOLRIFENEndpoints.Share
         {
             get
             {
-                string a = ConfigurationManager.AppSettings["IsVirtualOffice"];
-                return !string.IsNullOrWhiteSpace(a) && a.ToLower() == "true";
+                string setting = ConfigurationManager.AppSettings["IsVirtualOffice"];
+                return !string.IsNullOrWhiteSpace(setting) && setting.ToLower() == "true";
             }
         }
 

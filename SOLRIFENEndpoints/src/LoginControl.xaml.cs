@@ -59,7 +59,7 @@ namespace SOLRIFENEndpoints
             lbl_SignIn.BorderBrush = new SolidColorBrush(Color.FromRgb(220,130,11));
         }
 
-        private void Lbl_SignInd_OnMouseUp(object sender, MouseButtonEventArgs e)
+        private void Lbl_SignIn_OnMouseUp(object sender, MouseButtonEventArgs e)
         {
                 DoLogin(); 
         }

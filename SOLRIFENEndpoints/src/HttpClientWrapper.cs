@@ -215,8 +215,7 @@ namespace SOLRIFENEndpoints
 
                 // This overload returns the response without a status check, so callers must
                 // inspect it themselves.
-                var response = await httpClient.PostAsync(uri, content);
-                return response;
+                return await httpClient.PostAsync(uri, content);
             }
         }
 
@@ -228,8 +227,7 @@ namespace SOLRIFENEndpoints
                 // The quoted boundary must match the one used inside requestStream, which the
                 // caller owns.
                 streamContent.Headers.Add("Content-Type", "multipart/form-data; boundary =\""+boundary+"\"");
-                var response = await httpClient.PostAsync(uri, streamContent);
-                return response;
+                return await httpClient.PostAsync(uri, streamContent);
             }
         }
 
@@ -239,8 +237,7 @@ namespace SOLRIFENEndpoints
             {
                 var streamContent = new StreamContent(requestStream);
                 streamContent.Headers.Add("Content-Type", "multipart/form-data; boundary =\"" + boundary + "\"");
-                var response = await httpClient.PutAsync(uri, streamContent);
-                return response;
+                return await httpClient.PutAsync(uri, streamContent);
             }
         }
         

@@ -34,9 +34,9 @@ namespace SOLRIFENEndpoints
             IsLoggingEnabled = enable;
         }
 
-        public void Write(string v)
+        public void Write(string message)
         {
-            if (!IsLoggingEnabled || string.IsNullOrEmpty(FileName) || string.IsNullOrEmpty(v))
+            if (!IsLoggingEnabled || string.IsNullOrEmpty(FileName) || string.IsNullOrEmpty(message))
             {
                 return;
             }
@@ -55,7 +55,7 @@ namespace SOLRIFENEndpoints
                             WriteHeader(sw);
                         }
 
-                        sw.WriteLine(DateTime.Now.ToString() + " | " + Process.GetCurrentProcess().Id.ToString() + " | " + Thread.CurrentThread.ManagedThreadId.ToString() + " | " + v);
+                        sw.WriteLine(DateTime.Now.ToString() + " | " + Process.GetCurrentProcess().Id.ToString() + " | " + Thread.CurrentThread.ManagedThreadId.ToString() + " | " + message);
                         break;
                     }
                 }
